@@ -6,6 +6,7 @@ using System.Text;
 using System.Security.Cryptography.X509Certificates;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Threading;

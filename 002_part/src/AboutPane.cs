@@ -35,7 +35,7 @@ public class AboutPane : SlidePane
 
     float velocity;
 
-    public override void LocalizeTrademark()
+    public virtual void LocalizeTrademark()
     {
 
         String aboutText = LORRARIALocalizationManager.Instance.GetTranslationForKey("ABOUT_TEXT");
@@ -103,7 +103,7 @@ public class AboutPane : SlidePane
 
 
 
-    public override void OnGUI()
+    public virtual void OnGUI()
     {
 
         if (textBox && enabled && open)

@@ -50,7 +50,7 @@ public class ButtonPane : SlidePane
 		}
 	}
 	
-	public override bool Hit (Vector2 position) {
+	public virtual bool Hit (Vector2 position) {
 		// A hit needs all four: object active, touchable, pane open, and texture hit. The texture
 		// test runs last, so it is never reached for an inactive or closed button.
 		bool flag = gameObject.activeInHierarchy ? true : false;
@@ -191,11 +191,11 @@ public class ButtonPane : SlidePane
         return new Rect((paneOpenRect.x - vector.x) * num + vector.x, (paneOpenRect.y - vector.y) * num + vector.y, paneOpenRect.width * num, paneOpenRect.height * num);
     }
 	
-	public override void ToggleTexture(){
+	public virtual void ToggleTexture(){
 		if (altTextureOn) ResetTexture();
 		else SetAltTexture();
 	}
-	public override void SetAltTexture(){
+	public virtual void SetAltTexture(){
 		// The alt and inactive textures both record into the same origTexture. Whichever was set
 		// last decides what the revert restores.
 		if (altTextureOn == false) {
@@ -211,7 +211,7 @@ public class ButtonPane : SlidePane
 			}
 		}
 	}
-	public override void ResetTexture (){
+	public virtual void ResetTexture (){
 		if (altTextureOn) {
 			GUITexture button = GetComponent<GUITexture>();
 			if (button){
@@ -220,7 +220,7 @@ public class ButtonPane : SlidePane
 			}
 		}
 	}
-	public override void SetInactiveTexture (){
+	public virtual void SetInactiveTexture (){
 		if (inactive == false) {
 			GUITexture button = GetComponent<GUITexture>();
 			if (button) {
@@ -232,7 +232,7 @@ public class ButtonPane : SlidePane
 			}
 		}
 	}
-	public override void SetActiveTexture (){
+	public virtual void SetActiveTexture (){
 		if (inactive) {
 			GUITexture button = GetComponent<GUITexture>();
 			if (button) {
@@ -303,7 +303,7 @@ public class BuyPane : SlidePane
 		kitImage.pixelInset = kitWidthInset;
   }
 
-  public override void LateUpdate () {
+  public virtual void LateUpdate () {
 		if (opening) {
 			// The paginator is initialised once, only after the element fade has fully reached 1.
 			if (elemAlpha.Position() >= 1f) {
@@ -321,15 +321,41 @@ public class BuyPane : SlidePane
 		}
 	}
 
-  public override void OpenKit (string kitId, PurchaseCallback callback) {
+  public virtual void OpenKit (string kitId, PurchaseCallback callback) {
+		// The kit and the callback are kept until the answer is delivered by Close or LateUpdate.
+		this.kitId = kitId;
+		this.callback = callback;
+		result = false;
+		sendCallback = false;
+
+		kitText.text = kitId;
+		// The paginator shows the kit's main image, then its parts; LateUpdate starts it once the
+		// pane has faded in.
+		ImagePaginator paginator = (ImagePaginator) kitImage.GetComponent(typeof(ImagePaginator));
+		paginator.SetImage(ThumbnailLoader.GetKitImageMain(kitId), 0);
+		paginator.SetImage(ThumbnailLoader.GetKitImageParts(kitId), 1);
+
+		// The buttons start in their normal look, with the restore controls hidden.
+		if (initialized) {
+			buyButton.texture = buyButtonTex;
+			buyText.color = buyTextColor;
+			restoreButton.texture = restoreButtonTex;
+			restoreText.color = restoreTextColor;
+		}
+		restoreButton.gameObject.SetActive(false);
+		restoreText.gameObject.SetActive(false);
+
+		Mixpanel.IAP.IapPaneOpened(kitId, "purchase", string.Empty);
+		open = true;
+		opening = true;
 	}
 
-	public override void Close() {
+	public virtual void Close() {
 		// Closing without an argument reports the purchase as unsuccessful.
 		Close(false);
 	}
 
-  public override void Close (bool success) {
+  public virtual void Close (bool success) {
 		Mixpanel.IAP.IapPaneClosed();
 
 		open = false;
@@ -347,15 +373,15 @@ public class BuyPane : SlidePane
 	private bool sendCallback;
 	private bool result;
 	
-	public override bool Hit ( Vector2 position ) {
+	public virtual bool Hit ( Vector2 position ) {
 		// The pane itself never captures touches. Its buttons are separate objects.
 		return false;
 	}
 
-	public override void Restore (bool ok) {
+	public virtual void Restore (bool ok) {
 	}
 
-	public override void RestoreCallback (bool success) {	
+	public virtual void RestoreCallback (bool success) {	
 		if (success) {
 			Etcetera.OneButtonAlert(TKPLocalizationManager.Instance.GetTranslationForKey("ORDERPRINT_ACCESS_STORE_PURCHASES_RESTORED_TITLE"),
 				TKPLocalizationManager.Instance.GetTranslationForKey("ORDERPRINT_ACCESS_STORE_PURCHASES_RESTORED_MESSAGE"),
@@ -379,8 +405,25 @@ public class BuyPane : SlidePane
 		restoreText.color = restoreTextColor;
 	}
 
-	public override void RequestCallback (bool success) {
-		
+	public virtual void RequestCallback (bool success) {
+		// The store's answer to a purchase request. A purchase closes the pane, which reports it;
+		// a refusal leaves the pane open and is reported once from LateUpdate.
+		if (success) {
+			Mixpanel.IAP.PurchaseSucceeded(kitId, string.Empty);
+			Close(true);
+		}
+		else {
+			Mixpanel.IAP.PurchaseCanceled(kitId, string.Empty);
+			result = false;
+			sendCallback = true;
+		}
+		// As after a restore: the transition ends, the overlay comes back just in front of the
+		// pane, the spinner stops and the buy button gets its normal look.
+		StateControl.transition = false;
+		StateControl.SetOverlay(1f, transform.position.z-1, gameObject.layer);
+		Etcetera.StopActivityView();
+		buyButton.texture = buyButtonTex;
+		buyText.color = buyTextColor;
 	}
 }
 
@@ -713,7 +756,7 @@ public class ColorDrawerRoot : DrawerRoot
 		}
 	}
 
-	public override int GetSelectedID()
+	public virtual int GetSelectedID()
 	{
 		if (levels.Count > 0)
 		{
@@ -747,13 +790,13 @@ public class ColorDrawerRoot : DrawerRoot
 		realizer.DisablePartRemoval = true;
 	}
 
-	public override int GetSelectedPosition()
+	public virtual int GetSelectedPosition()
 	{
 		// Returns -1 when there is no second level.
 		return levels.Count <= 1 ? -1 : levels[1].GetSelectedIndex();
 	}
 
-	public override int GetSelectedLayer()
+	public virtual int GetSelectedLayer()
 	{
 		return levels.Count <= 0 ? 0 : levels[0].GetSelectedIndex();
 	}

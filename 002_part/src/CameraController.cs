@@ -137,7 +137,7 @@ public class CameraController : Controller {
             orbitAngle *= -1;
         }
         orbitCurve = new LinearInterpol(0, orbitAngle, time);
-        orbitCurve.timeWarp = new LinearInterpol.WarpMethod(Interpol.SineSlowStartEnd);
+        orbitCurve.timeWarp = Interpol.SineSlowStartEnd;
         lastOrbitAngle = 0;
 
         //calculate tilt
@@ -150,7 +150,7 @@ public class CameraController : Controller {
             tiltAngle -= Mathf.Min(modAngle, Mathf.Abs(tiltAngle)) * Mathf.Sign(tiltAngle);
         }
         tiltCurve = new LinearInterpol(0, tiltAngle, time);
-        tiltCurve.timeWarp = new LinearInterpol.WarpMethod(Interpol.SineSlowStartEnd);
+        tiltCurve.timeWarp = Interpol.SineSlowStartEnd;
         lastTiltAngle = 0;
     }
 
@@ -483,6 +483,6 @@ public class CameraController : Controller {
         StateControl.SetMaxZ();
         target.z = StateControl.cameraTargetZ;
         zoomCurve = new LinearInterpol(StateControl.activeBotControl.transform.position, target, zoomTime);
-        zoomCurve.timeWarp = new LinearInterpol.WarpMethod(Interpol.SineSlowStartEnd);
+        zoomCurve.timeWarp = Interpol.SineSlowStartEnd;
     }
 }

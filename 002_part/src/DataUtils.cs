@@ -128,14 +128,14 @@ public class DataUtils : MonoBehaviour {
 		// An empty list has no length header and is treated as invalid input. An empty source
 		// encodes to just {0} and decodes to an empty list.
 		if (encoded.Count==0) return(null);
-		int len=(int)encoded[0];
+		int len=System.Convert.ToInt32(encoded[0]);
 		if (maxLen>=0 && len>maxLen) return(null);
 		// From here the header length is the hard limit, so a stream claiming more than it
 		// declared is rejected.
 		maxLen=len;
 		List<object> dest=new List<object>(maxLen);
 		for (int pos=1;pos<encoded.Count;) { // decode scheme
-			int repeat=(int)encoded[pos++];
+			int repeat=System.Convert.ToInt32(encoded[pos++]);
 			if (repeat>0) { // repeated value
 				// The >= limit leaves room for the run's extra element, because a count of n
 				// writes n+1 values.
@@ -191,7 +191,7 @@ public class DataUtils : MonoBehaviour {
 	public static int[] UnboxArrayInt(List<object> objArray){
 		int[] array = new int[objArray.Count];
 		for (int i=0;i<array.Length;i++){
-			int element=(int)objArray[i];
+			int element=System.Convert.ToInt32(objArray[i]);
 			array[i]=element;
 		}
 		return(array);
@@ -200,7 +200,7 @@ public class DataUtils : MonoBehaviour {
 	public static float[] UnboxArrayFloat(List<object> objArray){
 		float[] array = new float[objArray.Count];
 		for (int i=0;i<array.Length;i++){
-			float element=(float)objArray[i];
+			float element=System.Convert.ToSingle(objArray[i]);
 			array[i]=element;
 		}
 		return(array);

@@ -59,7 +59,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 	public bool automaticallyPositionOverlay = true;	//move and scale overlay along with the drawer
 	public int[] defaultSelections;	//item selected by default on each level
 
-	public override bool Open {
+	public virtual bool Open {
 		get {
 			return this.open;
 		}

@@ -172,7 +172,7 @@ public class EnvironDrawerRoot : DrawerRoot
     /// A kit is applied only when background, ground or sky differs from it, so re-picking the
     /// current kit neither logs nor saves.
     /// </summary>
-    public override void kitCallBack(string name)
+    public virtual void kitCallBack(string name)
     {
         // The kit number doubles as the foreground index, so kit n sets foregrounds n.
         int toSwitchTo = int.Parse(name);
@@ -188,7 +188,7 @@ public class EnvironDrawerRoot : DrawerRoot
         }
     }
 
-    public override void callBack(string name)
+    public virtual void callBack(string name)
     {
         // Only the last character is read as the index, so this holds for single-digit item
         // numbers only; "skies3" gives 3.
@@ -206,13 +206,13 @@ public class EnvironDrawerRoot : DrawerRoot
         callBack(name.Substring(0, name.Length - 1), clipNum);
     }
 
-    public override void callBack(string name, int index)
+    public virtual void callBack(string name, int index)
     {
         environmentTransition.SwitchEnvironments(name, index);
         StateControl.SaveActiveStructure();
     }
 
-    public override void activateBackgroundCallback(string index)
+    public virtual void activateBackgroundCallback(string index)
     {
         // Logs and saves only when the toggle changed something and saving is allowed.
         if (environmentTransition.activateBackground(int.Parse(index)) && StateControl.readyToSave)
@@ -222,7 +222,7 @@ public class EnvironDrawerRoot : DrawerRoot
         }
     }
 
-    public override void deactivateBackgroundCallback(string index)
+    public virtual void deactivateBackgroundCallback(string index)
     {
         if (environmentTransition.deactivateBackground(int.Parse(index)) && StateControl.readyToSave)
         {
@@ -231,7 +231,7 @@ public class EnvironDrawerRoot : DrawerRoot
         }
     }
 
-    public override void openCallback(string arg)
+    public virtual void openCallback(string arg)
     {
         environmentTransition.SwitchEnvironments("Open", 0);
 
@@ -239,7 +239,7 @@ public class EnvironDrawerRoot : DrawerRoot
             StateControl.SaveActiveStructure();
     }
 
-    public override void closeCallback(string arg)
+    public virtual void closeCallback(string arg)
     {
         environmentTransition.SwitchEnvironments("Close", 0);
 

@@ -46,7 +46,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	/// Only direct children are accepted, since positions are written as localPosition in the
 	/// wheel's space; adding the same object twice is ignored.
 	/// </summary>
-	public override void AddCar(GameObject go) {
+	public virtual void AddCar(GameObject go) {
 		int id = go.GetInstanceID();
 		if (go.transform.parent != transform){
 			Debug.Log("AddCar: car must be a child of the wheel");
@@ -63,7 +63,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		cars[id] = car;
 	}
 
-	public override void RemoveCar(GameObject go, RemoveMethod removeMethod, float dieTime) {
+	public virtual void RemoveCar(GameObject go, RemoveMethod removeMethod, float dieTime) {
 		Car car = null;
 		if (!cars.TryGetValue(go.GetInstanceID(), out car)) {
 			Debug.Log("Car is not on wheel");
@@ -75,7 +75,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		car.removeMethod = removeMethod;
 	}
 
-	public override void SetCarPosition(GameObject go, Vector3 pos, float animLen, float animStart, TimeWarp timeWarp) {
+	public virtual void SetCarPosition(GameObject go, Vector3 pos, float animLen, float animStart, TimeWarp timeWarp) {
 		int id = go.GetInstanceID();
 		if (!cars.ContainsKey(id)) {
 			Debug.Log("Wheel does not contain a car for 'go'");
@@ -92,7 +92,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		if (timeWarp != null) car.pos.SetTimewarp(timeWarp);
 	}
 
-	public override void SetCarFader(GameObject go, AlphaFader fader) {
+	public virtual void SetCarFader(GameObject go, AlphaFader fader) {
 		int id = go.GetInstanceID();
 		if (!cars.ContainsKey(id)) {
 			Debug.Log("Wheel does not contain a car for 'go'");
@@ -104,7 +104,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		car.fader = fader;
 	}
 
-	public override AlphaFader GetCarFader(GameObject go) {
+	public virtual AlphaFader GetCarFader(GameObject go) {
 		int id = go.GetInstanceID();
 		if (!cars.ContainsKey(id)) {
 			Debug.Log("Wheel does not contain a car for 'go'");
@@ -113,7 +113,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		return cars[id].fader;
 	}
 
-	public override Vector3 GetCarPosition(GameObject go, float t) {
+	public virtual Vector3 GetCarPosition(GameObject go, float t) {
 		int id = go.GetInstanceID();
 		if (!cars.ContainsKey(id)) {
 			Debug.Log("Wheel does not contain a car for 'go'");
@@ -126,13 +126,13 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	/// Keeps the visible window inside the stack: with stackMin 2, stackMax 10 and height 5, Bottom
 	/// stays between -0.5 and 7.5.
 	/// </summary>
-	public override float Bottom {
+	public virtual float Bottom {
 		get {
 			return Mathf.Clamp(bottom, stackMin - height * 0.5f, stackMax - height * 0.5f);
 		}
 	}
 
-	public override void Reset () {
+	public virtual void Reset () {
 		cars.Clear();
 		fingerOne = null;
 		bottom = velocity = 0;
@@ -151,7 +151,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	/// <summary>
 	/// Dying cars are left out, so the result holds only live cars, lowest target first.
 	/// </summary>
-	public override GameObject[] GetCars() {
+	public virtual GameObject[] GetCars() {
 		List<Car> lst = new List<Car>();
 		foreach(int k in cars.Keys) {
 			if (cars[k].dieTime == 0)
@@ -165,7 +165,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		return ret;
 	}
 
-	public override void Start () {
+	public virtual void Start () {
 		TouchControl.instance.AddAfter(typeof(TexPaint), this);
 		if (startAllChildren) {
 			foreach (object child in GetComponentsInChildren(typeof(Transform))) {
@@ -176,7 +176,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 		}
 	}
 
-	public override void Update() {
+	public virtual void Update() {
 		float time = Time.time;
 		// Prevent multiple calls to Update() in the same frame.
 		if (time == timeLastUpdate) return;
@@ -335,13 +335,13 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	}
 	
 	
-	public override void swap(List<Car> items, int firstIndex,int secondIndex) { 
+	public virtual void swap(List<Car> items, int firstIndex,int secondIndex) { 
         var temp = items[firstIndex]; 
         items[firstIndex] = items[secondIndex]; 
         items[secondIndex] = temp; 
 	} 
 	
-	public override int partition(List<Car> items, int left, int right) {
+	public virtual int partition(List<Car> items, int left, int right) {
         // Hoare-style partition on target height; returns the first index of the right part, which
         // may equal left+1 past j.
         var pivot = items[(int)Mathf.Floor(((right + left) / 2))]; 
@@ -370,7 +370,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	/// <summary>
 	/// Sorts in place and returns the same list; ties keep no set order.
 	/// </summary>
-	public override List<Car> quickSort(List<Car> items, int left, int right) { 
+	public virtual List<Car> quickSort(List<Car> items, int left, int right) { 
 		int index;
         if (items.Count > 1)
         { 

@@ -48,7 +48,7 @@ public class GUIController : Controller, IGUIController
     /// Panes are activated here so their objects exist, then marked closed, so later open checks
     /// read false instead of hitting inactive objects.
     /// </summary>
-    public override void Start()
+    public virtual void Start()
     {
         snapshotPane.gameObject.SetActive(true);
         buyPane.gameObject.SetActive(true);
@@ -68,7 +68,7 @@ public class GUIController : Controller, IGUIController
     /// CanEnterRealizerMode, enforces one drawer opening at a time, and handles the device back
     /// key.
     /// </summary>
-    public override void Update()
+    public virtual void Update()
     {
         if (StateControl.mode == Modes.EDITOR)
         {
@@ -249,7 +249,7 @@ public class GUIController : Controller, IGUIController
     /// Leaves the current mode for its parent. Returns false for modes with no back step, such as
     /// the selector.
     /// </summary>
-    public override bool GoBack()
+    public virtual bool GoBack()
     {
         bool goback = true;
         Modes previousMode = StateControl.mode;
@@ -342,24 +342,24 @@ public class GUIController : Controller, IGUIController
         return End(finger, catchOrder);
     }
 
-    public override void CloseDrawers()
+    public virtual void CloseDrawers()
     {
         partDrawer.CloseAll();
         modifyDrawer.CloseAll();
         environDrawer.CloseAll();
     }
 
-    public override void OpenPartDrawer()
+    public virtual void OpenPartDrawer()
     {
         OpenDrawer(partDrawer);
     }
 
-    public override void OpenModifyDrawer()
+    public virtual void OpenModifyDrawer()
     {
         OpenDrawer(modifyDrawer);
     }
 
-    public override void OpenEnvironmentDrawer()
+    public virtual void OpenEnvironmentDrawer()
     {
         // new int[1] is a single index of 0.
         environDrawer.OpenIndicies(new int[1], false);
@@ -369,7 +369,7 @@ public class GUIController : Controller, IGUIController
     /// Has an effect only when drawer.Open is true. The chosen drawer opens to max and any other
     /// open drawer is reset, so at most one stays expanded.
     /// </summary>
-    public override void OpenDrawer(IDrawerRoot drawer)
+    public virtual void OpenDrawer(IDrawerRoot drawer)
     {
         if (drawer.Open)
         {
@@ -386,24 +386,24 @@ public class GUIController : Controller, IGUIController
         }
     }
 
-    public override void ReOpenPartDrawer()
+    public virtual void ReOpenPartDrawer()
     {
         if (partDrawer.open)
             partDrawer.ReOpen();
     }
 
-    public override void ReOpenModifyDrawer()
+    public virtual void ReOpenModifyDrawer()
     {
         if (modifyDrawer.open)
             modifyDrawer.ReOpen();
     }
 
-    public override bool PartDrawerIsOpen()
+    public virtual bool PartDrawerIsOpen()
     {
         return partDrawer.open;
     }
 
-    public override void ExitEditor()
+    public virtual void ExitEditor()
     {
         partDrawer.FadeOut();
         modifyDrawer.FadeOut();
@@ -422,7 +422,7 @@ public class GUIController : Controller, IGUIController
         constructionGUI.ExitConstruction();
     }
 
-    public override void EnterEditor()
+    public virtual void EnterEditor()
     {
         partDrawer.gameObject.SetActive(true);
         partDrawer.FadeIn();
@@ -446,7 +446,7 @@ public class GUIController : Controller, IGUIController
     /// Records whether the modify drawer was open before it is forced open, so ExitPreDetail can
     /// restore its closed state.
     /// </summary>
-    public override void EnterPreDetail()
+    public virtual void EnterPreDetail()
     {
         if (partDrawer.IsOpen())
             partDrawer.ResetDrawer();
@@ -469,7 +469,7 @@ public class GUIController : Controller, IGUIController
         detailGUI.EnterPreDetail();
     }
 
-    public override void ExitPreDetail()
+    public virtual void ExitPreDetail()
     {
         partDrawer.gameObject.SetActive(true);
         modifyDrawer.gameObject.SetActive(true);
@@ -490,14 +490,14 @@ public class GUIController : Controller, IGUIController
     /// Only in the editor: either the active bot exists and is not empty, or the realizer reports
     /// ClosedInMake. &amp;&amp; binds tighter than ||, so the ClosedInMake case needs no bot.
     /// </summary>
-    public override bool CanEnterRealizerMode()
+    public virtual bool CanEnterRealizerMode()
     {
         BotControl activeControl = StateControl.activeBotControl;
         return StateControl.mode == Modes.EDITOR
             && (activeControl && !StateControl.activeBotControl.isEmpty || realizerGUI.ClosedInMake());
     }
 
-    public override void EnterRealizerMode()
+    public virtual void EnterRealizerMode()
     {
         realizerGUI.open = true;
 
@@ -510,7 +510,7 @@ public class GUIController : Controller, IGUIController
         redoButton.open = false;
     }
 
-    public override void ExitRealizerMode()
+    public virtual void ExitRealizerMode()
     {
         realizerGUI.open = false;
 
@@ -525,25 +525,25 @@ public class GUIController : Controller, IGUIController
         redoButton.open = true;
     }
 
-    public override void EnterDetail(String partID)
+    public virtual void EnterDetail(String partID)
     {
         modifyDrawer.gameObject.SetActive(true);
         modifyDrawer.MaxOpen();
         detailGUI.EnterDetail(partID);
     }
 
-    public override void EnterDetail()
+    public virtual void EnterDetail()
     {
         EnterDetail(String.Empty);
     }
 
-    public override void ExitDetail()
+    public virtual void ExitDetail()
     {
         modifyDrawer.gameObject.SetActive(false);
         detailGUI.ExitDetail();
     }
 
-    public override void EnterConstruction()
+    public virtual void EnterConstruction()
     {
         detailGUI.gameObject.SetActive(false);
         modifyDrawer.gameObject.SetActive(false);
@@ -557,7 +557,7 @@ public class GUIController : Controller, IGUIController
         constructionGUI.EnterConstruction();
     }
 
-    public override void ExitConstruction()
+    public virtual void ExitConstruction()
     {
         detailGUI.gameObject.SetActive(true);
         partDrawer.ClearOverlay();
@@ -570,13 +570,13 @@ public class GUIController : Controller, IGUIController
         constructionGUI.ExitConstruction();
     }
 
-    public override void SetReference(Texture2D image)
+    public virtual void SetReference(Texture2D image)
     {
         // The overlay is anchored at the drawer's centre, 0.5 by 0.5.
         partDrawer.SetOverlay(image, new Vector3((float)0.5, (float)0.5, 0));
     }
 
-    public override void OpenBuyPane(String kitId, CompilerGenerated.bl callback)
+    public virtual void OpenBuyPane(String kitId, CompilerGenerated.bl callback)
     {
         buyPane.OpenKit(kitId, callback);
     }
@@ -585,7 +585,7 @@ public class GUIController : Controller, IGUIController
     /// Highlights part drawer items whose parts belong to the bot's current blueprint step and are
     /// active in the hierarchy. Every other item is cleared with null.
     /// </summary>
-    public override void UpdateDrawerBlueprintHighlights()
+    public virtual void UpdateDrawerBlueprintHighlights()
     {
         BotControl botControl = (BotControl)StateControl.activeBot.GetComponent(typeof(BotControl));
 
@@ -609,7 +609,7 @@ public class GUIController : Controller, IGUIController
             item.SetHighlight(currentStepActive.Contains(item.PartID) ? "CircularGradient" : null);
     }
 
-    public override void RemoveDrawerBlueprintHighlights()
+    public virtual void RemoveDrawerBlueprintHighlights()
     {
         List<DrawerItem[]> partDrawerLvls = partDrawer.OpenLevels;
         var partsLevel = partDrawerLvls[2];

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.IO;
 
-using P31RestKit;
 
 [System.Serializable]
 public class GameSnapshotPane : SlidePane{
@@ -97,7 +96,7 @@ public class GameSnapshotPane : SlidePane{
 		}
 	}
 	
-	public override void Upload( string filename, string code, string contentType, byte[] data ) {
+	public virtual void Upload( string filename, string code, string contentType, byte[] data ) {
 		// All upload tasks are disabled for the art stuff
 		Debug.Log("GameSnapshot Upload Disabled");
 	}

@@ -44,7 +44,9 @@ public class GeomFileEntry : ArchiveEntry {
 		pendingGeoms.Add( new KeyValuePair<GeomFileEntry, ManualResetEvent[]>(this, events) );
 		pendingGeomsLock.ReleaseMutex();
 		
-		while (!events[0].WaitOne(50)) yield return new WaitForSeconds(0.1f);
+		int signalled;
+		while ((signalled = WaitHandle.WaitAny(events, 50)) == WaitHandle.WaitTimeout) yield return new WaitForSeconds(0.1f);
+		if (signalled == 1) yield break;
 		
 		PartMesh dispPart = new PartMesh();
 		// Both the vertex scale and the displacement depth use this factor, so displacement grows

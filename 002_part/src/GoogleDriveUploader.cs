@@ -293,7 +293,7 @@ public class GoogleDriveUploader : BaseUploader
 				"User-Agent: " + APPAGENT + "\r\n" +
 				"Host: " + GoogleDrive.TOKEN_HOST + "\r\n" +
 				"Content-Type: application/x-www-form-urlencoded\r\n" +
-				"\r\n" +
+				"\r\n",
 				"refresh_token=" + NetUtils.Muddle(refreshToken, false) + "&client_id=" + GoogleDrive.CLIENT_ID + "&client_secret=" + NetUtils.Muddle(GoogleDrive.CLIENT_SECRET, false) + "&grant_type=refresh_token",
 				GoogleDrive.MAX_RESPONSE);
 			SimpleThreadPool.Log("Got GD refresh reply? " + (results != null) + ", status: " + http.statusCode);

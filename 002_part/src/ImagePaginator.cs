@@ -32,7 +32,7 @@ public class ImagePaginator : Controller {
 		TouchControl.instance.AddFirst(this); 
 	}
 
-	public override void Init() {
+	public virtual void Init() {
 		Debug.Log("Init");
 
 		guiRect = GetComponent<GUITexture>().pixelInset;
@@ -81,7 +81,7 @@ public class ImagePaginator : Controller {
 		this.hasInit = true;
 	}
 
-	public override void SetImage(Texture2D texture, int index) {
+	public virtual void SetImage(Texture2D texture, int index) {
 		if (index < 0 || index >= images.Length) {
 			Debug.Log("Invalid image index: " + index);
 			return;
@@ -90,7 +90,7 @@ public class ImagePaginator : Controller {
 		images[index] = texture;
 	}
 
-	public override void Destroy() {
+	public virtual void Destroy() {
 		Debug.Log("Destroy");
 
 		if (imageTextures != null) {
@@ -104,7 +104,7 @@ public class ImagePaginator : Controller {
 		this.hasInit = false;
 	}
 
-	public override void Update() {
+	public virtual void Update() {
 		if (!this.hasInit)
 			return;
 
@@ -202,11 +202,11 @@ public class ImagePaginator : Controller {
 		return false;
 	}
 
-	public override bool Cancelled(Finger finger, int catchOrder) {
+	public virtual bool Cancelled(Finger finger, int catchOrder) {
 		return this.End(finger, catchOrder);
 	}
 
-	public override int GetActiveIndex() {
+	public virtual int GetActiveIndex() {
 		// Rounds to the nearest page: at xPosition -250 with width 200, floor(350/200) gives page
 		// 1.
 		return Mathf.FloorToInt((-this.xPosition+guiRect.width*.5f)/guiRect.width);

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityScript.Lang;
 using Boo.Lang.Runtime;
-using TinkerShared;
-using TinkerLocalization;
 
 /*
  * 	Makerbot.cs - Makerbot Library functions

@@ -142,7 +142,7 @@ public class MakerbotUploader : BaseUploader
 			if (https.statusCode != 200)
 			{
 				SimpleThreadPool.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Thing creation error. StatusCode: ", (object)https.statusCode), ", line: "), https.statusLine));
-				http.userMsg = string.Format(TKPLocalizationManager.Instance.GetTranslationForKey("REALIZER_UPLOAD_FAIL_STATUS"), (object)https.Status(" (", ")", string.Empty));
+				http.userMsg = string.Format(TKPLocalizationManager.Instance.GetTranslationForKey("REALIZER_UPLOAD_FAIL_STATUS"), (object)TKPLocalizationManager.Instance.GetTranslationForKey("PRINT_SETTINGS_OUTPUT_MAKERBOT"), (object)https.Status(" (", ")", string.Empty));
 				continue;
 			}
 			if (RuntimeServices.EqualityOperator(dictionary, null) || https.statusCode != 200 || IsCanceling())

@@ -191,9 +191,9 @@ public class MeshUtils : MonoBehaviour
         
         // The mesh is rebuilt only when duplicates were added.
         if (idx != verts.Length) {
-            Array.Resize(ref nverts, idx);
-            Array.Resize(ref nuvs, idx);
-            Array.Resize(ref nnorms, idx);
+            System.Array.Resize(ref nverts, idx);
+            System.Array.Resize(ref nuvs, idx);
+            System.Array.Resize(ref nnorms, idx);
             MeshUtils.UpdateMesh(mesh, nverts, newTris, nuvs, nnorms);
             if (log)
                 Debug.Log("Removed sharing of " + (int)(idx - verts.Length) + " vertices");

@@ -53,7 +53,7 @@ public class ModDrawerRoot : DrawerRoot {
     /// <summary>
     /// Returns 0 for colour, no selection or an out-of-range index.
     /// </summary>
-    public override int GetSelectedID() {
+    public virtual int GetSelectedID() {
 
         if(levels.Count > 1) {
             int baseIndex = levels[0].GetSelectedIndex();
@@ -66,14 +66,14 @@ public class ModDrawerRoot : DrawerRoot {
         return 0;
     }
 
-    public override int GetSelectedPosition() {
+    public virtual int GetSelectedPosition() {
 
         if(levels.Count > 1)
             return levels[1].GetSelectedIndex();
         return -1;
     }
 
-    public override int GetSelectedLayer() {
+    public virtual int GetSelectedLayer() {
 
         if(levels.Count > 0)
             return levels[0].GetSelectedIndex();

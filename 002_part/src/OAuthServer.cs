@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Text;
 using Boo.Lang.Runtime;
 using UnityScript.Lang;
-using P31TKP;
 
 [Serializable]
 public class OAuthServer : WebServer
@@ -28,7 +27,7 @@ public class OAuthServer : WebServer
     
     public override bool StartServer(object cb, int numWorkers)
     {
-        this.callback = (Action<String>) cb;
+        this.callback = delegate(String url) { ((Boo.Lang.ICallable) cb).Call(new object[] { url }); };
         if (listener == null)
         {
             String thisIP = "127.0.0.1";
@@ -71,9 +70,9 @@ public class OAuthServer : WebServer
     /// <summary>
     /// Returns -1 until a bind succeeds or after all attempts fail.
     /// </summary>
-    public override int ListeningPort() { return chosenPort; }
+    public virtual int ListeningPort() { return chosenPort; }
 
-    public override void Update()
+    public virtual void Update()
     {
         // Worker threads cannot read Unity time, so the main thread caches it here for the
         // duplicate check.

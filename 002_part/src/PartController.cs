@@ -40,7 +40,7 @@ public class PartController : Controller {
 		return Touch(finger, catchOrder, null);
 	}
 
-	public override bool Touch (Finger finger, int catchOrder, PartControl partControl) {
+	public virtual bool Touch (Finger finger, int catchOrder, PartControl partControl) {
 
 		if(finger.part == null && StateControl.movingCamera ||
 		   StateControl.mode == Modes.DETAIL ||
@@ -149,7 +149,7 @@ public class PartController : Controller {
 	}
 
 
-	public override void CloseOpenGizmos() {
+	public virtual void CloseOpenGizmos() {
 		foreach(PartControl pc in StateControl.activeBotControl.parts) {
 			Poser poser = pc.poser;
 			if(poser.IsGizmoOpen()) poser.closeGizmo = true;
@@ -273,7 +273,7 @@ public class PartController : Controller {
 		return true;
 	}
 
-	public override void Grab(PartControl partControl, Finger finger) {
+	public virtual void Grab(PartControl partControl, Finger finger) {
 		// A part already held by another finger is not grabbed a second time.
 		if(activeParts.IndexOf(partControl) != -1) return;
 
@@ -282,7 +282,7 @@ public class PartController : Controller {
 		partControl.Grab(finger.position);
 	}
 
-	public override void UnGrab(PartControl partControl, Finger finger) {
+	public virtual void UnGrab(PartControl partControl, Finger finger) {
 		// The rotating finger only makes sense while the part is held, so dropping the part also
 		// releases the second finger and clears the index.
 		if(rotatingGrabbedFinger != -1) {
@@ -296,7 +296,7 @@ public class PartController : Controller {
 		partControl.Drop();
 	}
 
-	public override void RotateGrab(PartControl partControl, Finger finger) {
+	public virtual void RotateGrab(PartControl partControl, Finger finger) {
 		Add(partControl, finger, false);
 
 		// Stores a list index, not a finger; any Remove of an entry before it shifts the lists and
@@ -304,7 +304,7 @@ public class PartController : Controller {
 		rotatingGrabbedFinger = activeFingers.Count-1;
 	}
 
-	public override void StartPose(PartControl partControl, Finger finger) {
+	public virtual void StartPose(PartControl partControl, Finger finger) {
 		int index = activeParts.IndexOf(partControl);
 		// A part that is already active is not posed again.
 		if(index != -1) return;
@@ -314,19 +314,19 @@ public class PartController : Controller {
 		partControl.ActivatePose(finger);
 	}
 
-	public override void EndPose(PartControl partControl, Finger finger) {
+	public virtual void EndPose(PartControl partControl, Finger finger) {
 		Remove(finger);
 
 		partControl.poser.DeactivatePose();
 	}
 
-	public override void Add(PartControl partControl, Finger finger, bool posing) {
+	public virtual void Add(PartControl partControl, Finger finger, bool posing) {
 		activeFingers.Add(finger);
 		activeParts.Add(partControl);
 		poseParts.Add(posing);
 	}
 
-	public override void Remove(Finger finger) {
+	public virtual void Remove(Finger finger) {
 		int index = activeFingers.IndexOf(finger);
 
 		// Remove assumes the finger is present; an index of -1 makes RemoveAt throw.
@@ -335,7 +335,7 @@ public class PartController : Controller {
 		poseParts.RemoveAt(index);
 	}
 
-	public override int CountPosing() {
+	public virtual int CountPosing() {
 		int counter = 0;
 		foreach(bool p in poseParts) if(p) counter++;
 		return counter;

@@ -189,7 +189,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Set by other views to keep taps from toggling parts in remote mode.
     /// </summary>
-    public override bool DisablePartRemoval
+    public virtual bool DisablePartRemoval
     {
         get { return _disablePartRemoval; }
         set { _disablePartRemoval = value; }
@@ -198,7 +198,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Counts non-omitted placements.
     /// </summary>
-    public override int NumPlaced
+    public virtual int NumPlaced
     {
         get
         {
@@ -210,7 +210,7 @@ public class RealizerPane : Controller, IRealizerPane
         }
     }
 
-    public override float TotalVolume
+    public virtual float TotalVolume
     {
         get { return totalVolume; }
     }
@@ -353,7 +353,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// Opens the print view. Re-entering while an export is running (local make mode) only restores
     /// fades and panes. Otherwise it rebuilds all per-part state from the active bot.
     /// </summary>
-    public override void Open()
+    public virtual void Open()
     {
         RealizerPane cm = this;
         if (!(bool)(this.openState))
@@ -506,7 +506,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// set. Local make mode just hides the wheel and sets closedInMake, so LeaveMakeMode can reopen
     /// later.
     /// </summary>
-    public override void Close()
+    public virtual void Close()
     {
         RealizerPane inner;
         inner = this;
@@ -606,7 +606,7 @@ public class RealizerPane : Controller, IRealizerPane
 
         }
     }
-    public override bool ClosedInMake()
+    public virtual bool ClosedInMake()
     {
         return closedInMake;
     }
@@ -690,7 +690,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// The wheel's first child other than itself becomes the plate prototype. Setup stops early if
     /// it or the wheel is missing, leaving the panes unset.
     /// </summary>
-    public override void Start()
+    public virtual void Start()
     {
         RealizerPane self;
         self = this;
@@ -781,7 +781,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// refreshes remote part visibility, runs relayout when the state hash changes, and drives the
     /// bot, wheel and part animations.
     /// </summary>
-    public override void Update()
+    public virtual void Update()
     {
         RealizerPane ds = this;
         if (!this.settings.open && !makeMode && open)
@@ -1026,7 +1026,7 @@ public class RealizerPane : Controller, IRealizerPane
 		}
     }
 
-	public override void OnApplicationPause(bool pausing) {
+	public virtual void OnApplicationPause(bool pausing) {
 	}
 
     /// <summary>
@@ -2114,7 +2114,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// hit with the wheel camera. Returns null when there is no hit or during make mode. The wheel
     /// collider is turned off during the cast so it does not block parts.
     /// </summary>
-    public override int[] GetGameObjectAtPos(Vector2 position)
+    public virtual int[] GetGameObjectAtPos(Vector2 position)
     {
         if(!(bool)(enabled) || !(bool)(this.openState) || this.makeMode)
             return null;
@@ -2170,7 +2170,7 @@ public class RealizerPane : Controller, IRealizerPane
     }
 
 
-    public override void ToggleAllOrNoParts(bool noParts)
+    public virtual void ToggleAllOrNoParts(bool noParts)
     {
         for (int i = 0; i < RuntimeServices.GetArrayLength(placements); i++)
             placements[i].omit = noParts;
@@ -2187,7 +2187,7 @@ public class RealizerPane : Controller, IRealizerPane
         this.stateHash.Bump();
     }
 
-    public override bool PaneHit(SlidePane pane, string elem)
+    public virtual bool PaneHit(SlidePane pane, string elem)
     {
         RealizerPane cm;
         cm = this;
@@ -2401,7 +2401,7 @@ public class RealizerPane : Controller, IRealizerPane
             this.makeButton.gameObject.GetComponent<GUITexture>().texture = this.makeButtonImage;
         return retv;
     }
-    public override void SuspendFerrisWheel()
+    public virtual void SuspendFerrisWheel()
     {
         RealizerPane cm;
         cm = this;
@@ -2418,7 +2418,7 @@ public class RealizerPane : Controller, IRealizerPane
         }
         suspended = true;
     }
-    public override void RestoreFerrisWheel()
+    public virtual void RestoreFerrisWheel()
     {
         RealizerPane cm;
         cm = this;
@@ -2458,7 +2458,7 @@ public class RealizerPane : Controller, IRealizerPane
 
             GameObject childGO;
             childGO = ((Component)child).gameObject;
-            protoMesh = ((MeshFilter)((MeshFilter)((Component)childGO).GetComponent(typeof(MeshFilter)))).sharedMesh;
+            protoMesh = ((MeshFilter)((MeshFilter)childGO.GetComponent(typeof(MeshFilter)))).sharedMesh;
             break;
         }
         Vector2 platenessFactors;
@@ -2478,8 +2478,8 @@ public class RealizerPane : Controller, IRealizerPane
 		plateCount = ((object)layout == null) ? 0 : layout.Count;
         float[] zeroZ;
         zeroZ = new float[plateCount];
-        // zeroZ[i] is the stacking height of plate i, and plate 0 sits at 0. The spacing uses the
-        // tallest piece of layout[0] for every step, not of the previous plate.
+        // zeroZ[i] is the stacking height of plate i, and plate 0 sits at 0. Each step is spaced by
+        // the tallest piece of the previous plate.
         for (
                     int i = 1;
                     i < plateCount;
@@ -2489,7 +2489,7 @@ public class RealizerPane : Controller, IRealizerPane
             PiecePlace[] previousPlate;
             int j;
             float sizeMax;
-            previousPlate = layout[0];
+            previousPlate = layout[i - 1];
             j = 0;
             sizeMax = 0;
             for (
@@ -2796,7 +2796,7 @@ public class RealizerPane : Controller, IRealizerPane
 		Util.SetLayerRecursively(newPart, ((Component)this.ferrisWheel).gameObject.layer);
         BoxCollider box;
         box = newPart.AddComponent<BoxCollider>();
-        box.size = ((MeshFilter)((MeshFilter)((Component)newPart).GetComponent(typeof(MeshFilter)))).sharedMesh.bounds.size;
+        box.size = ((MeshFilter)((MeshFilter)newPart.GetComponent(typeof(MeshFilter)))).sharedMesh.bounds.size;
         return newPart;
     }
 
@@ -2833,7 +2833,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Updates the size label. Remote mode also reprices.
     /// </summary>
-    public override void SetPartSize(int newSize)
+    public virtual void SetPartSize(int newSize)
     {
         RealizerPane ds;
         ds = this;
@@ -2858,7 +2858,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Split by color applies only in local mode.
     /// </summary>
-    public override void SetSplitByColor(bool splitByColor)
+    public virtual void SetSplitByColor(bool splitByColor)
     {
         if(!isLocal)
             return;
@@ -2960,7 +2960,7 @@ public class RealizerPane : Controller, IRealizerPane
                 if(meshChild!=null)
                 {
                     Mesh mesh;
-                    mesh = ((MeshFilter)((MeshFilter)((Component)meshChild).GetComponent(typeof(MeshFilter)))).sharedMesh;
+                    mesh = ((MeshFilter)((MeshFilter)meshChild.GetComponent(typeof(MeshFilter)))).sharedMesh;
                     float[] meshAreaAndVolume;
                     meshAreaAndVolume = MeshUtils.MeshAreaAndVolume(mesh, RealizerPane.PRINT_SIZE_RATIO);
                     this.baseAreas[i] = meshAreaAndVolume[0] * 0.01f;
@@ -3302,7 +3302,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// goes back and gets "_1", and later ones get "_2", "_3" and so on. One manifest is built per
     /// plate.
     /// </summary>
-    public override List<ArchiveEntry[]> CreateGeomArchive(List<PiecePlace[]> buildPlates, Vector2 plateDimensions, 
+    public virtual List<ArchiveEntry[]> CreateGeomArchive(List<PiecePlace[]> buildPlates, Vector2 plateDimensions, 
                                                             ArchiveEntry[] geomEntries, List<ArchiveEntry[]> geomArchive, List<Byte[]> manifests,
                                                             string[] materialNames)
     {
@@ -3375,7 +3375,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Remote: a single archive named part_color.stl for each bot part.
     /// </summary>
-    public override void CreateGeomArchive(List<ArchiveEntry[]> geomArchive)
+    public virtual void CreateGeomArchive(List<ArchiveEntry[]> geomArchive)
     {
         int i;
         Dictionary<int, string> partNames;
@@ -3409,7 +3409,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// <summary>
     /// Strips the prefix and instance suffix from a material name.
     /// </summary>
-    public override string GetPartColorName(string fullName)
+    public virtual string GetPartColorName(string fullName)
     {
         string result;
         result = fullName.Substring(RealizerPane.COLOR_MATERIALS_PREFIX.Length);
@@ -3552,5 +3552,5 @@ public class RealizerPane : Controller, IRealizerPane
         piece.height = width;
     }
 
-    public override void Main() {}
+    public virtual void Main() {}
 }

@@ -18,12 +18,12 @@ public class ReplacementGizmo : ModifyGizmo
 		partScale = 0.4f;
 	}
 
-	public override void Awake()
+	public virtual void Awake()
 	{
 		base.Awake();
 	}
 
-	public override void Start()
+	public virtual void Start()
 	{
 		// States must be filled before base.Start, which is expected to build one stateIndicator
 		// per state; the loop below relies on both arrays having the same length.
@@ -41,7 +41,7 @@ public class ReplacementGizmo : ModifyGizmo
 		gizmoOrigin = poser.transform.localPosition;
 	}
 
-	public override void Update()
+	public virtual void Update()
 	{
 		base.Update();
 		Vector3 vector = poser.transform.parent.TransformPoint(
@@ -82,7 +82,7 @@ public class ReplacementGizmo : ModifyGizmo
 		destroy = false;
 	}
 
-	public override void SetStateIndicatorPart(int state, string partID)
+	public virtual void SetStateIndicatorPart(int state, string partID)
 	{
 		if (stateIndicatorParts[state] != null)
 		{
@@ -106,7 +106,7 @@ public class ReplacementGizmo : ModifyGizmo
 		stateIndicatorParts[state].transform.SetParent(stateIndicators[state].transform);
 	}
 
-	public override IEnumerator SwapIn(int state, float time)
+	public virtual IEnumerator SwapIn(int state, float time)
 	{
 		float delta = 0.0f;
 		LinearInterpol swapCurve = new LinearInterpol(
@@ -166,7 +166,7 @@ public class ReplacementGizmo : ModifyGizmo
 		StateControl.SaveActiveStructure();
 	}
 
-	public override IEnumerator GrowPart(int state, float size, float time)
+	public virtual IEnumerator GrowPart(int state, float size, float time)
 	{
 		float delta = 0.0f;
 		LinearInterpol growCurve = new LinearInterpol(Vector3.zero, Vector3.one * size, time);
@@ -179,7 +179,7 @@ public class ReplacementGizmo : ModifyGizmo
 		}
 	}
 
-	public override bool Touch(Finger finger, int catchOrder)
+	public virtual bool Touch(Finger finger, int catchOrder)
 	{
 		// A later catch order means another handler already took this touch, so the ring closes
 		// without swapping.
@@ -203,22 +203,22 @@ public class ReplacementGizmo : ModifyGizmo
 		return false;
 	}
 
-	public override bool Move(Finger finger, int catchOrder)
+	public virtual bool Move(Finger finger, int catchOrder)
 	{
 		return true;
 	}
 
-	public override bool Stationary(Finger finger, int catchOrder)
+	public virtual bool Stationary(Finger finger, int catchOrder)
 	{
 		return Move(finger, catchOrder);
 	}
 
-	public override bool End(Finger finger, int catchOrder)
+	public virtual bool End(Finger finger, int catchOrder)
 	{
 		return true;
 	}
 
-	public override void Destroy()
+	public virtual void Destroy()
 	{
 		if (!object.ReferenceEquals(stateIndicatorParts, null))
 		{

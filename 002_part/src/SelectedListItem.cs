@@ -24,7 +24,7 @@ public class SelectedListItem : IconItem {
 		}
 	}
 
-	public override DrawerItem[] GetSubItems(Boolean ignoreSelection) {
+	public virtual DrawerItem[] GetSubItems(Boolean ignoreSelection) {
 		return (ignoreSelection || selected == true) ? subItems : null;
 	}
 

@@ -86,14 +86,14 @@ public class SelectorController : Controller {
 					
 	float frameStart;
 	
-	public override void Start () {
+	public virtual void Start () {
 		activeSelector = creationSelector;
 		velocitySample = new DeltaSample(5);
 		
 		if(!StateControl.musicPlayer.musicOn) musicButton.SetAltTexture();
 	}
 	
-	public override void Update () {
+	public virtual void Update () {
 	
 		frameStart = Time.realtimeSinceStartup;
 		
@@ -598,11 +598,11 @@ public class SelectorController : Controller {
 	/// <summary>
 	/// The kit is unlocked only when the purchase succeeds.
 	/// </summary>
-	public override void PurchaseCallback(string kitId, bool success) {
+	public virtual void PurchaseCallback(string kitId, bool success) {
 		if(success) UnlockKit(kitId);
 	}
 
-	public override void UnlockKit(string kitId) {
+	public virtual void UnlockKit(string kitId) {
 		blueprintSelector.UpdateThumbnails();
 		var index = blueprintSelector.modelIDs.IndexOf(kitId);
 		if(index != -1) {
@@ -742,13 +742,13 @@ public class SelectorController : Controller {
 	
 	public override bool Cancel(Finger finger, int catchOrder) { return End(finger, catchOrder); }
 	
-	public override void EnterCubeWithID(int id) {
+	public virtual void EnterCubeWithID(int id) {
 		// An ID not in the list gives -1, which is passed on to EnterCube unchecked.
 		var index = creationSelector.modelIDs.IndexOf(id.ToString());
 		EnterCube(index);
 	}
 	
-	public override void EnterCube(int index) {
+	public virtual void EnterCube(int index) {
 		// zoomIndex records which cube is entered; the later exit, thumbnail fade and delete all
 		// use it.
 		activeSelector.zoomIndex = index;
@@ -773,7 +773,7 @@ public class SelectorController : Controller {
 		StateControl.guiAudio.Play("edit_enter");
 	}
 	
-	public override void Center(int index, float time, bool enter) {
+	public virtual void Center(int index, float time, bool enter) {
 		centering = true;
 		enterAfterCenter = enter;
 		centerIndex = index;
@@ -792,11 +792,11 @@ public class SelectorController : Controller {
 		centerCurve.timeWarp = Interpol.SineSlowStartEnd;
 	}
 	
-	public override void Center(int index) { Center(index, centerTime, true); }
-	public override void Center(int index, bool enter) {Center(index, centerTime, enter); }
-	public override void Center(int index, float time) { Center(index, time, true); }
+	public virtual void Center(int index) { Center(index, centerTime, true); }
+	public virtual void Center(int index, bool enter) {Center(index, centerTime, enter); }
+	public virtual void Center(int index, float time) { Center(index, time, true); }
 	
-	public override void ExitCube() {
+	public virtual void ExitCube() {
 		StateControl.ExitEditor();
 		zooming = true;
 		zoomingIn = false;
@@ -827,7 +827,7 @@ public class SelectorController : Controller {
 		StateControl.guiAudio.Play("edit_exit");
 	}
 	
-	public override void ExitEditor(bool deleteActive) {
+	public virtual void ExitEditor(bool deleteActive) {
 		
 		//Reset the bot control to origin.
 		aligning = true;
@@ -845,17 +845,17 @@ public class SelectorController : Controller {
 		deleteAfterTrans = deleteActive;
 	}
 	
-	public override void EnableCubes() {
+	public virtual void EnableCubes() {
 		creationSelector.EnableCubes();
 		blueprintSelector.EnableCubes();
 	}
 	
-	public override void DisableCubes() {
+	public virtual void DisableCubes() {
 		creationSelector.DisableCubes();
 		blueprintSelector.DisableCubes();
 	}
 	
-	public override void UpdateAndPositionCubes() {
+	public virtual void UpdateAndPositionCubes() {
 		creationSelector.UpdateAndPositionCubes();
 		blueprintSelector.UpdateAndPositionCubes();
 	}

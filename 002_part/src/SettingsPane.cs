@@ -172,7 +172,7 @@ public class SettingsPane : SlidePane, ISettingsPane
     /// Opens the pane on a given output. A non-empty msg is shown as an error; otherwise the normal
     /// connect text is shown.
     /// </summary>
-    public override void Show(int outputMethod, string msg)
+    public virtual void Show(int outputMethod, string msg)
     {
         this.gameObject.SetActive(true);
         this.Open();
@@ -190,21 +190,21 @@ public class SettingsPane : SlidePane, ISettingsPane
     }
 
     
-    public override void Open()
+    public virtual void Open()
     {
         this.open = true;
         StateControl.SetOverlay(1, this.transform.position.z - 1, this.gameObject.layer);
         Mixpanel.LogOpenPrintSettings();
     }
     
-    public override void Close()
+    public virtual void Close()
     {
         this.open = false;
         StateControl.HideOverlay();
         Mixpanel.LogClosePrintSettings();
     }
     
-    public override int OutputType
+    public virtual int OutputType
     {
         get
         {
@@ -212,7 +212,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string OutputTypeDesc
+    public virtual string OutputTypeDesc
     {
         get
         {
@@ -223,7 +223,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override Vector3 PrinterSize
+    public virtual Vector3 PrinterSize
     {
         get
         {
@@ -231,7 +231,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override float PrinterTimeFactor
+    public virtual float PrinterTimeFactor
     {
         get
         {
@@ -240,7 +240,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string LocalFilePath
+    public virtual string LocalFilePath
     {
         get
         {
@@ -248,7 +248,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string CurrentMessage
+    public virtual string CurrentMessage
     {
         get
         {
@@ -256,7 +256,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string CurrentAuthToken
+    public virtual string CurrentAuthToken
     {
         get
         {
@@ -296,7 +296,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string MakerbotUsername
+    public virtual string MakerbotUsername
     {
         get
         {
@@ -304,7 +304,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string PrinterMaker
+    public virtual string PrinterMaker
     {
         get
         {
@@ -312,7 +312,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
     
-    public override string PrinterType
+    public virtual string PrinterType
     {
         get
         {
@@ -320,19 +320,19 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
 
-    public override void SetAutodeskSparkRefreshToken(string refreshToken)
+    public virtual void SetAutodeskSparkRefreshToken(string refreshToken)
     {
         this.autodeskSparkRefreshToken = refreshToken;
         this.SaveSettings();
     }
     
-    public override bool IsWebViewVisible()
+    public virtual bool IsWebViewVisible()
     {
         return this.webViewVisible;
     }
 
     
-    public override void SaveSettings()
+    public virtual void SaveSettings()
     {
         // Pending size edits are converted first, so the file holds the current valid size in
         // centimetres.
@@ -405,7 +405,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.CheckLogMagicPort();
     }
     
-    public override void Disconnect()
+    public virtual void Disconnect()
     {
         int selected = this.fieldOutput.selected;
         if (selected == SettingsPane.OUTPUT_MAKERBOT)
@@ -443,12 +443,12 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.SetConnectText();
     }
 
-    public override ISettingsPane Instance ()
+    public virtual ISettingsPane Instance ()
     {
         return this._instance;
     }
 
-    public override void Awake ()
+    public virtual void Awake ()
     {
         this._instance = this;
         this.DefineLocalizationForServices();
@@ -553,7 +553,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         SettingsPane.OTHER_PRINTER = TKPLocalizationManager.Instance.GetTranslationForKey("PRINT_SETTINGS_OUTPUT_OTHER");
     }
 
-    public override void OnAcceptLicense ()
+    public virtual void OnAcceptLicense ()
     {
         Mixpanel.LogAnalyticsAlertClicks("i accept");
         licenseAccepted  = true;
@@ -561,18 +561,18 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.SaveSettings();
     }
 
-    public override void OnRejectLicense ()
+    public virtual void OnRejectLicense ()
     {
         Mixpanel.LogAnalyticsAlertClicks("i reject");
         Application.Quit();
     }
 
-    public override void OnLicenseLink ()
+    public virtual void OnLicenseLink ()
     {
         Application.OpenURL(urlTextField.text);
     }
 
-    public override void ShowLicensePopup ()
+    public virtual void ShowLicensePopup ()
     {
     }
 
@@ -654,7 +654,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
 
-    public override void DeliverOAuthCallback (string token)
+    public virtual void DeliverOAuthCallback (string token)
     {
         this.webBrokerVisible = false;
         if (token.StartsWith("SUCCESS:"))
@@ -677,7 +677,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
 
-    public override void OnGUI ()
+    public virtual void OnGUI ()
     {
         if (!this.open)
         {
@@ -814,7 +814,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
 
-    public override void OnGUILocalWeb ()
+    public virtual void OnGUILocalWeb ()
     {
         bool dropDownOpen = this.fieldOutput.open;
         if (!dropDownOpen)
@@ -843,7 +843,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.Message("WebMessageArea", this.message, this.errorMsgStyle);
     }
 
-    public override void SelectedFolderCallback (string path, bool success)
+    public virtual void SelectedFolderCallback (string path, bool success)
     {
         if (!success)
         {
@@ -857,7 +857,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
     }
 
-    public override void OnGUILocalFile ()
+    public virtual void OnGUILocalFile ()
     {
         this.message = localFilePath;
         bool dropDownOpen = this.fieldOutput.open;
@@ -871,7 +871,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.Message("OauthMessageArea", this.message, this.messageStyle);
     }
 
-    public override void OnGUIFileService (string serviceName, string oauthURL, string connectStr, string disconnectStr)
+    public virtual void OnGUIFileService (string serviceName, string oauthURL, string connectStr, string disconnectStr)
     {
         if (this.AuthHttp != null)
         {
@@ -965,7 +965,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.Message("OauthMessageArea", this.message, this.messageStyle);
     }
 
-    public override Rect FldPos (string fld)
+    public virtual Rect FldPos (string fld)
     {
         Rect pos = this.fields[fld].pixelInset;
         // pixelInset counts y upward from the bottom of the screen, while GUI rectangles count y
@@ -975,7 +975,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         return pos;
     }
 
-    public override string TextField (string fld, string value, bool enabled, GUIStyle style)
+    public virtual string TextField (string fld, string value, bool enabled, GUIStyle style)
     {
         string result;
         if (enabled)
@@ -990,12 +990,12 @@ public class SettingsPane : SlidePane, ISettingsPane
         return result;
     }
 
-    public override void Message (string fld, string value, GUIStyle style)
+    public virtual void Message (string fld, string value, GUIStyle style)
     {
         GUI.Label(this.FldPos(fld), value, style);
     }
 
-    public override string SizeField (int fldIndex, string value, bool enabled, GUIStyle style)
+    public virtual string SizeField (int fldIndex, string value, bool enabled, GUIStyle style)
     {
         float size = default(float);
         // The out-of-range test is written so that an unparsable value, or a NaN, also gets the
@@ -1035,7 +1035,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         return value;
     }
 
-    public override bool Button (string fld, string value, bool enabled, GUIStyle style)
+    public virtual bool Button (string fld, string value, bool enabled, GUIStyle style)
     {
         bool pressed;
         if (enabled)
@@ -1050,7 +1050,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         return pressed;
     }
 
-    public override bool DropDown (string fld, string[] choices, int[] codes, SettingsPane.DropState ds)
+    public virtual bool DropDown (string fld, string[] choices, int[] codes, SettingsPane.DropState ds)
     {
         bool chosen = false;
         if (ds.open)
@@ -1236,7 +1236,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         return true;
     }
 
-    public override void LoadSettings ()
+    public virtual void LoadSettings ()
     {
         string path = null;
         TextReader reader;
@@ -1444,7 +1444,7 @@ public class SettingsPane : SlidePane, ISettingsPane
 		if (this.realizer.isLocal) {
 			this.fieldOutput.selected = u >= SettingsPane.OUTPUT_KEYS.Length?0:u;
 		} else {
-			this.fieldOutput.selected = u >= SettingsPane.OUTPUT_KEYS.Length?5:u;
+			this.fieldOutput.selected = u >= SettingsPane.OUTPUT_KEYS.Length?0:u;
 		}
 		this.CheckLogMagicPort();
 		this.OutputTypeChanged();
@@ -1467,7 +1467,7 @@ public class SettingsPane : SlidePane, ISettingsPane
 		}
 	}
 
-    public override void LoadPrinters ()
+    public virtual void LoadPrinters ()
     {
         try {
 			TextAsset asset = Resources.Load<TextAsset>("Info/PrinterTypes.json");
@@ -2083,7 +2083,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         }
         return result;
     }
-    public override bool IsUserOverThirteen
+    public virtual bool IsUserOverThirteen
     {
         get
         {
@@ -2098,12 +2098,12 @@ public class SettingsPane : SlidePane, ISettingsPane
         return SettingsPane.birthYear > 0;
     }
     
-    public override void OnApplicationPause()
+    public virtual void OnApplicationPause()
     {
         this.SaveSettings();
     }
     
-    public override void OnApplicationQuit()
+    public virtual void OnApplicationQuit()
     {
         this.SaveSettings();
     }
@@ -2114,7 +2114,7 @@ public class SettingsPane : SlidePane, ISettingsPane
     /// new caller off the main thread must keep using this flag rather than closing the view
     /// directly.
     /// </summary>
-    public override void HideWebView()
+    public virtual void HideWebView()
     {
         this.pleaseHideWebView = true;
     }
@@ -2125,15 +2125,15 @@ public class SettingsPane : SlidePane, ISettingsPane
         this.webViewVisible = false;
     }
     
-    public override string MakerNames
+    public virtual string[] MakerNames
     {
         get
         {
-            return (string)(object)this.makerNames;
+            return this.makerNames;
         }
     }
     
-    public override Dictionary<string, Dictionary<string, object>[]> MakerPrinters
+    public virtual Dictionary<string, Dictionary<string, object>[]> MakerPrinters
     {
         get
         {

@@ -82,7 +82,7 @@ public class SlidePane : Controller
 	protected float aspectFactor;
 	protected float xScale = 1f;
 	protected float yScale = 1f;
-	public override float FontSizeFactor
+	public virtual float FontSizeFactor
 	{
 		get
 		{
@@ -93,7 +93,7 @@ public class SlidePane : Controller
 		
 	}
 	
-	public override void Init()
+	public virtual void Init()
 	{
 	}
 	
@@ -179,7 +179,7 @@ public class SlidePane : Controller
 		}
 	}
 	
-	public override void SetScaleAndPosition()
+	public virtual void SetScaleAndPosition()
 	{
 		float screenAspect = 1f * Screen.width / Screen.height;
 		// Ratio of real to virtual aspect; e.g. a 16:9 screen with a 4:3 virtual size gives about
@@ -380,7 +380,7 @@ public class SlidePane : Controller
 	/// <summary>
 	/// Alpha here is 0 to 1; textures are halved to match the 0.5 convention, text is not.
 	/// </summary>
-	public override void SetElemAlpha(float alpha)
+	public virtual void SetElemAlpha(float alpha)
 	{
 		
 		{
@@ -404,12 +404,12 @@ public class SlidePane : Controller
 		}
 	}
 	
-	public override void SetPaneAlpha(float alpha)
+	public virtual void SetPaneAlpha(float alpha)
 	{
 		GetComponent<GUITexture>().color = MeshUtils.AlphaColor(GetComponent<GUITexture>().color, alpha * 0.5f);
 	}
 	
-	public override float GetPhysicalScaling()
+	public virtual float GetPhysicalScaling()
 	{
 		return Mathf.Max(xScale, yScale);
 	}
@@ -467,12 +467,12 @@ public class SlidePane : Controller
 		return false;
 	}
 	
-	public virtual bool Move(Finger finger, int catchOrder)
+	public override bool Move(Finger finger, int catchOrder)
 	{
 		return true;
 	}
 	
-	public virtual bool Stationary(Finger finger, int catchOrder)
+	public override bool Stationary(Finger finger, int catchOrder)
 	{
 		return true;
 	}
@@ -503,7 +503,7 @@ public class SlidePane : Controller
 	/// Scales a rect about an origin. A kept aspect then rescales one axis about the rect's own
 	/// centre, or the given origin, to undo the screen's aspect difference.
 	/// </summary>
-	protected override Rect ScaleRect(Rect r, float xScale, float yScale, Vector2 origin, SlidePane.AspectRatio asp, bool centerFixAspect)
+	protected virtual Rect ScaleRect(Rect r, float xScale, float yScale, Vector2 origin, SlidePane.AspectRatio asp, bool centerFixAspect)
 	{
 		Rect r2 = new Rect((r.x - origin.x) * xScale + origin.x, (r.y - origin.y) * yScale + origin.y, r.width * xScale, r.height * yScale);
 		Rect r3;

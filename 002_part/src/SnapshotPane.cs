@@ -62,7 +62,7 @@ public class SnapshotPane : SlidePane
 	/// Runs when the app regains focus after an external composer, share sheet or gallery, so a
 	/// button whose callback never arrives does not stay in its pressed state.
 	/// </summary>
-	public override void ResetImages () {
+	public virtual void ResetImages () {
 		if(sharing){
 			sharing = false;
 			shareButton.texture = shareTex;
@@ -81,7 +81,7 @@ public class SnapshotPane : SlidePane
 			Debug.Log("Done saving");
 		}
 	}
-	public override void OnApplicationFocus (bool focusStatus)
+	public virtual void OnApplicationFocus (bool focusStatus)
 	{
 		if(focusStatus) ResetImages ();
 	}
@@ -126,7 +126,7 @@ public class SnapshotPane : SlidePane
 		}
 	}
 
-	public override void ShowAlertOnImageSaved(bool result){
+	public virtual void ShowAlertOnImageSaved(bool result){
 		if(result){
 			EtceteraAndroid.showAlert(
 				TKPLocalizationManager.Instance.GetTranslationForKey("SNAPSHOT_ALERT_SAVED_TITLE"),
@@ -147,7 +147,7 @@ public class SnapshotPane : SlidePane
 	/// the current frame is drawn. Captures at full screen size and writes a new PNG named by a
 	/// fresh code, then hands that file to the gallery.
 	/// </summary>
-	public override IEnumerator TakeSnapShot()
+	public virtual IEnumerator TakeSnapShot()
     {
         yield return new WaitForEndOfFrame();
 
@@ -186,7 +186,7 @@ public class SnapshotPane : SlidePane
         ShowAlertOnImageSaved(EtceteraAndroid.saveImageToGallery(textureFileName, code + ".png"));
     }
 	
-	public override void Upload (string filename, string code, string contentType, byte[] data)
+	public virtual void Upload (string filename, string code, string contentType, byte[] data)
 	{
 	}
 
@@ -194,7 +194,7 @@ public class SnapshotPane : SlidePane
 	/// Flash and camera sound play first, and the 0.35 s wait lets them show before the frame is
 	/// captured. The 1024x768 image becomes the preview and the file that mail and share attach.
 	/// </summary>
-	public override IEnumerator Open()
+	public virtual IEnumerator Open()
 	{
 		opening = true;
 		StateControl.Flash();
@@ -235,13 +235,13 @@ public class SnapshotPane : SlidePane
 		open = true;
 		opening = false;
 	}
-	public override void Close()
+	public virtual void Close()
 	{
 		open = false;
 		TouchControl.instance.EndAll();
 	}
 
-	public override void completionHandler(string error, object result)
+	public virtual void completionHandler(string error, object result)
 	{
 		if(error != null)
 		{
@@ -257,7 +257,7 @@ public class SnapshotPane : SlidePane
 	/// Each action is guarded by its own busy flag, so a second tap before the first finishes is
 	/// ignored. Always returns false.
 	/// </summary>
-	public override bool Hit(Vector2 position)
+	public virtual bool Hit(Vector2 position)
 	{
 		// Share also needs the age check here, not only the hidden button.
 		if(!sharing && shareButton.HitTest(position) && SettingsPane.UserIsOverThirteen()){
@@ -294,20 +294,20 @@ public class SnapshotPane : SlidePane
 		}	
 		return false;
 	}
-	public override void FacebookFinished(bool result){
+	public virtual void FacebookFinished(bool result){
 		Mixpanel.LogScreenshotShared("facebook",result);
 		facebooking = false;
 		fbButton.texture = fbTex;
 	}
 	
-	public override void MailFinished(string result)
+	public virtual void MailFinished(string result)
 	{
 		Mixpanel.LogScreenshotShared("mail",true);
 		emailing = false;
 		mailButton.texture = mailTex;
 	}
 	
-	public override void TwitterPostResult (bool result)
+	public virtual void TwitterPostResult (bool result)
     {
 		Mixpanel.LogScreenshotShared("twitter",result);
         if (result) Debug.Log("Post success");
@@ -316,13 +316,13 @@ public class SnapshotPane : SlidePane
         twitterButton.texture = twitterTex;
     }
 
-	public override void SaveImageSucceededEvent()
+	public virtual void SaveImageSucceededEvent()
 	{
     }
-    public override void SaveImageFailedEventIPhone(string reason)
+    public virtual void SaveImageFailedEventIPhone(string reason)
 	{
     }
-	public override void AlertCLicked (string button)
+	public virtual void AlertCLicked (string button)
 	{
 		if(saving){
 			saving = false;
@@ -333,7 +333,7 @@ public class SnapshotPane : SlidePane
 		}
 		
 	}
-	public override void PromptCancelled ()
+	public virtual void PromptCancelled ()
 	{
 		if(emailing){
 			emailing = false;
@@ -344,7 +344,7 @@ public class SnapshotPane : SlidePane
 			fbButton.texture = fbTex;
 		}
 	}
-	public override void Dismiss ()
+	public virtual void Dismiss ()
 	{
 		if(emailing){
 			emailing = false;

@@ -681,7 +681,7 @@ public class StateControl : MonoBehaviour {
     public static void EnterSelector(bool deleteActive) {
         TouchControl.instance.EndAll();
         mode = Modes.SELECTOR;
-        environmentTransition.SwitchEnvironments("Close", 0F);
+        environmentTransition.SwitchEnvironments("Close", 0);
         HideEditorGUI();
         selectorController.ExitEditor(deleteActive);
     }

@@ -514,9 +514,8 @@ public class StructureLoader : MonoBehaviour {
 			// Check that the indicies make sense
 			connectedPartIndex = RuntimeServices.UnboxInt32(jointConnections[jointIndex]);
 			// Indices in the saved lists are positions within partList; -1 marks an empty joint or
-			// socket. A value equal to partList.Count passes this check, so it is not rejected
-			// here.
-			if(connectedPartIndex < -1 || connectedPartIndex > partList.Count || connectedPartIndex == partIndex)
+			// socket. A value equal to partList.Count is past the end and is rejected too.
+			if(connectedPartIndex < -1 || connectedPartIndex >= partList.Count || connectedPartIndex == partIndex)
 			{
 				Debug.Log("Invalid connected part index");
 				break;
@@ -573,7 +572,7 @@ public class StructureLoader : MonoBehaviour {
 			
 			// Check that the indicies make sense
 			connectedPartIndex = RuntimeServices.UnboxInt32(socketConnections[socketIndex]);
-			if(connectedPartIndex < -1 || connectedPartIndex > partList.Count || connectedPartIndex == partIndex)
+			if(connectedPartIndex < -1 || connectedPartIndex >= partList.Count || connectedPartIndex == partIndex)
 			{
 				Debug.Log("Invalid connected part index");
 				break;
@@ -905,7 +904,7 @@ public class StructureLoader : MonoBehaviour {
 		{
 			makeFromBlueprintID = -1;
 		}
-		FileControl.SaveStructure(index, structureData[index], modelID, makeFromBlueprintID);
+		FileControl.SaveStructure(index, structureData[index], modelID, makeFromBlueprintID, otherData[index]);
 		return true;
 	}
 	

@@ -41,7 +41,7 @@ public class TexPaint : Controller {
     AudioClip eraseClip;
     AudioSource audioSource;
     
-    public override void Awake () {
+    public virtual void Awake () {
         layerToString = new Dictionary<int, string>();
         layerToString[0] = "texture";
         layerToString[1] = "detail";  
@@ -53,7 +53,7 @@ public class TexPaint : Controller {
         }
     }
 
-	public override void Start () {
+	public virtual void Start () {
 		selWeightFunc = WeightPaintAdd;
         // Start assigns the default add function, and the per-layer arrays are indexed by
         // selLayerIdx, so layerMaxWeights needs one entry per layer; it is rebuilt if the
@@ -94,11 +94,11 @@ public class TexPaint : Controller {
         }
     }
 
-	public override void TextureLine(Vector2 fromUV, Vector2 toUV, float speed, Displacer displacer) {
+	public virtual void TextureLine(Vector2 fromUV, Vector2 toUV, float speed, Displacer displacer) {
 		// disabled 
 	}
 	
-	public override void TexturePoint(Vector2 uv, float speed, Displacer displacer) {
+	public virtual void TexturePoint(Vector2 uv, float speed, Displacer displacer) {
 		var go = this;
         
         var dm = displacer.DispMap;
@@ -135,7 +135,7 @@ public class TexPaint : Controller {
         dm.MarkDirty(tilex,tiley);
 	}
 
-	public override void TextureTiles(Ray ray, RaycastHit hit, Finger finger){
+	public virtual void TextureTiles(Ray ray, RaycastHit hit, Finger finger){
 		// Negative texture coordinates mean the hit gave no usable uv, so nothing is painted.
 		if (hit.textureCoord[0] < 0) {
 			return;
@@ -172,7 +172,7 @@ public class TexPaint : Controller {
         lastUV = new float[]{from.x,from.y};
     }
 
-	public override bool TexturePart(PartControl part) {
+	public virtual bool TexturePart(PartControl part) {
         var go = this;
         var displacer = (Displacer) part.mesh.GetComponent(typeof(Displacer));
 		if(displacer) {
@@ -258,13 +258,13 @@ public class TexPaint : Controller {
         }
     }
 
-	public override float WeightPaintAdd (float w, float speed) {
+	public virtual float WeightPaintAdd (float w, float speed) {
         // Painting never leaves a tile below the layer's minimum, so even the first touch is
         // visible, for example 0.3 on the detail layer.
         return Mathf.Max(WPA_MinWeights[selLayerIdx],w+Time.deltaTime*speed);
     }
 
-	public override float WeightPaintErase (float w, float speed) {
+	public virtual float WeightPaintErase (float w, float speed) {
         return w-Time.deltaTime*speed;
 	}
 

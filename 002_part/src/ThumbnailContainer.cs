@@ -422,9 +422,12 @@ public class ThumbnailContainer : MonoBehaviour
 
         // The model must be listed, or RemoveAt(-1) throws after the file is already gone.
         int index = GetIndex(modelID);
+        GameObject obj = thumbnails[index].gameObject;
         thumbnails.RemoveAt(index);
         modelIDs.RemoveAt(index);
         dirtyFlags.RemoveAt(index);
+
+        Destroy(obj);
 
         UpdatePositions();
 

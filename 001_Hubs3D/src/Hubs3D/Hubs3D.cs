@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Text;
 using MiniJSON;
 using System;
-using Mixpanel;
+using static Mixpanel;
 
 namespace Hubs3D
 {
@@ -255,7 +255,7 @@ namespace Hubs3D
         public void Update()
         {
             // Once the cart is shown, closing the popup destroys this uploader.
-            if (uploadDone && !popup.activeInHierarchy)
+            if (uploadDone && (popup == null || !popup.activeInHierarchy))
             {
                 UnityEngine.Object.Destroy(gameObject);
             }

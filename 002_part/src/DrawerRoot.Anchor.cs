@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public partial class DrawerRoot {
+	
+	[SerializeField]
+	private AnchorPosition anchor;	//screen corner the drawer is pinned to
+}

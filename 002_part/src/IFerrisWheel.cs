@@ -1,0 +1,5 @@
+/// <summary>
+/// The realizer's plate wheel.
+/// </summary>
+public interface IFerrisWheel {
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// What the player's `screen` input prints: the visible GUITextures and GUITexts (Unity screen
+/// rectangles, y up), the uGUI buttons and texts at the places the scene gave them, and the
+/// controls drawn by OnGUI in the last frame (GUI rectangles, y down from the top).
+/// </summary>
+public static class ScreenReport {
+	public static string Describe() {
+		StringBuilder sb = new StringBuilder();
+		foreach (GUITexture t in Object.FindObjectsOfType<GUITexture>())
+			if (t.enabled) sb.AppendLine("texture " + t.name + " " + Format(t.GetScreenRect()));
+		foreach (GUIText t in Object.FindObjectsOfType<GUIText>())
+			if (t.enabled) sb.AppendLine("text " + t.name + " " + Format(t.GetScreenRect()) + " \"" + t.text + "\"");
+		foreach (KeyValuePair<Component, Rect> e in Scene.uiRects)
+			if (e.Key && e.Key.gameObject.activeInHierarchy)
+				sb.AppendLine((e.Key is Button ? "button " : "label ") + e.Key.name + " " + Format(e.Value)
+					+ (e.Key.GetComponentInChildren<Text>() ? " \"" + e.Key.GetComponentInChildren<Text>().text + "\"" : ""));
+		foreach (GUI.FrameControl c in GUI.FrameControls)
+			sb.AppendLine("ongui " + c.kind + " " + Format(new Rect(c.rect.x, Screen.height - c.rect.yMax, c.rect.width, c.rect.height)) + " \"" + c.text + "\"");
+		return sb.ToString();
+	}
+
+	static string Format(Rect r) {
+		return string.Format("({0:0},{1:0} {2:0}x{3:0})", r.x, r.y, r.width, r.height);
+	}
+}

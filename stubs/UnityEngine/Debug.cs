@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.Debug: log lines to standard output; drawing gizmo lines does nothing.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
+
+		public static void Log(object message) { Console.WriteLine(Text(message)); }
+		public static void LogWarning(object message) { Console.WriteLine("Warning: " + Text(message)); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + Text(message)); }
+
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.TextMesh: text shown in the 3D scene; it holds its values and draws nothing.
+namespace UnityEngine
+{
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public int fontSize;
+        public Color color = new Color(1, 1, 1, 1);
+    }
+}
