@@ -15,10 +15,13 @@ public static class ScreenReport {
 			if (t.enabled) sb.AppendLine("texture " + t.name + " " + Format(t.GetScreenRect()));
 		foreach (GUIText t in Object.FindObjectsOfType<GUIText>())
 			if (t.enabled) sb.AppendLine("text " + t.name + " " + Format(t.GetScreenRect()) + " \"" + t.text + "\"");
-		foreach (KeyValuePair<Component, Rect> e in Scene.uiRects)
-			if (e.Key && e.Key.gameObject.activeInHierarchy)
-				sb.AppendLine((e.Key is Button ? "button " : "label ") + e.Key.name + " " + Format(e.Value)
-					+ (e.Key.GetComponentInChildren<Text>() ? " \"" + e.Key.GetComponentInChildren<Text>().text + "\"" : ""));
+		Rect r;
+		foreach (Button b in Object.FindObjectsOfType<Button>())
+			if (b.gameObject.activeInHierarchy && Scene.RectOf(b, out r))
+				sb.AppendLine("button " + b.name + " " + Format(r) + " \"" + (b.GetComponentInChildren<Text>() ? b.GetComponentInChildren<Text>().text : "") + "\"");
+		foreach (Text t in Object.FindObjectsOfType<Text>())
+			if (t.gameObject.activeInHierarchy && Scene.RectOf(t, out r))
+				sb.AppendLine("label " + t.name + " " + Format(r) + " \"" + t.text + "\"");
 		foreach (GUI.FrameControl c in GUI.FrameControls)
 			sb.AppendLine("ongui " + c.kind + " " + Format(new Rect(c.rect.x, Screen.height - c.rect.yMax, c.rect.width, c.rect.height)) + " \"" + c.text + "\"");
 		return sb.ToString();

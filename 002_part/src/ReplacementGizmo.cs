@@ -18,12 +18,12 @@ public class ReplacementGizmo : ModifyGizmo
 		partScale = 0.4f;
 	}
 
-	public virtual void Awake()
+	public override void Awake()
 	{
 		base.Awake();
 	}
 
-	public virtual void Start()
+	public override void Start()
 	{
 		// States must be filled before base.Start, which is expected to build one stateIndicator
 		// per state; the loop below relies on both arrays having the same length.
@@ -41,7 +41,7 @@ public class ReplacementGizmo : ModifyGizmo
 		gizmoOrigin = poser.transform.localPosition;
 	}
 
-	public virtual void Update()
+	public override void Update()
 	{
 		base.Update();
 		Vector3 vector = poser.transform.parent.TransformPoint(
@@ -179,7 +179,7 @@ public class ReplacementGizmo : ModifyGizmo
 		}
 	}
 
-	public virtual bool Touch(Finger finger, int catchOrder)
+	public override bool Touch(Finger finger, int catchOrder)
 	{
 		// A later catch order means another handler already took this touch, so the ring closes
 		// without swapping.
@@ -203,22 +203,22 @@ public class ReplacementGizmo : ModifyGizmo
 		return false;
 	}
 
-	public virtual bool Move(Finger finger, int catchOrder)
+	public override bool Move(Finger finger, int catchOrder)
 	{
 		return true;
 	}
 
-	public virtual bool Stationary(Finger finger, int catchOrder)
+	public override bool Stationary(Finger finger, int catchOrder)
 	{
 		return Move(finger, catchOrder);
 	}
 
-	public virtual bool End(Finger finger, int catchOrder)
+	public override bool End(Finger finger, int catchOrder)
 	{
 		return true;
 	}
 
-	public virtual void Destroy()
+	public override void Destroy()
 	{
 		if (!object.ReferenceEquals(stateIndicatorParts, null))
 		{

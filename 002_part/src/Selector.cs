@@ -21,6 +21,10 @@ public class Selector : MonoBehaviour {
 	// Depth of the row while it is the one in view.
 	public float zOffset;
 
+	// How much the row grows while a tile zooms in, so that the tile ends the size of the
+	// editor's grid cube.
+	public float focusScale = 1;
+
 	// How far the other row slides away while a tile zooms in.
 	public float fadeDistance = 10;
 
@@ -37,13 +41,15 @@ public class Selector : MonoBehaviour {
 	[HideInInspector]
 	public int zoomIndex;
 
-	Vector3 focusOffset;
+	Vector3 focusTarget;
+	Vector3 restScale = Vector3.one;
 	Vector3 fadeOffset;
 	bool focusIn;
 
 	public void Initialize() {
 		modelIDs = thumbnailContainer.modelIDs;
 		originalPos = transform.position;
+		restScale = transform.localScale;
 		UpdateAndPositionCubes();
 		ButtonsOff();
 	}
@@ -156,11 +162,12 @@ public class Selector : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Keeps where the zoomed tile must go, so Focus can move the row until that tile reaches the
+	/// Works out where the row must be, grown by focusScale, for the zoomed tile to sit at the
 	/// editor's origin.
 	/// </summary>
 	public void StartFocus() {
-		focusOffset = StateControl.origin - cubes[zoomIndex].transform.position;
+		Vector3 tileOffset = cubes[zoomIndex].transform.position - transform.position;
+		focusTarget = StateControl.origin - tileOffset * focusScale;
 	}
 
 	// Leaves the row exactly at the end of the zoom it was in.
@@ -169,14 +176,15 @@ public class Selector : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Moves the row between its resting place (originalPos) and the place where the zoomed tile
-	/// is at the editor's origin. t runs 0 to 1 over the zoom: in, it goes to the origin; out, it
-	/// comes back.
+	/// Moves and grows the row between its resting place (originalPos, its own scale) and the place
+	/// where the zoomed tile is at the editor's origin, grown by focusScale. t runs 0 to 1 over the
+	/// zoom: in, it goes to the origin; out, it comes back.
 	/// </summary>
 	public void Focus(float t, bool zoomingIn) {
 		focusIn = zoomingIn;
-		float p = zoomingIn ? t : 1 - t;
-		transform.position = originalPos + focusOffset * Interpol.SineSlowStartEnd(p);
+		float p = Interpol.SineSlowStartEnd(zoomingIn ? t : 1 - t);
+		transform.position = Vector3.Lerp(originalPos, focusTarget, p);
+		transform.localScale = restScale * Mathf.Lerp(1, focusScale, p);
 	}
 
 	/// <summary>

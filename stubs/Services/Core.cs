@@ -173,8 +173,9 @@ namespace Services
 				}
 				if (stream is SslStream s) s.ShutdownAsync().Wait(1000);
 			}
-			catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException || e is ObjectDisposedException || e is AggregateException)
+			catch (Exception)
 			{
+				// A connection the client dropped or a handshake it refused ends that connection only.
 			}
 			finally
 			{

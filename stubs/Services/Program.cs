@@ -47,7 +47,7 @@ namespace Services
 				Console.WriteLine("UNITY_HOST_MAP=" + host.HostMap);
 				Console.WriteLine("/etc/hosts lines (or set the services' static host fields to localhost; s3.amazonaws.com has no field):");
 				foreach (string line in host.HostsFileLines) Console.WriteLine("  " + line);
-				Console.WriteLine("Running; Ctrl+C stops.");
+				Console.WriteLine("Running; Ctrl+C or SIGTERM stops.");
 				ManualResetEventSlim stop = new ManualResetEventSlim();
 				Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
 				stop.Wait();

@@ -143,6 +143,15 @@ namespace UnityEngine
 			return found;
 		}
 
+		/// <summary>Loads a scene as Unity does: every given root is active before any Awake runs, then
+		/// each active object gets Awake and OnEnable.</summary>
+		public static void LoadScene(IList<GameObject> roots)
+		{
+			foreach (GameObject go in roots) go.activeSelfValue = true;
+			foreach (GameObject go in roots)
+				if (go.activeInHierarchy) Activate(go);
+		}
+
 		// Activation: Awake once, then OnEnable if enabled, through the newly active hierarchy.
 
 		internal static void Activate(GameObject go)

@@ -1,0 +1,179 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The home screen part of the scene: the Control object with the game's managers, the cameras,
+/// the two selector rows with their thumbnail containers, the GUI controller and its panes, the
+/// licence panel and the age gate.
+/// </summary>
+public static partial class Scene {
+	public const int LayerSelectorGUI = 8, LayerIgnore = 9, LayerParts = 10, LayerDrawer = 11, LayerGizmo = 12;
+
+	public static GameObject control;
+	public static StateControl state;
+	public static GUIController gui;
+	public static SettingsPane settings;
+
+	static void BuildLayers() {
+		LayerMask.layerNames[LayerSelectorGUI] = "SelectorGUI";
+		LayerMask.layerNames[LayerIgnore] = "Ignore";
+		LayerMask.layerNames[LayerParts] = "Parts";
+		LayerMask.layerNames[LayerDrawer] = "Drawer";
+		LayerMask.layerNames[LayerGizmo] = "Gizmo";
+	}
+
+	static Camera MakeCamera(string name, Vector3 position, float depth, string tag = null) {
+		GameObject go = Obj(name, null, tag);
+		go.transform.position = position;
+		Camera cam = go.AddComponent<Camera>();
+		cam.depth = depth;
+		return cam;
+	}
+
+	static void BuildHome() {
+		BuildLayers();
+		control = Obj("Control");
+		control.AddComponent<TouchControl>();
+		state = control.AddComponent<StateControl>();
+		gui = control.AddComponent<GUIController>();
+		SelectorController selector = control.AddComponent<SelectorController>();
+		control.AddComponent<TexPaint>();
+		control.AddComponent<PartController>();
+		control.AddComponent<WebServer>();
+		MusicPlayer music = control.AddComponent<MusicPlayer>();
+		music.songs = new AudioClip[] { Silent("Song0", 120), Silent("Song1", 120) };
+		music.musicVolume = 0.5f;
+		music.musicOn = true;
+		control.AddComponent<CameraController>();
+
+		state.editorCameraSet = MakeCamera("EditorCamera", new Vector3(0, 2.3f, -2), 0, "MainCamera");
+		state.partDrawerCameraSet = MakeCamera("PartDrawerCamera", new Vector3(0, 0, -10), 2);
+		state.thumbnailCameraSet = MakeCamera("ThumbnailCamera", new Vector3(0, 2.3f, -2), -2);
+		state.thumbnailCameraSet.enabled = false;
+		state.skyboxCameraSet = MakeCamera("SkyboxCamera", Vector3.zero, -1);
+		state.emptyThumbnailSet = Blank(64, 64);
+		state.defaultMaterialSet = PlainMaterial("Default");
+		state.transparentMaterial0Set = PlainMaterial("Transparent0");
+		state.transparentMaterial1Set = PlainMaterial("Transparent1");
+		state.blueprintMaterialSet = PlainMaterial("Blueprint");
+		state.blueprintThumbnailMaterialSet = PlainMaterial("BlueprintThumbnail");
+		state.lightningMaterialSet = PlainMaterial("Lightning");
+		state.gridCubeSet = Obj("GridCube");
+		Obj("Walls", state.gridCubeSet);
+		state.selectorCubeSet = Obj("SelectorCube");
+		state.gridLightSet = Obj("GridLight");
+		state.gridLightSet.AddComponent<Light>();
+		state.floatingHolderSet = Obj("FloatingHolder");
+		state.flashTexture = GuiTex("Flash", null, new Rect(0, 0, Screen.width, Screen.height));
+		state.flashTexture.color = new Color(1, 1, 1, 0);
+		state.guiAudioSet = Obj("GUIAudio").AddComponent<GUIAudio>();
+		state.blueprintOrder = new string[0];
+
+		// The selector rows and the thumbnail panels behind them.
+		Camera selectorCam = MakeCamera("SelectorCamera", new Vector3(0, 0, -10), 1);
+		SelectorCamera selCam = selectorCam.gameObject.AddComponent<SelectorCamera>();
+		foreach (string row in new[] { "Creation", "Blueprint" }) {
+			ThumbnailContainer tc = Obj("ThumbnailContainer" + row, null, null, LayerSelectorGUI).AddComponent<ThumbnailContainer>();
+			tc.defaultThumbnail = Blank(64, 64);
+			tc.selectorCamera = selCam;
+			Selector sel = Obj("Selector" + row, null, null, LayerSelectorGUI).AddComponent<Selector>();
+			sel.cubePrefab = SelectorCubePrefab;
+			if (row == "Creation") selector.creationSelector = sel; else selector.blueprintSelector = sel;
+		}
+		selector.newButton = Button("NewButton", new Rect(20, 20, 64, 64));
+		selector.deleteButton = Button("DeleteButton", new Rect(100, 20, 64, 64));
+		selector.copyButton = Button("CopyButton", new Rect(180, 20, 64, 64));
+		selector.logo = Button("Logo", new Rect(20, 680, 160, 64));
+		selector.helpButton = Button("HelpButton", new Rect(940, 680, 64, 64));
+		selector.musicButton = Button("MusicButton", new Rect(860, 680, 64, 64));
+		selector.musicButton.altTexture = Blank();
+		selector.creationDeleteTexture = Blank();
+		selector.creationCopyTexture = Blank();
+		selector.blueprintNewTexture = Blank();
+		selector.selectorGUI = Obj("SelectorGUI");
+
+		BuildGUIController();
+		BuildLicenseAndAgeGate();
+	}
+
+	/// <summary>A ButtonPane: a GUITexture button that pulses when tapped.</summary>
+	public static ButtonPane Button(string name, Rect inset, GameObject parent = null) {
+		GUITexture t = GuiTex(name, parent, inset);
+		ButtonPane b = t.gameObject.AddComponent<ButtonPane>();
+		return b;
+	}
+
+	static GameObject selectorCubePrefab;
+	static GameObject SelectorCubePrefab {
+		get {
+			if (selectorCubePrefab == null)
+				selectorCubePrefab = Prefab(null, () => {
+					GameObject cube = Obj("SelectorCube");
+					SelectorCube sc = cube.AddComponent<SelectorCube>();
+					sc.thumbnailObject = Model("Thumbnail", cube, QuadMesh());
+					sc.buttonObject = Model("Button", cube, QuadMesh());
+					sc.frameObject = Model("Frame", cube, QuadMesh(), false);
+					sc.backObject = Model("Back", cube, CubeMesh());
+					sc.thumbnailSize = 1;
+					sc.thumbnailMinScale = 0.5f;
+					return cube;
+				});
+			return selectorCubePrefab;
+		}
+	}
+
+	static void BuildLicenseAndAgeGate() {
+		GameObject canvas = Obj("Canvas");
+		Set(state, "canvasGO", canvas);
+
+		// The licence panel: the text, its link, and accept / reject.
+		GameObject panel = Obj("LicensePanel", canvas);
+		panel.SetActive(false);
+		settings.licensePanel = panel;
+		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300), "");
+		Localized(settings.licenseTextField, "LICENSE_TEXT");
+		settings.urlTextField = UIText("LicenseURL", panel, new Rect(112, 260, 800, 30), "");
+		Localized(settings.urlTextField, "LICENSE_URL");
+		UIButton("LicenseLink", panel, new Rect(112, 260, 800, 30), "", settings.OnLicenseLink);
+		Localized(UIButton("AcceptButton", panel, new Rect(560, 180, 200, 60), "", settings.OnAcceptLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_ACCEPT");
+		Localized(UIButton("RejectButton", panel, new Rect(264, 180, 200, 60), "", settings.OnRejectLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_REJECT");
+
+		// The age gate: three drop-down menus, a confirm button and the invalid-date message.
+		GameObject gate = Obj("AgeGate", canvas);
+		EnterDate enter = gate.AddComponent<EnterDate>();
+		enter.canvas = gate;
+		enter.yearCount = 100;
+		Localized(UIText("AgeGateTitle", gate, new Rect(262, 560, 500, 60), ""), "AGE_GATE_TITLE");
+		enter.dayMenu = DropDown("Day", gate, new Rect(262, 460, 150, 50));
+		enter.monthMenu = DropDown("Month", gate, new Rect(437, 460, 150, 50));
+		enter.yearMenu = DropDown("Year", gate, new Rect(612, 460, 150, 50));
+		Localized(UIButton("ConfirmButton", gate, new Rect(412, 150, 200, 60), "", enter.ConfirmDate).GetComponentsInChildren<Text>(true)[0], "AGE_GATE_CONFIRM");
+		enter.invalidDateText = UIText("InvalidDate", gate, new Rect(262, 230, 500, 40), "").gameObject;
+		Localized(enter.invalidDateText.GetComponent<Text>(), "AGE_GATE_INVALID");
+	}
+
+	/// <summary>A drop-down: a field button that opens a list of item buttons under it.</summary>
+	static DropDownMenu DropDown(string name, GameObject parent, Rect fieldRect) {
+		Button field = UIButton(name + "Field", parent, fieldRect, "", null);
+		GameObject listGO = Obj(name + "List", parent);
+		DropDownMenu menu = listGO.AddComponent<DropDownMenu>();
+		field.onClick.AddListener(menu.OpenDropDown);
+		menu.field = field.gameObject;
+		menu.layoutParent = Obj(name + "Items", listGO);
+		uiRects[menu.layoutParent.transform] = new Rect(fieldRect.x, fieldRect.y - fieldRect.height, fieldRect.width, fieldRect.height);
+		menu.menuButtonPrefab = Prefab(null, () => {
+			GameObject b = Obj("MenuItem");
+			b.AddComponent<Button>();
+			Obj("Label", b).AddComponent<Text>();
+			return b;
+		});
+		return menu;
+	}
+
+	/// <summary>Gives a uGUI text its translation key, as the scene's localized labels have.</summary>
+	static void Localized(Text text, string key) {
+		LORRARIALocalizationText l = text.gameObject.AddComponent<LORRARIALocalizationText>();
+		l.TextComponent = text;
+		Set(l, "TranslationKey", key);
+	}
+}
