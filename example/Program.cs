@@ -37,6 +37,11 @@ public static class Program {
 		Directory.CreateDirectory(persistent);
 		Application.persistentDataPath = Path.GetFullPath(persistent);
 		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+		// The system language is the operating system's, as LANG gives it (German for de_DE...).
+		SystemLanguage language;
+		if (Enum.TryParse(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "iv" ? "English"
+				: new CultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName, out language))
+			Application.systemLanguage = language;
 		Scene.Build();
 		Frames(FramesPerSecond);
 	}

@@ -130,8 +130,9 @@ public static partial class Scene {
 		GameObject panel = Obj("LicensePanel", canvas);
 		panel.SetActive(false);
 		settings.licensePanel = panel;
-		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300), "");
-		Localized(settings.licenseTextField, "LICENSE_TEXT");
+		// SettingsPane fills the platform name into this text when it shows the panel.
+		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300),
+			"To use this app on {0} you must accept the licence agreement. Read it at the address below.");
 		settings.urlTextField = UIText("LicenseURL", panel, new Rect(112, 260, 800, 30), "");
 		Localized(settings.urlTextField, "LICENSE_URL");
 		UIButton("LicenseLink", panel, new Rect(112, 260, 800, 30), "", settings.OnLicenseLink);
@@ -160,7 +161,7 @@ public static partial class Scene {
 		field.onClick.AddListener(menu.OpenDropDown);
 		menu.field = field.gameObject;
 		menu.layoutParent = Obj(name + "Items", listGO);
-		uiRects[menu.layoutParent.transform] = new Rect(fieldRect.x, fieldRect.y - fieldRect.height, fieldRect.width, fieldRect.height);
+		uiRects[menu.layoutParent.transform] = new Rect(12, 736, 100, 24);
 		menu.menuButtonPrefab = Prefab(null, () => {
 			GameObject b = Obj("MenuItem");
 			b.AddComponent<Button>();

@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Runs the player as a user does: a fresh process on a data folder, fed input lines, with its
+/// output kept for the test to read.
+/// </summary>
+public sealed class PlayerRun {
+	public string Output;
+	public int ExitCode;
+
+	public static string NewDataFolder() {
+		string dir = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	public static PlayerRun Start(string dataFolder, string input, string language = null) {
+		string inputFile = Path.Combine(dataFolder, "input.txt");
+		File.WriteAllText(inputFile, input);
+		ProcessStartInfo info = new ProcessStartInfo("dotnet") {
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = AppContext.BaseDirectory,
+		};
+		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+		info.ArgumentList.Add(dataFolder);
+		info.ArgumentList.Add(inputFile);
+		info.Environment["LANG"] = language ?? "en_US.UTF-8";
+		using (Process p = Process.Start(info)) {
+			var stderr = p.StandardError.ReadToEndAsync();
+			string output = p.StandardOutput.ReadToEnd();
+			if (!p.WaitForExit(120000)) p.Kill(true);
+			return new PlayerRun { Output = output + stderr.Result, ExitCode = p.ExitCode };
+		}
+	}
+
+	/// <summary>The `screen` listing that follows the n-th `screen` input (0 based).</summary>
+	public string Screen(int n = 0) {
+		int at = -1;
+		for (int i = 0; i <= n; i++) at = Output.IndexOf("> screen\n", at + 1, StringComparison.Ordinal);
+		if (at < 0) return "";
+		int end = Output.IndexOf("\n> ", at + 9, StringComparison.Ordinal);
+		return end < 0 ? Output.Substring(at) : Output.Substring(at, end - at);
+	}
+}
