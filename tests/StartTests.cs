@@ -41,7 +41,7 @@ public class StartTests {
 	public void AnInvalidOrFutureBirthDateIsRefused() {
 		string data = PlayerRun.NewDataFolder();
 		// 31 February 2000 does not exist; 31 December of this year is still ahead (or today).
-		string feb31 = "tap 337 485\ntap 162 748\ntap 512 485\ntap 62 724\ntap 687 485\ntap 62 " + (748 - 24 * (DateTime.Now.Year - 2000)) + "\ntap 512 180\n";
+		string feb31 = "tap 337 485\ntap 62 28\ntap 512 485\ntap 62 724\ntap 687 485\ntap 62 " + (748 - 24 * (DateTime.Now.Year - 2000)) + "\ntap 512 180\n";
 		string dec31 = "tap 512 485\ntap 62 484\ntap 687 485\ntap 62 748\ntap 512 180\n";
 		PlayerRun run = PlayerRun.Start(data, Accept + feb31 + "screen\n" + dec31 + "screen\nquit\n");
 		Assert.Contains("DayField (262,460 150x50) \"31\"", run.Screen(0));

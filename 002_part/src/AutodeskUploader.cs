@@ -545,8 +545,8 @@ public class AutodeskUploader : BaseUploader
 				+ "User-Agent: " + APPAGENT + "\r\n"
 				+ "Host: " + api_host + "\r\n"
 				+ "Content-Type: application/x-www-form-urlencoded\r\n"
-				+ "\r\n"
-				+ "refresh_token=" + NetUtils.Muddle(refreshToken, false) + "&client_id=" + client_id + "&client_secret=" + NetUtils.Muddle(client_secret, false) + "&grant_type=refresh_token"
+				+ "\r\n",
+				"refresh_token=" + NetUtils.Muddle(refreshToken, false) + "&client_id=" + client_id + "&client_secret=" + NetUtils.Muddle(client_secret, false) + "&grant_type=refresh_token"
 			,Autodesk.MAX_RESPONSE);
 			SimpleThreadPool.Log("Got AD refresh reply? " + (dict != null) + ", status: " + http.statusCode);
 			http.Close();
