@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -67,19 +68,35 @@ public static partial class Scene {
 		state.flashTexture = GuiTex("Flash", null, new Rect(0, 0, Screen.width, Screen.height));
 		state.flashTexture.color = new Color(1, 1, 1, 0);
 		state.guiAudioSet = Obj("GUIAudio").AddComponent<GUIAudio>();
-		state.blueprintOrder = new string[0];
+		BundledThumbnails();
 
 		// The selector rows and the thumbnail panels behind them.
 		Camera selectorCam = MakeCamera("SelectorCamera", new Vector3(0, 0, -10), 1);
 		SelectorCamera selCam = selectorCam.gameObject.AddComponent<SelectorCamera>();
+		// The rows of tiles sit in front of the editor camera, the blueprints one row below.
 		foreach (string row in new[] { "Creation", "Blueprint" }) {
 			ThumbnailContainer tc = Obj("ThumbnailContainer" + row, null, null, LayerSelectorGUI).AddComponent<ThumbnailContainer>();
 			tc.defaultThumbnail = Blank(64, 64);
 			tc.selectorCamera = selCam;
-			Selector sel = Obj("Selector" + row, null, null, LayerSelectorGUI).AddComponent<Selector>();
+			Selector sel = Obj("Selector" + row).AddComponent<Selector>();
 			sel.cubePrefab = SelectorCubePrefab;
+			sel.center = new Vector3(0, row == "Creation" ? 2.3f : -2.7f, 4);
+			sel.spacing = 5;
 			if (row == "Creation") selector.creationSelector = sel; else selector.blueprintSelector = sel;
 		}
+		selector.alignTime = selector.centerTime = selector.zoomTime = 0.5f;
+		// The walls that build around the editor's grid cube when a tile is entered.
+		SelectorGridAnim walls = Obj("SelectorGridAnim").AddComponent<SelectorGridAnim>();
+		walls.transform.position = StateControl.origin;
+		walls.tileObject = GridTilePrefab;
+		walls.gridSize = 3;
+		walls.tileSize = 1;
+		walls.animOffset = 2;
+		walls.animLength = 0.5f;
+		walls.startWait = 0.3f;
+		walls.backs = new GameObject[] { Model("BackRight", null, QuadMesh(), false), Model("BackLeft", null, QuadMesh(), false) };
+		walls.gridLight = state.gridLightSet.transform;
+		selector.selectorAnim = walls;
 		selector.newButton = Button("NewButton", new Rect(20, 20, 64, 64));
 		selector.deleteButton = Button("DeleteButton", new Rect(100, 20, 64, 64));
 		selector.copyButton = Button("CopyButton", new Rect(180, 20, 64, 64));
@@ -87,6 +104,11 @@ public static partial class Scene {
 		selector.helpButton = Button("HelpButton", new Rect(940, 680, 64, 64));
 		selector.musicButton = Button("MusicButton", new Rect(860, 680, 64, 64));
 		selector.musicButton.altTexture = Blank();
+		foreach (ButtonPane b in new[] { selector.newButton, selector.deleteButton, selector.copyButton, selector.logo, selector.helpButton, selector.musicButton }) {
+			b.open = true;
+			b.altTexture = Blank();
+			b.inactiveTexture = Blank();
+		}
 		selector.creationDeleteTexture = Blank();
 		selector.creationCopyTexture = Blank();
 		selector.blueprintNewTexture = Blank();
@@ -94,6 +116,25 @@ public static partial class Scene {
 
 		BuildGUIController();
 		BuildLicenseAndAgeGate();
+	}
+
+	/// <summary>
+	/// The art that goes with the bundled save data: a (blank) thumbnail for each bundled creation
+	/// and blueprint, and the order the blueprints are shown in (that of their files).
+	/// </summary>
+	static void BundledThumbnails() {
+		List<string> blueprints = new List<string>();
+		foreach (TextAsset asset in Resources.LoadAll<TextAsset>("SaveData")) {
+			if (asset.name == "localstate") continue;
+			Dictionary<string, object> meta = (Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(asset.text))["Meta"];
+			if (meta.ContainsKey("blueprintID")) {
+				blueprints.Add(meta["blueprintID"].ToString());
+				Resources.Register("Thumbnails/" + meta["blueprintID"], Blank(64, 64));
+			} else {
+				Resources.Register("Thumbnails/creation" + meta["modelID"], Blank(64, 64));
+			}
+		}
+		state.blueprintOrder = blueprints.ToArray();
 	}
 
 	/// <summary>A ButtonPane: a GUITexture button that pulses when tapped.</summary>
@@ -104,6 +145,8 @@ public static partial class Scene {
 	}
 
 	static GameObject selectorCubePrefab;
+	/// <summary>A home screen tile: the thumbnail with its frame, the tile's button, the back, and
+	/// the grid of wall tiles that builds around it.</summary>
 	static GameObject SelectorCubePrefab {
 		get {
 			if (selectorCubePrefab == null)
@@ -111,14 +154,38 @@ public static partial class Scene {
 					GameObject cube = Obj("SelectorCube");
 					SelectorCube sc = cube.AddComponent<SelectorCube>();
 					sc.thumbnailObject = Model("Thumbnail", cube, QuadMesh());
+					sc.thumbnailObject.transform.localPosition = new Vector3(0, 0, -0.6f);
+					sc.frameObject = Model("Frame", sc.thumbnailObject, QuadMesh(), false);
+					Model("Back", sc.frameObject, QuadMesh(), false);
 					sc.buttonObject = Model("Button", cube, QuadMesh());
-					sc.frameObject = Model("Frame", cube, QuadMesh(), false);
-					sc.backObject = Model("Back", cube, CubeMesh());
+					sc.buttonObject.transform.localPosition = new Vector3(1.2f, 1.2f, -0.7f);
+					sc.buttonObject.transform.localScale = new Vector3(0.6f, 0.6f, 1);
+					sc.backObject = Model("Back", cube, CubeMesh(), false);
 					sc.thumbnailSize = 1;
 					sc.thumbnailMinScale = 0.5f;
+					GridAnim grid = cube.AddComponent<GridAnim>();
+					grid.tileObject = GridTilePrefab;
+					grid.gridSize = 3;
+					grid.tileSize = 1;
+					grid.animOffset = 2;
+					grid.animLength = 0.5f;
+					grid.startWait = 0.3f;
 					return cube;
 				});
 			return selectorCubePrefab;
+		}
+	}
+
+	static GameObject gridTilePrefab;
+	static GameObject GridTilePrefab {
+		get {
+			if (gridTilePrefab == null)
+				gridTilePrefab = Prefab(null, () => {
+					GameObject tile = Model("GridTile", null, QuadMesh(), false);
+					tile.AddComponent<GridTile>();
+					return tile;
+				});
+			return gridTilePrefab;
 		}
 	}
 

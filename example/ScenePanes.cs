@@ -9,7 +9,7 @@ public static partial class Scene {
 		gui.undoButton = GuiTex("UndoButton", null, new Rect(100, 680, 64, 64)).gameObject.AddComponent<UndoGUI>();
 		gui.undoButton.undo = true;
 		gui.redoButton = GuiTex("RedoButton", null, new Rect(180, 680, 64, 64)).gameObject.AddComponent<UndoGUI>();
-		gui.detailGUI = control.AddComponent<DetailGUI>();
+		gui.detailGUI = Obj("DetailGUI").AddComponent<DetailGUI>();	// ExitEditor hides its object
 		gui.detailGUI.enterButton = Button("DetailButton", new Rect(860, 600, 64, 64));
 		gui.detailGUI.magnifyingGlass = GuiTex("MagnifyingGlass", null, new Rect(0, 0, 128, 128));
 		gui.snapshotPane = Pane<SnapshotPane>("SnapshotPane", new Rect(212, 134, 600, 500));

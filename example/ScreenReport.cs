@@ -22,9 +22,21 @@ public static class ScreenReport {
 		foreach (Text t in Object.FindObjectsOfType<Text>())
 			if (t.gameObject.activeInHierarchy && Scene.RectOf(t, out r))
 				sb.AppendLine("label " + t.name + " " + Format(r) + " \"" + t.text + "\"");
+		// Objects that can be touched in the 3D view: the colliders in front of the main camera.
+		Camera cam = Camera.main;
+		if (cam != null)
+			foreach (Collider c in Object.FindObjectsOfType<Collider>()) {
+				Vector3 p = cam.WorldToScreenPoint(c.bounds.center);
+				if (c.enabled && p.z > 0 && p.x >= 0 && p.y >= 0 && p.x < Screen.width && p.y < Screen.height)
+					sb.AppendLine(string.Format("object {0} ({1:0},{2:0})", Path(c.transform), p.x, p.y));
+			}
 		foreach (GUI.FrameControl c in GUI.FrameControls)
 			sb.AppendLine("ongui " + c.kind + " " + Format(new Rect(c.rect.x, Screen.height - c.rect.yMax, c.rect.width, c.rect.height)) + " \"" + c.text + "\"");
 		return sb.ToString();
+	}
+
+	static string Path(Transform t) {
+		return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 	}
 
 	static string Format(Rect r) {

@@ -10,6 +10,10 @@ public sealed class PlayerRun {
 	public string Output;
 	public int ExitCode;
 
+	/// <summary>A first start: accept the licence, give 1 February 2000 as the birth date.</summary>
+	public static readonly string FirstStart = "tap 660 210\ntap 337 485\ntap 62 748\ntap 512 485\ntap 62 724\ntap 687 485\ntap 62 "
+		+ (748 - 24 * (DateTime.Now.Year - 2000)) + "\ntap 512 180\nwait 1\n";
+
 	public static string NewDataFolder() {
 		string dir = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);

@@ -13,6 +13,8 @@ public static class EtceteraAndroid
 	public static void inlineWebViewShow(string url, int x, int y, int width, int height)
 	{
 		Debug.Log("[Web view] " + url + " at " + x + "," + y + " size " + width + "x" + height);
+		// The page loads in the app's web view; a registered URL handler (a sign-in page) gets it as from OpenURL.
+		Application.OpenURL(url);
 	}
 
 	public static void inlineWebViewClose()
