@@ -384,7 +384,7 @@ public static partial class Scene {
 		EnvironmentMultiSwapper bg = backgrounds.AddComponent<EnvironmentMultiSwapper>();
 		bg.holder = holder.transform;
 		bg.objectList = new string[backgroundNames.Length];
-		Vector3[] places = { new Vector3(-3, 2.5f, 2), new Vector3(3, 2, 2.5f), new Vector3(0, 3.5f, 3), new Vector3(3.5f, 3, -1), new Vector3(-3.5f, 1, 3) };
+		Vector3[] places = { new Vector3(-3, 2.5f, 3), new Vector3(3, 2, 3.5f), new Vector3(0, 3.2f, 4), new Vector3(3.2f, -1.5f, 3), new Vector3(-3.2f, -1.2f, 3.5f) };
 		for (int i = 0; i < backgroundNames.Length; i++) {
 			string path = "Environments/Backgrounds/" + backgroundNames[i];
 			bg.objectList[i] = path;
@@ -398,7 +398,15 @@ public static partial class Scene {
 		EnvironmentSkySwapper sk = sky.AddComponent<EnvironmentSkySwapper>();
 		sk.camera = state.skyboxCameraSet;
 		sk.skyboxes = new string[skyNames.Length];
-		for (int i = 0; i < skyNames.Length; i++) sk.skyboxes[i] = "Skyboxes/" + skyNames[i];
+		for (int i = 0; i < skyNames.Length; i++) {
+			sk.skyboxes[i] = "Skyboxes/" + skyNames[i];
+			// One texture for the four sides, one each for up and down.
+			foreach (string face in new[] { "Side", "Up", "Down" }) {
+				Texture2D tex = Blank(8, 8);
+				tex.name = skyNames[i] + face;
+				Resources.Register(sk.skyboxes[i] + face, tex);
+			}
+		}
 		sk.transitionSkybox = PlainMaterial("SkyboxBlend");
 		sk.sourceSkyboxMat = PlainMaterial("Skybox");
 		sk.targetSkybox = state.skyboxCameraSet.gameObject.AddComponent<Skybox>();
@@ -441,9 +449,11 @@ public static partial class Scene {
 		EnvironmentController ec = prop.AddComponent<EnvironmentController>();
 		ec.touchCollider = sphere;
 		prop.AddComponent<DestroyWhenFinished>();
+		// "activate" starts true: a prop is shown as soon as it is made, and clearing the flag plays
+		// the fade out, whose end removes it.
 		Animator anim = AnimatorOn(prop);
-		anim.runtimeAnimatorController.AddClip("activate", true, Clip("Activate", 0.5f, null, null, 0, 0));
 		anim.runtimeAnimatorController.AddClip("activate", false, Clip("Deactivate", 0.5f, null, null, 0, 0, "Finished", 0.5f));
+		anim.SetBool("activate", true);
 		SerializerDefaults(prop);
 		return prop;
 	}

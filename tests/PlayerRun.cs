@@ -32,6 +32,9 @@ public sealed class PlayerRun {
 		info.ArgumentList.Add(dataFolder);
 		info.ArgumentList.Add(inputFile);
 		info.Environment["LANG"] = language ?? "en_US.UTF-8";
+		// The game's web requests go to the service stand-ins, never to the real services.
+		info.Environment["UNITY_HOST_MAP"] = TestServices.Host.HostMap;
+		info.Environment["SSL_CERT_FILE"] = TestServices.Host.CertificatePath;
 		using (Process p = Process.Start(info)) {
 			var stderr = p.StandardError.ReadToEndAsync();
 			string output = p.StandardOutput.ReadToEnd();

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 21: the save backup posts the state and each structure to a URL.</summary>
+public class SaveBackupTests {
+	[Fact]
+	public void StateAndEachStructureArePosted() {
+		string data = PlayerRun.NewDataFolder();
+		PlayerRun.Start(data, PlayerRun.FirstStart + "tap 212 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
+		string[] creations = Directory.GetFiles(data, "cr*").Select(Path.GetFileName).ToArray();
+		Assert.Equal(2, creations.Length);
+
+		var uploads = TestServices.Host.SaveBackup.Uploads;
+		uploads.Clear();
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", TestServices.Host.HostMap);
+		try {
+			Program.Start(data);
+			Scene.state.StartCoroutine(SaveBackup.UploadToServer(TestServices.Host.SaveBackupUrl));
+			for (int i = 0; i < 600 && uploads.Count < 3; i++) {
+				Program.Frames(1);
+				System.Threading.Thread.Sleep(5);
+			}
+		} finally {
+			PlayerLoop.Reset();
+		}
+		Assert.Equal(new[] { "localstate" }.Concat(creations).OrderBy(n => n), uploads.Select(u => u.FileName).OrderBy(n => n));
+		Assert.Equal(File.ReadAllText(Path.Combine(data, "localstate")), uploads.Single(u => u.FileName == "localstate").Text);
+		Assert.All(uploads, u => Assert.Equal("upload", u.Field));
+		foreach (string c in creations)
+			Assert.Contains("\"Structure\":", uploads.Single(u => u.FileName == c).Text);
+	}
+}
