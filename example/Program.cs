@@ -8,7 +8,7 @@ using UnityEngine;
 /// The player: does what the Unity player does for the game. It sets the screen and the data
 /// folder, builds the main scene, runs frames and delivers the input lines it reads.
 /// Usage: Player [PERSISTENT_DIR] [INPUT_FILE]   (input from standard input when no file is named)
-/// Input lines: tap X Y | drag X1 Y1 X2 Y2 [FRAMES] | pinch X Y FROM TO [FRAMES] | key NAME |
+/// Input lines: tap X Y | drag X1 Y1 X2 Y2 [FRAMES] | pinch X Y FROM TO [FRAMES] | wheel X Y AMOUNT | key NAME |
 /// type TEXT | wait SECONDS | screen | open URL | quit. Screen coordinates are pixels, y up.
 /// </summary>
 public static class Program {
@@ -26,6 +26,8 @@ public static class Program {
 			if (!Command(line)) break;
 		}
 		Stop();
+		// The process ends with the player, whatever threads the game left running.
+		Environment.Exit(0);
 		return 0;
 	}
 
@@ -42,17 +44,22 @@ public static class Program {
 		if (Enum.TryParse(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "iv" ? "English"
 				: new CultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName, out language))
 			Application.systemLanguage = language;
+		// Web pages the game opens go to the system's browser.
+		Application.RegisterUrlHandler("http", Browser.Open);
 		Scene.Build();
 		Frames(FramesPerSecond);
 	}
 
 	public static void Stop() {
 		PlayerLoop.SendApplicationQuit();
-		PlayerLoop.RunFrame();
 	}
 
 	public static void Frames(int count) {
-		for (int i = 0; i < count && !Application.isQuitRequested; i++) PlayerLoop.RunFrame();
+		for (int i = 0; i < count && !Application.isQuitRequested; i++) {
+			string url;
+			while (Browser.ForApp.TryDequeue(out url)) Application.OpenURL(url);
+			PlayerLoop.RunFrame();
+		}
 	}
 
 	/// <summary>Carries out one input line; false ends the run.</summary>
@@ -67,6 +74,13 @@ public static class Program {
 			break;
 		case "pinch":
 			Pinch(F(w[1]), F(w[2]), F(w[3]), F(w[4]), w.Length > 5 ? int.Parse(w[5]) : 10);
+			break;
+		case "wheel":
+			Input.SetMouse(new Vector2(F(w[1]), F(w[2])), false);
+			Input.SetScroll(F(w[3]));
+			Frames(1);
+			Input.SetScroll(0);
+			Frames(10);
 			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
@@ -119,8 +133,7 @@ public static class Program {
 		Input.SetMouse(p, false);
 		Input.SetTouches(MakeTouch(0, p, Vector2.zero, TouchPhase.Ended));
 		// uGUI answers the click on release, through the event system.
-		UnityEngine.UI.Button button = Scene.UIButtonAt(p);
-		if (button) button.onClick.Invoke();
+		Scene.UIClick(p);
 		Frames(1);
 		Input.SetTouches();
 		Frames(10);

@@ -26,7 +26,7 @@ public static partial class Scene {
 				n[f * 4 + k] = nrm;
 				uv[f * 4 + k] = new Vector2(s + 0.5f, t + 0.5f);
 			}
-			int[] order = { 0, 2, 1, 0, 3, 2 };
+			int[] order = { 0, 1, 2, 0, 2, 3 };	// clockwise seen from outside, as Unity's front faces
 			for (int k = 0; k < 6; k++) tris[f * 6 + k] = f * 4 + order[k];
 		}
 		cube.vertices = v;

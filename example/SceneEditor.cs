@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -66,6 +65,9 @@ public static partial class Scene {
 		gui.animator = env.environmentTransition.GetComponent<Animator>();
 
 		BuildConstructionGUI();
+		// The reference images of the bundled blueprints, by blueprint id (robot 0, walker 1).
+		foreach (GameObject root in roots)
+			if (root.name == "ThumbnailContainerBlueprint") root.GetComponent<ThumbnailContainer>().references = new Texture2D[] { Blank(64, 64), Blank(64, 64) };
 		// The thumbnail of a creation is shot when leaving the editor; its sizes are set up in Awake.
 		state.thumbnailCameraSet.gameObject.AddComponent<ThumbnailCamera>();
 	}
@@ -205,6 +207,7 @@ public static partial class Scene {
 			mesh.AddComponent<MeshRenderer>().sharedMaterial = PlainMaterial("defaultMat");
 			mesh.AddComponent<Displacer>();
 			PartControl pc = root.AddComponent<PartControl>();
+			pc.poser = root.AddComponent<Poser>();
 			pc.sockets = new Transform[sockets.Length];
 			pc.socketDirections = new Vector3[sockets.Length];
 			pc.socketDirectionsUp = new Vector3[sockets.Length];
@@ -411,6 +414,9 @@ public static partial class Scene {
 		sk.sourceSkyboxMat = PlainMaterial("Skybox");
 		sk.targetSkybox = state.skyboxCameraSet.gameObject.AddComponent<Skybox>();
 		sk.targetSkybox.material = sk.sourceSkyboxMat;
+		// Thumbnails of a creation shown in its environment are shot against this sky.
+		foreach (GameObject root in roots)
+			if (root.GetComponent<ThumbnailContainer>() != null) root.GetComponent<ThumbnailContainer>().skybox = sk.targetSkybox;
 		et.skyboxSwapper = sk;
 		et.skyAnim = AnimatorOn(sky);
 		et.skyAnim.runtimeAnimatorController.AddClip("switch", true, Clip("SwitchSky", 1, typeof(EnvironmentSkySwapper), "blend", 0, 1,
@@ -436,14 +442,17 @@ public static partial class Scene {
 	}
 
 	/// <summary>
-	/// A background prop: a model that fades in on "activate" and out (then removes itself) when it
-	/// is cleared, and can be dragged by its handle on the sphere round the grid centre.
+	/// A background prop: a model that fades out (then removes itself) when it is cleared, and can
+	/// be dragged by its handle on the sphere round the grid centre. Its root sits at the centre and
+	/// the model at its place, so a prop that was never moved keeps its place (saved as zero).
 	/// </summary>
 	static GameObject BackgroundProp(string name, Vector3 place) {
 		GameObject prop = Obj("Background_" + name);
-		prop.transform.localPosition = place;
-		Model("Model", prop, CubeMesh(), false).transform.localScale = Vector3.one * 0.8f;
+		GameObject model = Model("Model", prop, CubeMesh(), false);
+		model.transform.localPosition = place;
+		model.transform.localScale = Vector3.one * 0.8f;
 		GameObject handle = Obj("Handle", prop);
+		handle.transform.localPosition = place;
 		SphereCollider sphere = handle.AddComponent<SphereCollider>();
 		sphere.radius = 0.6f;
 		EnvironmentController ec = prop.AddComponent<EnvironmentController>();

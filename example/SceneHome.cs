@@ -120,7 +120,8 @@ public static partial class Scene {
 
 	/// <summary>
 	/// The art that goes with the bundled save data: a (blank) thumbnail for each bundled creation
-	/// and blueprint, and the order the blueprints are shown in (that of their files).
+	/// and blueprint, and the order the blueprints are shown in (that of their files, then the
+	/// blueprint of a kit that is for sale).
 	/// </summary>
 	static void BundledThumbnails() {
 		List<string> blueprints = new List<string>();
@@ -128,12 +129,15 @@ public static partial class Scene {
 			if (asset.name == "localstate") continue;
 			Dictionary<string, object> meta = (Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(asset.text))["Meta"];
 			if (meta.ContainsKey("blueprintID")) {
-				blueprints.Add(meta["blueprintID"].ToString());
-				Resources.Register("Thumbnails/" + meta["blueprintID"], Blank(64, 64));
+				blueprints.Add(asset.name);
+				Resources.Register("Thumbnails/" + asset.name, Blank(64, 64));
 			} else {
 				Resources.Register("Thumbnails/creation" + meta["modelID"], Blank(64, 64));
 			}
 		}
+		// A blueprint of a kit that is not granted is shown with its kit's picture, to be bought.
+		blueprints.Add("spider");
+		Resources.Register("Thumbnails/Kits/spider", Blank(64, 64));
 		state.blueprintOrder = blueprints.ToArray();
 	}
 

@@ -137,6 +137,19 @@ public static partial class Scene {
 			Button order = UIButton("OrderButton", p, new Rect(412, 300, 200, 60), "", null);
 			Localized(order.GetComponentsInChildren<Text>(true)[0], "REALIZER_UPLOAD_OPEN_CART");
 			order.gameObject.AddComponent<EventTrigger>();
+			// Closing plays the popup's close state, whose end removes it.
+			AnimationClip closing = new AnimationClip();
+			closing.name = "3DHubsPopupClose";
+			AnimationEvent finished = new AnimationEvent();
+			finished.functionName = "Finished";
+			finished.time = 0.3f;
+			closing.AddEvent(finished);
+			RuntimeAnimatorController states = new RuntimeAnimatorController();
+			states.AddClip("Close", true, closing);
+			p.AddComponent<Animator>().runtimeAnimatorController = states;
+			p.AddComponent<DestroyWhenFinished>();
+			Button close = UIButton("CloseButton", p, new Rect(412, 230, 200, 60), "", p.AddComponent<CloseTrigger>().Close);
+			Localized(close.GetComponentsInChildren<Text>(true)[0], "REALIZER_UPLOAD_CLOSE_POPUP");
 			return p;
 		});
 

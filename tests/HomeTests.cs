@@ -18,15 +18,18 @@ public class HomeTests {
 	[Fact]
 	public void DuplicateThenDeleteACreation() {
 		string data = PlayerRun.NewDataFolder();
-		PlayerRun.Start(data, PlayerRun.FirstStart + "tap 212 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
-		string[] two = Creations(data);
-		Assert.Equal(2, two.Length);
-		Assert.Equal(Structure(Path.Combine(data, two[0])), Structure(Path.Combine(data, two[1])));
-		Assert.Contains(two[1], File.ReadAllText(Path.Combine(data, "localstate")));
+		PlayerRun.Start(data, PlayerRun.FirstStart + "quit\n");
+		string[] bundled = Creations(data);
+		PlayerRun.Start(data, "tap 212 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
+		string copy = Assert.Single(Creations(data).Except(bundled));
+		Assert.Equal(Structure(Path.Combine(data, bundled[0])), Structure(Path.Combine(data, copy)));
+		Assert.Contains(copy, File.ReadAllText(Path.Combine(data, "localstate")));
 
-		PlayerRun.Start(data, "wait 1\ntap 132 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
-		string left = Assert.Single(Creations(data));
-		Assert.Equal("{\"Structures\":[\"" + left + "\"],\"LastStructure\":0}", File.ReadAllText(Path.Combine(data, "localstate")));
+		PlayerRun.Start(data, "tap 132 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
+		string[] left = Creations(data);
+		Assert.Equal(bundled.Length, left.Length);
+		foreach (string name in bundled.Concat(new[] { copy }))
+			Assert.Equal(left.Contains(name), File.ReadAllText(Path.Combine(data, "localstate")).Contains(name));
 	}
 
 	[Fact]
@@ -47,7 +50,7 @@ public class HomeTests {
 		for (int i = 0; i < names.Length; i++)
 			File.WriteAllText(Path.Combine(data, names[i]), bundled.Replace("\"modelID\":0", "\"modelID\":" + i));
 		File.WriteAllText(Path.Combine(data, "localstate"), "{\"Structures\":[\"" + string.Join("\",\"", names) + "\"],\"LastStructure\":0}");
-		File.Delete(Path.Combine(data, Creations(data).First(n => !names.Contains(n))));
+		foreach (string other in Creations(data).Where(n => !names.Contains(n))) File.Delete(Path.Combine(data, other));
 
 		// Under the cap, New makes a creation and enters the editor (the back button shows).
 		PlayerRun full = PlayerRun.Start(data, "tap 52 52\nwait 2\nscreen\nquit\n");

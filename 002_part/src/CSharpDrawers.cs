@@ -344,6 +344,8 @@ public class BuyPane : SlidePane
 		}
 		restoreButton.gameObject.SetActive(false);
 		restoreText.gameObject.SetActive(false);
+		// The buy and restore buttons answer through the pane's hit handler.
+		hitHandler = ButtonHit;
 
 		Mixpanel.IAP.IapPaneOpened(kitId, "purchase", string.Empty);
 		open = true;
@@ -378,7 +380,35 @@ public class BuyPane : SlidePane
 		return false;
 	}
 
+	public virtual bool ButtonHit (SlidePane pane, string elem) {
+		// Buy: the button takes its pressed look, the restore controls appear and the store is
+		// asked; touches wait for its answer in RequestCallback.
+		if (elem == buyButton.name) {
+			buyButton.texture = buyButtonAltTex;
+			buyText.color = buyTextAltColor;
+			restoreButton.gameObject.SetActive(true);
+			restoreText.gameObject.SetActive(true);
+			Mixpanel.IAP.PurchaseStarted(kitId, string.Empty);
+			StateControl.transition = true;
+			Prime31.Store.Purchase(kitId, RequestCallback);
+			return true;
+		}
+		if (elem == restoreButton.name && restoreButton.gameObject.activeSelf) {
+			Restore(true);
+			return true;
+		}
+		return false;
+	}
+
 	public virtual void Restore (bool ok) {
+		// Asks the store for an earlier purchase of the kit; RestoreCallback takes the answer.
+		if (ok) {
+			restoreButton.texture = restoreButtonAltTex;
+			restoreText.color = restoreTextAltColor;
+			Mixpanel.IAP.RestoreStarted(kitId);
+			StateControl.transition = true;
+			Prime31.Store.Restore(kitId, RestoreCallback);
+		}
 	}
 
 	public virtual void RestoreCallback (bool success) {	

@@ -78,16 +78,26 @@ namespace UnityEngine
 
 		// Copies the fields declared below the stop type (the bookkeeping of Object and Component stays the
 		// copy's own). A component keeps its own (constructor's) value where the original holds an instance
-		// of a class that Unity could not serialize either (a thread, a plain helper object...).
+		// of a class that Unity could not serialize either (a thread, a plain helper object...). Of a
+		// script's fields only the serialized ones are copied (public or [SerializeField], not
+		// [NonSerialized], not delegates or dictionaries), as Unity's Instantiate does; the engine's own
+		// components copy all their state.
 		static void CopyFields(object from, object to, Type stop, Dictionary<object, object> map, bool keepUnserializable)
 		{
 			for (Type t = from.GetType(); t != null && t != stop; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(Fields))
 				{
+					if (keepUnserializable && t.Assembly != typeof(Object).Assembly && !Serialized(f)) continue;
 					object value = f.GetValue(from);
 					if (keepUnserializable && value != null && !Copyable(value.GetType())) continue;
 					f.SetValue(to, Copy(value, map));
 				}
+		}
+
+		static bool Serialized(FieldInfo f)
+		{
+			return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly
+				&& !typeof(Delegate).IsAssignableFrom(f.FieldType) && !typeof(IDictionary).IsAssignableFrom(f.FieldType);
 		}
 
 		static bool Copyable(Type t)

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+/// <summary>
+/// The system's web browser, as far as the game uses it: a page the game opens (a sign-in page) is
+/// fetched and its redirects followed; a redirect to an address the browser cannot show (the app's
+/// own URL scheme) is handed back to the app, as the operating system does. Host names are mapped
+/// to other addresses the way UNITY_HOST_MAP maps them for the engine's WWW.
+/// </summary>
+public static class Browser {
+	/// <summary>URLs for the app, delivered by the player on its own thread before the next frame.</summary>
+	public static readonly ConcurrentQueue<string> ForApp = new ConcurrentQueue<string>();
+
+	static readonly HttpClient client = new HttpClient(new SocketsHttpHandler {
+		AllowAutoRedirect = false,
+		UseProxy = false,
+		ConnectCallback = async (context, token) => {
+			DnsEndPoint target = context.DnsEndPoint;
+			foreach (string entry in (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+				string[] hostAndAddress = entry.Split('=');
+				if (hostAndAddress.Length == 2 && hostAndAddress[0].Trim() == target.Host) {
+					string[] address = hostAndAddress[1].Trim().Split(':');
+					target = new DnsEndPoint(address[0], int.Parse(address[1]));
+				}
+			}
+			Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+			await socket.ConnectAsync(target, token);
+			return new NetworkStream(socket, true);
+		},
+	}) { Timeout = TimeSpan.FromSeconds(20) };
+
+	public static void Open(string url) {
+		Console.WriteLine("Browser: " + url);
+		Task.Run(async () => {
+			try {
+				for (int hops = 0; hops < 5 && url != null; hops++) {
+					using (HttpResponseMessage response = await client.GetAsync(url)) {
+						Uri location = response.Headers.Location;
+						url = null;
+						if ((int)response.StatusCode / 100 != 3 || location == null) break;
+						if (location.Scheme == "http" || location.Scheme == "https") url = location.ToString();
+						else ForApp.Enqueue(location.OriginalString);
+					}
+				}
+			} catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) {
+				Console.WriteLine("Browser: " + e.Message);
+			}
+		});
+	}
+}
