@@ -27,7 +27,7 @@ public static class Browser {
 					target = new DnsEndPoint(address[0], int.Parse(address[1]));
 				}
 			}
-			Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+			Socket socket = new Socket(System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
 			await socket.ConnectAsync(target, token);
 			return new NetworkStream(socket, true);
 		},
