@@ -9,7 +9,8 @@ using System.Threading.Tasks;
 /// The system's web browser, as far as the game uses it: a page the game opens (a sign-in page) is
 /// fetched and its redirects followed; a redirect to an address the browser cannot show (the app's
 /// own URL scheme) is handed back to the app, as the operating system does. Host names are mapped
-/// to other addresses the way UNITY_HOST_MAP maps them for the engine's WWW.
+/// to other addresses the way UNITY_HOST_MAP maps them for the engine's WWW; pages elsewhere than on
+/// this machine are only named, never fetched.
 /// </summary>
 public static class Browser {
 	/// <summary>URLs for the app, delivered by the player on its own thread before the next frame.</summary>
@@ -33,8 +34,25 @@ public static class Browser {
 		},
 	}) { Timeout = TimeSpan.FromSeconds(20) };
 
+	/// <summary>Only pages served on this machine are fetched: a host mapped by UNITY_HOST_MAP or
+	/// named for a loopback address in /etc/hosts.</summary>
+	static bool OnThisMachine(string host) {
+		if (host == "localhost" || host.StartsWith("127.")) return true;
+		foreach (string entry in (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") ?? "").Split(','))
+			if (entry.Split('=')[0].Trim() == host) return true;
+		try {
+			foreach (string line in System.IO.File.ReadAllLines("/etc/hosts")) {
+				string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (w.Length > 1 && w[0].StartsWith("127.") && Array.IndexOf(w, host, 1) > 0) return true;
+			}
+		} catch (System.IO.IOException) {
+		}
+		return false;
+	}
+
 	public static void Open(string url) {
 		Console.WriteLine("Browser: " + url);
+		if (!OnThisMachine(new Uri(url).Host)) return;
 		Task.Run(async () => {
 			try {
 				for (int hops = 0; hops < 5 && url != null; hops++) {

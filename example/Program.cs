@@ -54,11 +54,18 @@ public static class Program {
 		PlayerLoop.SendApplicationQuit();
 	}
 
+	static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+	static long framesRun;
+
+	/// <summary>Runs frames at the player's pace, 30 a second, so that game time keeps up with the
+	/// real time the game's web requests take.</summary>
 	public static void Frames(int count) {
 		for (int i = 0; i < count && !Application.isQuitRequested; i++) {
 			string url;
 			while (Browser.ForApp.TryDequeue(out url)) Application.OpenURL(url);
 			PlayerLoop.RunFrame();
+			long due = ++framesRun * 1000 / FramesPerSecond - clock.ElapsedMilliseconds;
+			if (due > 0) System.Threading.Thread.Sleep((int)due);
 		}
 	}
 

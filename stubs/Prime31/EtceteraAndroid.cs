@@ -8,6 +8,7 @@ public static class EtceteraAndroid
 	public static void showAlert(string title, string message, string positiveButton)
 	{
 		Debug.Log("[Alert] " + title + ": " + message + " [" + positiveButton + "]");
+		SystemSheet.Show();
 	}
 
 	public static void inlineWebViewShow(string url, int x, int y, int width, int height)
@@ -47,10 +48,31 @@ public static class EtceteraAndroid
 	public static void shareWithNativeShareIntent(string text, string subject, string chooserText, string fullPathToImage)
 	{
 		Debug.Log("[Share] " + chooserText + " | subject: " + subject + " | text: " + text + " | image: " + fullPathToImage);
+		SystemSheet.Show();
 	}
 
 	public static void showEmailComposer(string toAddress, string subject, string text, bool isHTML, string attachmentFilePath)
 	{
 		Debug.Log("[Mail] to: " + toAddress + " | subject: " + subject + " | " + (isHTML ? "html" : "text") + ": " + text + " | attachment: " + attachmentFilePath);
+		SystemSheet.Show();
+	}
+}
+
+/// <summary>
+/// A system sheet or dialog over the app: on the next frame the app loses focus and, the sheet
+/// being dismissed at once, gets it back.
+/// </summary>
+public class SystemSheet : MonoBehaviour
+{
+	public static void Show()
+	{
+		new GameObject("SystemSheet").AddComponent<SystemSheet>();
+	}
+
+	void Update()
+	{
+		PlayerLoop.SendApplicationFocus(false);
+		PlayerLoop.SendApplicationFocus(true);
+		Destroy(gameObject);
 	}
 }
