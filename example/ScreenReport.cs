@@ -4,15 +4,15 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// What the player's `screen` input prints: the visible GUITextures and GUITexts (Unity screen
-/// rectangles, y up), the uGUI buttons and texts at the places the scene gave them, and the
+/// What the player's `screen` input prints: the visible GUITextures (with their image's name) and
+/// GUITexts (Unity screen rectangles, y up), the uGUI buttons and texts at the places the scene gave them, and the
 /// controls drawn by OnGUI in the last frame (GUI rectangles, y down from the top).
 /// </summary>
 public static class ScreenReport {
 	public static string Describe() {
 		StringBuilder sb = new StringBuilder();
 		foreach (GUITexture t in Object.FindObjectsOfType<GUITexture>())
-			if (t.enabled) sb.AppendLine("texture " + t.name + " " + Format(t.GetScreenRect()));
+			if (t.enabled) sb.AppendLine("texture " + t.name + " " + Format(t.GetScreenRect()) + " [" + (t.texture != null ? t.texture.name : "") + "]");
 		foreach (GUIText t in Object.FindObjectsOfType<GUIText>())
 			if (t.enabled) sb.AppendLine("text " + t.name + " " + Format(t.GetScreenRect()) + " \"" + t.text + "\"");
 		Rect r;
