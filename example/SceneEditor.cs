@@ -9,11 +9,29 @@ public static partial class Scene {
 	public const int LayerFocus = 13, LayerDisplacer = 14, LayerDrawerOverlay = 15, LayerDrawerLayers = 16, LayerDialog = 17,
 		LayerGrid = 18, LayerExtends = 19, LayerScreenShot = 20, LayerHighlight = 21;
 
-	/// <summary>The paint colours of the modify drawer: material names as saved ("A_B_C" loads Materials/A/B/A_B_C).</summary>
-	static readonly string[] paintColors = { "Paint_Color_White", "Paint_Color_Red", "Paint_Color_Orange", "Paint_Color_Yellow",
-		"Paint_Color_Green", "Paint_Color_Blue", "Paint_Color_Purple", "Paint_Color_Black" };
+	/// <summary>
+	/// The paint colours of the modify drawer: print paints, named as saved and as the realizer parses them
+	/// ("PrintPaint_Default_Red" loads Materials/PrintPaint/Default/PrintPaint_Default_Red). The last, index 17,
+	/// is the colour of an unpainted part.
+	/// </summary>
+	static readonly string[] paintColors = { "White", "Red", "Orange", "Yellow", "Green", "Blue", "Purple", "Black",
+		"Pink", "Brown", "Cyan", "AcidGreen", "Navy", "Magenta", "Gold", "Silver", "Teal", "Grey" };
 	static readonly Color[] paintValues = { new Color(0.9f, 0.9f, 0.9f, 1), new Color(0.8f, 0.1f, 0.1f, 1), new Color(0.9f, 0.5f, 0.1f, 1),
-		new Color(0.9f, 0.85f, 0.1f, 1), new Color(0.2f, 0.7f, 0.2f, 1), new Color(0.1f, 0.3f, 0.8f, 1), new Color(0.5f, 0.2f, 0.7f, 1), new Color(0.1f, 0.1f, 0.1f, 1) };
+		new Color(0.9f, 0.85f, 0.1f, 1), new Color(0.2f, 0.7f, 0.2f, 1), new Color(0.1f, 0.3f, 0.8f, 1), new Color(0.5f, 0.2f, 0.7f, 1), new Color(0.1f, 0.1f, 0.1f, 1),
+		new Color(0.95f, 0.5f, 0.7f, 1), new Color(0.45f, 0.3f, 0.15f, 1), new Color(0.1f, 0.8f, 0.9f, 1), new Color(0.6f, 0.9f, 0.1f, 1), new Color(0.1f, 0.1f, 0.4f, 1),
+		new Color(0.9f, 0.1f, 0.8f, 1), new Color(0.85f, 0.7f, 0.2f, 1), new Color(0.75f, 0.75f, 0.75f, 1), new Color(0.1f, 0.5f, 0.5f, 1), new Color(0.6f, 0.6f, 0.6f, 1) };
+	static Material[] paints;
+
+	/// <summary>Makes the paint materials and registers them where the loader looks; the default material is the last.</summary>
+	static Material[] PaintMaterials() {
+		paints = new Material[paintColors.Length];
+		for (int i = 0; i < paints.Length; i++) {
+			paints[i] = PlainMaterial(RealizerPane.COLOR_MATERIALS_PREFIX + paintColors[i]);
+			paints[i].color = paintValues[i];
+			Resources.Register(RealizerPane.COLOR_MATERIALS_PATH + "/" + paints[i].name, paints[i]);
+		}
+		return paints;
+	}
 
 	static readonly Vector3 Up = Vector3.up, Down = Vector3.down, Left = Vector3.left, Right = Vector3.right, Back = Vector3.back;
 
@@ -40,14 +58,8 @@ public static partial class Scene {
 		gui.partSelector.enabled = false;
 		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", 2);
 		ModDrawerRoot mod = Drawer<ModDrawerRoot>("ModifyDrawer", 4);
-		mod.paintMaterials = new Material[paintColors.Length];
-		for (int i = 0; i < paintColors.Length; i++) {
-			string[] t = paintColors[i].Split('_');
-			Material m = PlainMaterial(paintColors[i]);
-			m.color = paintValues[i];
-			Resources.Register("Materials/" + t[0] + "/" + t[1] + "/" + paintColors[i], m);
-			mod.paintMaterials[i] = m;
-		}
+		// Made at the start of the scene, where the last of them became the default material.
+		mod.paintMaterials = paints;
 		// Position 0 of the texture and detail levels is the eraser (image 0 is none).
 		mod.textureIDs = new int[] { 0, 1, 2, 3 };
 		mod.detailIDs = new int[] { 0, 4, 5, 6 };
@@ -205,7 +217,12 @@ public static partial class Scene {
 			mesh.transform.localPosition = new Vector3(0, 0, -d / 2);
 			mesh.AddComponent<MeshFilter>().sharedMesh = BoxMesh(id, w, h, d);
 			mesh.AddComponent<MeshRenderer>().sharedMaterial = PlainMaterial("defaultMat");
-			mesh.AddComponent<Displacer>();
+			// Print estimates at 100% (one unit is 50 mm): about 0.3 g per cm3 of the box (shell and infill), 10 g an hour,
+			// the time as hours.minutes.
+			Displacer estimate = mesh.AddComponent<Displacer>();
+			estimate.weight = Mathf.Round(w * h * d * 125 * 0.3f * 10) / 10;
+			int minutes = Mathf.CeilToInt(estimate.weight * 6);
+			estimate.time = minutes / 60 + minutes % 60 / 100f;
 			PartControl pc = root.AddComponent<PartControl>();
 			pc.poser = root.AddComponent<Poser>();
 			pc.sockets = new Transform[sockets.Length];

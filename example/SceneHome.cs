@@ -53,7 +53,7 @@ public static partial class Scene {
 		state.thumbnailCameraSet.enabled = false;
 		state.skyboxCameraSet = MakeCamera("SkyboxCamera", Vector3.zero, -1);
 		state.emptyThumbnailSet = Blank(64, 64);
-		state.defaultMaterialSet = PlainMaterial("Default");
+		state.defaultMaterialSet = PaintMaterials()[17];
 		state.transparentMaterial0Set = PlainMaterial("Transparent0");
 		state.transparentMaterial1Set = PlainMaterial("Transparent1");
 		state.blueprintMaterialSet = PlainMaterial("Blueprint");

@@ -9,14 +9,16 @@ public static partial class Scene {
 	const int HelpVideos = 4, HelpVideoFrames = 3;
 
 	static void BuildPanes() {
-		gui.snapshotButton = Button("SnapshotButton", new Rect(940, 600, 64, 64));
+		gui.snapshotButton = Button("SnapshotButton", new Rect(20, 520, 64, 64));
 		gui.undoButton = Pane<UndoGUI>("UndoButton", new Rect(100, 680, 64, 64));
 		gui.undoButton.undo = true;
+		gui.undoButton.draggable = true;	// a press alone does not act; the tap on release does
 		gui.undoButton.altTexture = Blank();
 		gui.redoButton = Pane<UndoGUI>("RedoButton", new Rect(180, 680, 64, 64));
 		gui.redoButton.altTexture = Blank();
+		gui.redoButton.draggable = true;
 		gui.detailGUI = Obj("DetailGUI").AddComponent<DetailGUI>();	// ExitEditor hides its object
-		gui.detailGUI.enterButton = Button("DetailButton", new Rect(860, 600, 64, 64));
+		gui.detailGUI.enterButton = Button("DetailButton", new Rect(20, 440, 64, 64));
 		gui.detailGUI.magnifyingGlass = GuiTex("MagnifyingGlass", null, new Rect(0, 0, 128, 128));
 		gui.detailGUI.magnifyingGlass.enabled = false;
 		BuildSnapshotPane();
@@ -68,13 +70,16 @@ public static partial class Scene {
 		BuyPane p = Pane<BuyPane>("BuyPane", new Rect(212, 134, 600, 500));
 		GameObject go = p.gameObject;
 		p.paneFixedBorder = 50;
+		p.elemFadeTime = 0.3f;	// the kit's pages start once the pane is open and its elements shown
 		p.kitText = GuiText("KitText", go, new Vector2(262, 600), "", 28);
 		p.kitImage = GuiTex("KitImage", go, new Rect(262, 300, 500, 260));
 		ImagePaginator pages = p.kitImage.gameObject.AddComponent<ImagePaginator>();
 		pages.images = new Texture2D[2];
 		pages.pageDots = new GUITexture[] { GuiTex("KitPageDot0", go, new Rect(497, 280, 12, 12)), GuiTex("KitPageDot1", go, new Rect(515, 280, 12, 12)) };
 		pages.pageDotOn = Blank(4, 4);
+		pages.pageDotOn.name = "PageDotOn";
 		pages.pageDotOff = Blank(4, 4);
+		pages.pageDotOff.name = "PageDotOff";
 		pages.cropCamera = MakeCamera("KitImageCamera", new Vector3(0, 0, -10), 3);
 		pages.layer = "UI";
 		p.buyButton = GuiTex("BuyButton", go, new Rect(562, 164, 200, 80));

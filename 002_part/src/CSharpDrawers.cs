@@ -381,6 +381,9 @@ public class BuyPane : SlidePane
 	}
 
 	public virtual bool ButtonHit (SlidePane pane, string elem) {
+		// A touch reaches the pane twice (from the GUI controller and as a touch controller of its
+		// own); while the store is asked (transition) it is only taken.
+		if (StateControl.transition) return true;
 		// Buy: the button takes its pressed look, the restore controls appear and the store is
 		// asked; touches wait for its answer in RequestCallback.
 		if (elem == buyButton.name) {
