@@ -14,10 +14,17 @@ public sealed class PlayerRun {
 	public static readonly string FirstStart = "tap 660 210\ntap 337 485\ntap 62 748\ntap 512 485\ntap 62 724\ntap 687 485\ntap 62 "
 		+ (748 - 24 * (DateTime.Now.Year - 2000)) + "\ntap 512 180\nwait 1\n";
 
+	static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "player-tests-" + Environment.ProcessId);
+
+	/// <summary>A new data folder; all of them go when the test run ends.</summary>
 	public static string NewDataFolder() {
-		string dir = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
+		lock (dataRoot) {
+			if (!Directory.Exists(dataRoot))
+				AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(dataRoot, true);
+			string dir = Path.Combine(dataRoot, Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
 	}
 
 	public static PlayerRun Start(string dataFolder, string input, string language = null) {
