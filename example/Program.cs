@@ -8,7 +8,8 @@ using UnityEngine;
 /// The player: does what the Unity player does for the game. It sets the screen and the data
 /// folder, builds the main scene, runs frames and delivers the input lines it reads.
 /// Usage: Player [PERSISTENT_DIR] [INPUT_FILE]   (input from standard input when no file is named)
-/// Input lines: tap X Y | drag X1 Y1 X2 Y2 [FRAMES] | pinch X Y FROM TO [FRAMES] | wheel X Y AMOUNT | key NAME |
+/// Input lines: tap X Y | drag X1 Y1 X2 Y2 [FRAMES] | pinch X Y FROM TO [FRAMES] | pan X1 Y1 X2 Y2 [FRAMES] |
+/// wheel X Y AMOUNT | key NAME |
 /// type TEXT | wait SECONDS | screen | open URL | quit. Screen coordinates are pixels, y up.
 /// </summary>
 public static class Program {
@@ -81,6 +82,9 @@ public static class Program {
 			break;
 		case "pinch":
 			Pinch(F(w[1]), F(w[2]), F(w[3]), F(w[4]), w.Length > 5 ? int.Parse(w[5]) : 10);
+			break;
+		case "pan":
+			Pan(F(w[1]), F(w[2]), F(w[3]), F(w[4]), w.Length > 5 ? int.Parse(w[5]) : 10);
 			break;
 		case "wheel":
 			Input.SetMouse(new Vector2(F(w[1]), F(w[2])), false);
@@ -162,6 +166,24 @@ public static class Program {
 		}
 		Input.SetMouse(b, false);
 		Input.SetTouches(MakeTouch(0, b, Vector2.zero, TouchPhase.Ended));
+		Frames(1);
+		Input.SetTouches();
+		Frames(10);
+	}
+
+	/// <summary>Two fingers side by side, 100 pixels apart, moved together from one point to another.</summary>
+	public static void Pan(float x1, float y1, float x2, float y2, int frames) {
+		Vector2 half = new Vector2(50, 0), a = new Vector2(x1, y1), b = new Vector2(x2, y2);
+		Input.SetTouches(MakeTouch(0, a - half, Vector2.zero, TouchPhase.Began), MakeTouch(1, a + half, Vector2.zero, TouchPhase.Began));
+		Frames(1);
+		Vector2 last = a;
+		for (int i = 1; i <= frames; i++) {
+			Vector2 p = Vector2.Lerp(a, b, (float)i / frames);
+			Input.SetTouches(MakeTouch(0, p - half, p - last, TouchPhase.Moved), MakeTouch(1, p + half, p - last, TouchPhase.Moved));
+			last = p;
+			Frames(1);
+		}
+		Input.SetTouches(MakeTouch(0, b - half, Vector2.zero, TouchPhase.Ended), MakeTouch(1, b + half, Vector2.zero, TouchPhase.Ended));
 		Frames(1);
 		Input.SetTouches();
 		Frames(10);

@@ -261,6 +261,14 @@ public class EditorTests {
 			< Vector2.Distance(At(tilt, "00004")[0], At(tilt, "00001")[0]) / 2);
 	}
 
+	static readonly Session pan = new Session(OpenCentred, "screen\npan 512 384 712 384 10\nscreen\n");
+
+	[Fact]
+	public void TwoFingersMovedTogetherPanTheBot() {
+		Vector2 before = At(pan.Run.Screen(0), "00001")[0], panned = At(pan.Run.Screen(1), "00001")[0];
+		Assert.True(panned.X > before.X + 100 && Math.Abs(panned.Y - before.Y) <= 2);
+	}
+
 	static float ArmsApart(string screen) {
 		Vector2[] arms = At(screen, "00004");
 		return Math.Abs(arms[0].X - arms[1].X);
