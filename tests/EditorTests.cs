@@ -30,26 +30,6 @@ public class EditorTests {
 	// creation as it stands.
 	const string Resave = "tap 512 384\ntap 300 150\n";
 
-	static readonly Lazy<string> started = new Lazy<string>(() => {
-		string data = PlayerRun.NewDataFolder();
-		PlayerRun.Start(data, PlayerRun.FirstStart + "quit\n");
-		return data;
-	});
-
-	/// <summary>
-	/// A data folder as the first start left it (licence accepted, birth date given, the bundled
-	/// creations in place): one first start is made and copied for each session.
-	/// </summary>
-	static string Started() {
-		string data = PlayerRun.NewDataFolder();
-		foreach (string file in Directory.GetFiles(started.Value, "*", SearchOption.AllDirectories)) {
-			string copy = Path.Combine(data, Path.GetRelativePath(started.Value, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
-		return data;
-	}
-
 	static PlayerRun Run(string data, params string[] steps) {
 		return PlayerRun.Start(data, string.Concat(steps) + "quit\n");
 	}
@@ -62,7 +42,7 @@ public class EditorTests {
 	sealed class Session {
 		readonly Task<(string data, PlayerRun run)> task;
 		public Session(params string[] steps) {
-			task = Task.Factory.StartNew(() => { string data = Started(); return (data, EditorTests.Run(data, steps)); },
+			task = Task.Factory.StartNew(() => { string data = PlayerRun.StartedDataFolder(); return (data, EditorTests.Run(data, steps)); },
 				TaskCreationOptions.LongRunning);
 		}
 		public string Data { get { return task.Result.data; } }
@@ -171,9 +151,9 @@ public class EditorTests {
 	[Fact]
 	public void OpeningACreationShowsItAndBackSavesItsThumbnail() {
 		PlayerRun run = openAndBack.Run;
-		string centred = Centred(started.Value);
+		string centred = Centred(PlayerRun.FirstStartFolder);
 		string thumbnail = Path.Combine("Thumbnails", "creation" + ((Dictionary<string, object>)Json(centred)["Meta"])["modelID"] + ".png");
-		byte[] before = File.ReadAllBytes(Path.Combine(started.Value, thumbnail));
+		byte[] before = File.ReadAllBytes(Path.Combine(PlayerRun.FirstStartFolder, thumbnail));
 		Assert.Contains("texture BackButton (20,680 64x64)", run.Screen(0));
 		Assert.Equal(Names(Parts(centred)).OrderBy(n => n, StringComparer.Ordinal), BotParts(run.Screen(0)));
 		Assert.Contains("object SelectorCreation/SelectorCube(Clone)/Thumbnail (512,384)", run.Screen(1));
@@ -394,7 +374,7 @@ public class EditorTests {
 
 	[Fact]
 	public void UndoAndRedoAtTheEndsOfTheHistoryChangeNothing() {
-		string centred = Centred(started.Value);
+		string centred = Centred(PlayerRun.FirstStartFolder);
 		Assert.Equal(Names(Parts(centred)).OrderBy(n => n, StringComparer.Ordinal), BotParts(undoingNothing.Run.Screen(0)));
 		Assert.Equal(File.ReadAllText(centred), File.ReadAllText(Centred(undoingNothing.Data)));
 	}
@@ -410,8 +390,8 @@ public class EditorTests {
 		Assert.Contains("texture BuyPane (212,134 600x500)", run.Screen(0));
 		Assert.DoesNotContain("ConstructionReference", run.Screen(0));
 		Assert.Empty(BotParts(run.Screen(0)));
-		Assert.Equal(Directory.GetFiles(started.Value, "cr*").Select(Path.GetFileName).OrderBy(n => n),
+		Assert.Equal(Directory.GetFiles(PlayerRun.FirstStartFolder, "cr*").Select(Path.GetFileName).OrderBy(n => n),
 			Directory.GetFiles(buying.Data, "cr*").Select(Path.GetFileName).OrderBy(n => n));
-		Assert.Equal(File.ReadAllText(Path.Combine(started.Value, "localstate")), File.ReadAllText(Path.Combine(buying.Data, "localstate")));
+		Assert.Equal(File.ReadAllText(Path.Combine(PlayerRun.FirstStartFolder, "localstate")), File.ReadAllText(Path.Combine(buying.Data, "localstate")));
 	}
 }

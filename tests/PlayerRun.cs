@@ -27,6 +27,27 @@ public sealed class PlayerRun {
 		}
 	}
 
+	static readonly Lazy<string> firstStartFolder = new Lazy<string>(() => {
+		string data = NewDataFolder();
+		Start(data, FirstStart + "quit\n");
+		return data;
+	});
+
+	/// <summary>The data folder one first start left (licence accepted, birth date given, the bundled
+	/// creations in place); read it, run on a copy.</summary>
+	public static string FirstStartFolder { get { return firstStartFolder.Value; } }
+
+	/// <summary>A new data folder holding a copy of the first start's.</summary>
+	public static string StartedDataFolder() {
+		string data = NewDataFolder();
+		foreach (string file in Directory.GetFiles(FirstStartFolder, "*", SearchOption.AllDirectories)) {
+			string copy = Path.Combine(data, Path.GetRelativePath(FirstStartFolder, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		return data;
+	}
+
 	public static PlayerRun Start(string dataFolder, string input, string language = null) {
 		string inputFile = Path.Combine(dataFolder, "input.txt");
 		File.WriteAllText(inputFile, input);

@@ -17,38 +17,7 @@ using Xunit;
 /// from a copy of one data folder that a first start (licence, birth date 1 February 2000) made.
 /// The bundled creation has four parts: body (grey), head (red), two arms (grey).
 /// </summary>
-public class RealizerTests : IClassFixture<RealizerTests.Started> {
-	/// <summary>The data folder of a first start, and the copies the tests run on (deleted at the end).</summary>
-	public sealed class Started : IDisposable {
-		readonly string first = PlayerRun.NewDataFolder();
-		readonly List<string> copies = new List<string>();
-
-		public Started() {
-			PlayerRun.Start(first, PlayerRun.FirstStart + "quit\n");
-		}
-
-		public string Copy() {
-			string copy = PlayerRun.NewDataFolder();
-			foreach (string file in Directory.GetFiles(first, "*", SearchOption.AllDirectories)) {
-				string to = Path.Combine(copy, Path.GetRelativePath(first, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(file, to);
-			}
-			copies.Add(copy);
-			return copy;
-		}
-
-		public void Dispose() {
-			foreach (string dir in copies.Append(first)) Directory.Delete(dir, true);
-		}
-	}
-
-	readonly Started started;
-
-	public RealizerTests(Started started) {
-		this.started = started;
-	}
-
+public class RealizerTests {
 	// Into the editor with the bundled creation, the realize button, the first visit's help closed.
 	const string OpenPrintView = "tap 512 384\nwait 1.2\ntap 972 52\nwait 0.3\ntap 512 250\n";
 	// The print bar: size minus and plus, all and no parts, split by colour, settings, make (cancel while making).
@@ -62,7 +31,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void PrintViewLaysOutThePartsAndEstimates() {
-		PlayerRun run = PlayerRun.Start(started.Copy(), OpenPrintView + "screen\n" + Plus + "screen\n" + Minus + Minus + "screen\n"
+		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + "screen\n" + Plus + "screen\n" + Minus + Minus + "screen\n"
 			+ NoParts + "wait 0.5\nscreen\n" + AllParts + "wait 0.5\ntap 263 380\nwait 0.5\nscreen\nquit\n");
 		// The parts' estimates at 100%: 23.5 g and 2 h 23 min; the size factors scale them.
 		string full = run.Screen(0);
@@ -84,7 +53,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void SettingsAreSavedAndMakerBotSignInKeepsItsToken() {
-		string data = started.Copy(), settingsFile = Path.Combine(data, "settings");
+		string data = PlayerRun.StartedDataFolder(), settingsFile = Path.Combine(data, "settings");
 		// Port 8088, maker Ultimaker (its first printer, the Ultimaker 2, follows), output MakerBot, connect.
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings
 				+ "tap 480 250\nkey Backspace\nkey Backspace\nkey Backspace\nkey Backspace\ntype 8088\ntap 600 530\ntap 600 440\n"
@@ -114,7 +83,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void WebDownloadServesThePlatesAsStlArchives() {
-		using (LivePlayer player = new LivePlayer(started.Copy(), OpenPrintView + Make)) {
+		using (LivePlayer player = new LivePlayer(PlayerRun.StartedDataFolder(), OpenPrintView + Make)) {
 			string address = player.Address();
 			string page = player.Fetch(address + "/").Text;
 			string[] archives = Regex.Matches(page, "href=\"([^\"]+\\.zip)\"").Select(m => m.Groups[1].Value).ToArray();
@@ -137,7 +106,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 	public void UploadToDropboxDeliversThePlate() {
 		var dropbox = TestServices.Host.Dropbox;
 		lock (dropbox) dropbox.Files.Clear();
-		string data = started.Copy();
+		string data = PlayerRun.StartedDataFolder();
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + Dropbox + Connect)) {
 			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Tinker Player\""));
 			player.Send(CloseSettings + Make);
@@ -159,7 +128,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 			hubs.Carts.Clear();
 			hubs.Refused.Clear();
 		}
-		using (LivePlayer player = new LivePlayer(started.Copy(), OpenPrintView + OrderMode + Make)) {
+		using (LivePlayer player = new LivePlayer(PlayerRun.StartedDataFolder(), OpenPrintView + OrderMode + Make)) {
 			player.Until(() => { lock (hubs) return hubs.Carts.Count > 0; });
 			string cartUrl;
 			lock (hubs) cartUrl = hubs.Carts[0].Url;
@@ -185,7 +154,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 	public void RemoteLogIsPutToS3() {
 		var s3 = TestServices.Host.S3;
 		lock (s3) s3.Objects.Clear();
-		string data = started.Copy(), settingsFile = Path.Combine(data, "settings");
+		string data = PlayerRun.StartedDataFolder(), settingsFile = Path.Combine(data, "settings");
 		// Port -1 comes only from the settings file; the field takes 1 to 65535.
 		File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("\"port\":2014", "\"port\":-1"));
 		// Making with port -1 logs the web server's failure; the logger sends once lines stop coming for 5 s.
@@ -208,7 +177,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void SizeStopsAtItsLimits() {
-		PlayerRun run = PlayerRun.Start(started.Copy(), OpenPrintView + Minus + Minus + Minus + "screen\n"
+		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + Minus + Minus + Minus + "screen\n"
 			+ OrderMode + Minus + "screen\n" + string.Concat(Enumerable.Repeat(Plus, 10)) + "screen\nquit\n");
 		Assert.Equal("50%", Text(run.Screen(0), "SizeText"));
 		// An order is never made smaller than 75%.
@@ -218,7 +187,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void SplitByColourMakesOnePlatePerColour() {
-		using (LivePlayer player = new LivePlayer(started.Copy(), OpenPrintView + Split + Make)) {
+		using (LivePlayer player = new LivePlayer(PlayerRun.StartedDataFolder(), OpenPrintView + Split + Make)) {
 			string address = player.Address();
 			string page = player.Fetch(address + "/").Text;
 			string[] archives = Regex.Matches(page, "href=\"([^\"]+\\.zip)\"").Select(m => m.Groups[1].Value).ToArray();
@@ -234,7 +203,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 
 	[Fact]
 	public void NothingIsMadeWithNoParts() {
-		PlayerRun run = PlayerRun.Start(started.Copy(), OpenPrintView + NoParts + Make + "screen\nquit\n");
+		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + NoParts + Make + "screen\nquit\n");
 		Assert.DoesNotContain("Web Server", run.Output);
 		Assert.DoesNotContain("Download at", run.Screen());
 	}
@@ -243,7 +212,7 @@ public class RealizerTests : IClassFixture<RealizerTests.Started> {
 	public void CancelStopsAnUpload() {
 		var dropbox = TestServices.Host.Dropbox;
 		lock (dropbox) dropbox.Files.Clear();
-		string data = started.Copy();
+		string data = PlayerRun.StartedDataFolder();
 		// Split by colour: two plates to send.
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Split + Settings + Output + Dropbox + Connect)) {
 			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Tinker Player\""));
