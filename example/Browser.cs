@@ -20,26 +20,28 @@ public static class Browser {
 		AllowAutoRedirect = false,
 		UseProxy = false,
 		ConnectCallback = async (context, token) => {
-			DnsEndPoint target = context.DnsEndPoint;
-			foreach (string entry in (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
-				string[] hostAndAddress = entry.Split('=');
-				if (hostAndAddress.Length == 2 && hostAndAddress[0].Trim() == target.Host) {
-					string[] address = hostAndAddress[1].Trim().Split(':');
-					target = new DnsEndPoint(address[0], int.Parse(address[1]));
-				}
-			}
 			Socket socket = new Socket(System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
-			await socket.ConnectAsync(target, token);
+			await socket.ConnectAsync(Mapped(context.DnsEndPoint.Host) ?? context.DnsEndPoint, token);
 			return new NetworkStream(socket, true);
 		},
 	}) { Timeout = TimeSpan.FromSeconds(20) };
 
+	/// <summary>The address UNITY_HOST_MAP ("host=address:port,...") gives for a host, or null.</summary>
+	static DnsEndPoint Mapped(string host) {
+		foreach (string entry in (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+			string[] hostAndAddress = entry.Split('=');
+			if (hostAndAddress.Length == 2 && hostAndAddress[0].Trim() == host) {
+				string[] address = hostAndAddress[1].Trim().Split(':');
+				return new DnsEndPoint(address[0], int.Parse(address[1]));
+			}
+		}
+		return null;
+	}
+
 	/// <summary>Only pages served on this machine are fetched: a host mapped by UNITY_HOST_MAP or
 	/// named for a loopback address in /etc/hosts.</summary>
 	static bool OnThisMachine(string host) {
-		if (host == "localhost" || host.StartsWith("127.")) return true;
-		foreach (string entry in (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") ?? "").Split(','))
-			if (entry.Split('=')[0].Trim() == host) return true;
+		if (host == "localhost" || host.StartsWith("127.") || Mapped(host) != null) return true;
 		try {
 			foreach (string line in System.IO.File.ReadAllLines("/etc/hosts")) {
 				string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
