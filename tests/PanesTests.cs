@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>Jobs 10 (purchase), 11 (snapshot), 17 (help and about) and 18 (analytics).</summary>
 public class PanesTests {
-	// The blueprint row (a drag up), scrolled to its last tile: the blueprint of a kit for sale.
-	const string ToLockedBlueprint = "drag 512 200 512 600 10\nwait 2\ndrag 900 384 100 384 10\nwait 2\n";
+	// A new creation, the part drawer's kit level, the scorpion kit: a kit for sale.
+	const string ToLockedKit = "tap 52 52\nwait 1\ntap 977 657\nwait 1\ntap 967 576\nwait 1\n";
 	// Open the first creation and take a snapshot.
 	const string Snapshot = "tap 512 384\nwait 3\ntap 52 552\nwait 1\n";
 
@@ -18,13 +18,18 @@ public class PanesTests {
 	[Fact]
 	public void ALockedKitOpensTheBuyPaneAndStaysLocked() {
 		string data = PlayerRun.NewDataFolder();
-		PlayerRun run = PlayerRun.Start(data, PlayerRun.FirstStart + ToLockedBlueprint + "tap 512 384\nwait 1\nscreen\ntap 662 204\nwait 1\nscreen\nquit\n");
-		Assert.Contains("text KitText (262,566 101x34) \"spider\"", run.Screen(0));
+		PlayerRun run = PlayerRun.Start(data, PlayerRun.FirstStart + ToLockedKit + "screen\ntap 662 204\nwait 1\nscreen\ntap 100 400\nwait 2\nscreen\nquit\n");
+		Assert.Contains("text KitText (262,566 134x34) \"scorpion\"", run.Screen(0));
 		Assert.Contains("texture BuyPane (212,134 600x500)", run.Screen(0));
-		Assert.Contains("[Store] purchase spider: unpaid", run.Output);
+		Assert.Contains("[Store] purchase scorpion: unpaid", run.Output);
 		Assert.Contains("texture BuyPane (212,134 600x500)", run.Screen(1));
+		// A tap outside closes the pane, which reports the refusal once: the drawer goes back to a
+		// granted kit and the pane stays closed.
+		Assert.Contains("texture BuyPane (512,384 0x0)", run.Screen(2));
+		Assert.Contains("[elf_selected]", run.Screen(2));
+		Assert.Single(Regex.Matches(run.Output, "KitImages/scorpionMain"));
 
-		PlayerRun again = PlayerRun.Start(data, "wait 1\n" + ToLockedBlueprint + "tap 512 384\nwait 1\nscreen\nquit\n");
+		PlayerRun again = PlayerRun.Start(data, "wait 1\n" + ToLockedKit + "screen\nquit\n");
 		Assert.Contains("texture BuyPane (212,134 600x500)", again.Screen(0));
 	}
 

@@ -440,15 +440,13 @@ public class BuyPane : SlidePane
 
 	public virtual void RequestCallback (bool success) {
 		// The store's answer to a purchase request. A purchase closes the pane, which reports it;
-		// a refusal leaves the pane open and is reported once from LateUpdate.
+		// a refusal leaves the pane open, and Close reports it when the pane is closed.
 		if (success) {
 			Mixpanel.IAP.PurchaseSucceeded(kitId, string.Empty);
 			Close(true);
 		}
 		else {
 			Mixpanel.IAP.PurchaseCanceled(kitId, string.Empty);
-			result = false;
-			sendCallback = true;
 		}
 		// As after a restore: the transition ends, the overlay comes back just in front of the
 		// pane, the spinner stops and the buy button gets its normal look.
