@@ -197,19 +197,6 @@ public static partial class Scene {
 		GameObject canvas = Obj("Canvas");
 		Set(state, "canvasGO", canvas);
 
-		// The licence panel: the text, its link, and accept / reject.
-		GameObject panel = Obj("LicensePanel", canvas);
-		panel.SetActive(false);
-		settings.licensePanel = panel;
-		// SettingsPane fills the platform name into this text when it shows the panel.
-		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300),
-			"To use this app on {0} you must accept the licence agreement. Read it at the address below.");
-		settings.urlTextField = UIText("LicenseURL", panel, new Rect(112, 260, 800, 30), "");
-		Localized(settings.urlTextField, "LICENSE_URL");
-		UIButton("LicenseLink", panel, new Rect(112, 260, 800, 30), "", settings.OnLicenseLink);
-		Localized(UIButton("AcceptButton", panel, new Rect(560, 180, 200, 60), "", settings.OnAcceptLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_ACCEPT");
-		Localized(UIButton("RejectButton", panel, new Rect(264, 180, 200, 60), "", settings.OnRejectLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_REJECT");
-
 		// The age gate: three drop-down menus, a confirm button and the invalid-date message.
 		GameObject gate = Obj("AgeGate", canvas);
 		EnterDate enter = gate.AddComponent<EnterDate>();
@@ -222,6 +209,21 @@ public static partial class Scene {
 		Localized(UIButton("ConfirmButton", gate, new Rect(412, 150, 200, 60), "", enter.ConfirmDate).GetComponentsInChildren<Text>(true)[0], "AGE_GATE_CONFIRM");
 		enter.invalidDateText = UIText("InvalidDate", gate, new Rect(262, 230, 500, 40), "").gameObject;
 		Localized(enter.invalidDateText.GetComponent<Text>(), "AGE_GATE_INVALID");
+
+		// The licence panel, drawn over the gate: a full-screen background that takes the clicks
+		// meant for what is behind it, the text, its link, and accept / reject.
+		GameObject panel = Obj("LicensePanel", canvas);
+		panel.SetActive(false);
+		uiRects[panel.AddComponent<Image>()] = new Rect(0, 0, Screen.width, Screen.height);
+		settings.licensePanel = panel;
+		// SettingsPane fills the platform name into this text when it shows the panel.
+		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300),
+			"To use this app on {0} you must accept the licence agreement. Read it at the address below.");
+		settings.urlTextField = UIText("LicenseURL", panel, new Rect(112, 260, 800, 30), "");
+		Localized(settings.urlTextField, "LICENSE_URL");
+		UIButton("LicenseLink", panel, new Rect(112, 260, 800, 30), "", settings.OnLicenseLink);
+		Localized(UIButton("AcceptButton", panel, new Rect(560, 180, 200, 60), "", settings.OnAcceptLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_ACCEPT");
+		Localized(UIButton("RejectButton", panel, new Rect(264, 180, 200, 60), "", settings.OnRejectLicense).GetComponentsInChildren<Text>(true)[0], "LICENSE_REJECT");
 	}
 
 	/// <summary>A drop-down: a field button that opens a list of item buttons under it.</summary>

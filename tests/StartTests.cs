@@ -14,6 +14,12 @@ public class StartTests {
 	[Fact]
 	public void LicenceAndAgeGateUnlockTheHomeScreenOnce() {
 		string data = PlayerRun.NewDataFolder();
+		// Before the licence is accepted its panel covers the gate and the home screen: a valid
+		// date confirmed is not saved, and New opens no editor.
+		PlayerRun refused = PlayerRun.Start(data, BirthDate(DateTime.Now.Year - 2000) + "tap 52 52\nwait 2\nscreen\nquit\n");
+		Assert.DoesNotContain("texture BackButton (20,680 64x64)", refused.Screen(0));
+		Assert.Contains("\"birthYear\":0", File.ReadAllText(Path.Combine(data, "settings")));
+
 		PlayerRun first = PlayerRun.Start(data, "screen\n" + Accept + BirthDate(DateTime.Now.Year - 2000) + "screen\nquit\n");
 		Assert.Contains("button AcceptButton", first.Screen(0));
 		Assert.Contains("label AgeGateTitle", first.Screen(0));
