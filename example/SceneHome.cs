@@ -216,9 +216,10 @@ public static partial class Scene {
 		panel.SetActive(false);
 		uiRects[panel.AddComponent<Image>()] = new Rect(0, 0, Screen.width, Screen.height);
 		settings.licensePanel = panel;
-		// SettingsPane fills the platform name into this text when it shows the panel.
-		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300),
-			"To use this app on {0} you must accept the licence agreement. Read it at the address below.");
+		settings.licenseTextField = UIText("LicenseText", panel, new Rect(112, 300, 800, 300), "");
+		// SettingsPane fills the platform name into this text when it shows the panel, so the text
+		// is localized from the canvas, which wakes with the scene, and not from the hidden panel.
+		Localized(settings.licenseTextField, "LICENSE_TEXT", canvas);
 		settings.urlTextField = UIText("LicenseURL", panel, new Rect(112, 260, 800, 30), "");
 		Localized(settings.urlTextField, "LICENSE_URL");
 		UIButton("LicenseLink", panel, new Rect(112, 260, 800, 30), "", settings.OnLicenseLink);
@@ -244,9 +245,10 @@ public static partial class Scene {
 		return menu;
 	}
 
-	/// <summary>Gives a uGUI text its translation key, as the scene's localized labels have.</summary>
-	static void Localized(Text text, string key) {
-		LORRARIALocalizationText l = text.gameObject.AddComponent<LORRARIALocalizationText>();
+	/// <summary>Gives a uGUI text its translation key, as the scene's localized labels have; the
+	/// component sits on the text's object unless another is given.</summary>
+	static void Localized(Text text, string key, GameObject holder = null) {
+		LORRARIALocalizationText l = (holder ?? text.gameObject).AddComponent<LORRARIALocalizationText>();
 		l.TextComponent = text;
 		Set(l, "TranslationKey", key);
 	}

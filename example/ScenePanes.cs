@@ -84,11 +84,13 @@ public static partial class Scene {
 		pages.layer = "UI";
 		p.buyButton = GuiTex("BuyButton", go, new Rect(562, 164, 200, 80));
 		p.buyButtonAltTex = Blank();
-		p.buyText = GuiText("BuyText", go, new Vector2(622, 214), "Buy", 24);
+		p.buyText = GuiText("BuyText", go, new Vector2(622, 214), "", 24);
+		LocalizedGui(p.buyText, "BUY_BUTTON");
 		p.buyTextAltColor = new Color(0.5f, 0.5f, 0.5f, 1);
 		p.restoreButton = GuiTex("RestoreButton", go, new Rect(262, 164, 200, 80));
 		p.restoreButtonAltTex = Blank();
-		p.restoreText = GuiText("RestoreText", go, new Vector2(302, 214), "Restore", 24);
+		p.restoreText = GuiText("RestoreText", go, new Vector2(302, 214), "", 24);
+		LocalizedGui(p.restoreText, "BUY_RESTORE_BUTTON");
 		p.restoreTextAltColor = new Color(0.5f, 0.5f, 0.5f, 1);
 		gui.buyPane = p;
 
@@ -153,11 +155,13 @@ public static partial class Scene {
 		help.helpDotOff.name = "HelpDotOff";
 		help.aboutButton = GuiTex("HelpAboutButton", null, new Rect(0, 0, 100, 35));
 		help.aboutButton.enabled = false;
-		help.aboutButtonText = GuiText("HelpAboutText", null, Vector2.zero, "About");
+		help.aboutButtonText = GuiText("HelpAboutText", null, Vector2.zero, "");
+		LocalizedGui(help.aboutButtonText, "HELP_ABOUT_BUTTON");
 		help.aboutButtonText.enabled = false;
 		help.supportButton = GuiTex("HelpSupportButton", null, new Rect(0, 0, 100, 35));
 		help.supportButton.enabled = false;
-		help.supportButtonText = GuiText("HelpSupportText", null, Vector2.zero, "Support");
+		help.supportButtonText = GuiText("HelpSupportText", null, Vector2.zero, "");
+		LocalizedGui(help.supportButtonText, "HELP_SUPPORT_BUTTON");
 		help.supportButtonText.enabled = false;
 		help.numberOfVideos = HelpVideos;
 		help.aboutGUI = gui.aboutGUI;

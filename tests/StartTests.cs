@@ -63,6 +63,7 @@ public class StartTests {
 	public void TextsComeFromTheSystemLanguageOrTheDefault() {
 		PlayerRun german = PlayerRun.Start(PlayerRun.NewDataFolder(), "screen\nquit\n", "de_DE.UTF-8");
 		Assert.Contains("\"Bitte gib dein Geburtsdatum ein\"", german.Screen(0));
+		Assert.Contains("\"Um diese App auf " + Sharp.Utils.GetPlatformString() + " zu nutzen, musst du", german.Screen(0));
 		PlayerRun missing = PlayerRun.Start(PlayerRun.NewDataFolder(), "screen\nquit\n", "fr_FR.UTF-8");
 		Assert.Contains("\"Please enter your date of birth\"", missing.Screen(0));
 	}
