@@ -70,6 +70,8 @@ public static partial class Scene {
 
 		EnvironDrawerRoot env = Drawer<EnvironDrawerRoot>("EnvironmentDrawer", 3);
 		gui.environDrawer = env;
+		// Opening a level selects nothing by itself: the drawer shows the environment as saved.
+		env.noAutoSelect = true;
 		env.environmentTransition = BuildEnvironment();
 		// The background mask each kit brings: space moon+stars, underwater planet, ruins sun,
 		// ice stars, desert sun+redplanet.

@@ -289,31 +289,34 @@ public class EditorTests {
 				Assert.Equal(Text(Layer(parts[i], 0), key), Text(Layer(reloaded[i], 0), key));
 	}
 
-	// The environment drawer (bottom right): open it, switch the environment on, the kit level,
-	// the desert kit; close it and drag the sun across the sky.
+	// The environment drawer (bottom right): open it, switch the environment on (its kit list opens),
+	// the ruins ground, the moon, planet and sun backgrounds, the planet off again, the red sky; close
+	// it and drag the sun across the sky.
 	static readonly Session environment = new Session(NewCreation, Torso,
-		"tap 1015 10\nwait 0.3\ntap 977 109\nwait 0.5\ntap 828 38\nwait 0.3\ntap 748 43\nwait 0.5\ntap 1015 10\nwait 0.3\nscreen\n",
-		"drag 867 218 700 150 15\n");
+		"tap 1015 10\nwait 0.3\ntap 977 109\nwait 0.5\ntap 984 194\nwait 0.5\ntap 826 196\nwait 0.5\ntap 913 164\nwait 0.5\n",
+		"tap 979 274\nwait 0.3\ntap 897 247\nwait 0.3\ntap 775 125\nwait 0.3\ntap 897 247\nwait 0.5\ntap 858 109\nwait 0.5\ntap 750 53\nwait 1\n",
+		"tap 1015 10\nwait 0.3\nscreen\n", "drag 867 218 700 150 15\n");
 
 	[Fact]
 	public void EnvironmentChoicesAreSavedWithTheCreationAndRestored() {
 		string data = environment.Data;
 		PlayerRun run = environment.Run;
-		Assert.Equal(new[] { "redplanet", "sun" }, Props(run.Screen(0)));
+		Assert.Equal(new[] { "moon", "sun" }, Props(run.Screen(0)));
 
 		string file = Creation(data);
 		Dictionary<string, object> other = (Dictionary<string, object>)Json(file)["Other"];
 		Assert.Equal(true, other["environmentActive"]);
-		// The desert kit: its ground (4), the sun and red planet (backgrounds 3 and 4), the blue sky (1).
-		Assert.Equal(4, Convert.ToInt32(other["foregroundIndex"]));
-		Assert.Equal((1 << 3) | (1 << 4), Convert.ToInt32(other["backgroundIndex"]));
-		Assert.Equal(1, Convert.ToInt32(other["skyIndex"]));
+		Assert.Equal(2, Convert.ToInt32(other["foregroundIndex"]));
+		Assert.Equal((1 << 0) | (1 << 3), Convert.ToInt32(other["backgroundIndex"]));
+		Assert.Equal(3, Convert.ToInt32(other["skyIndex"]));
 		string sun = (string)((List<object>)other["environmentRotations"])[3];
 		Assert.NotEqual("(0.0, 0.0, 0.0, 0.0)", sun);
 		Assert.NotEqual("(0.0, 0.0, 0.0, 1.0)", sun);
 
-		PlayerRun again = Reopen(data, file, "screen\n");
-		Assert.Equal(new[] { "redplanet", "sun" }, Props(again.Screen(0)));
+		// On the next start opening the drawer and its kit list shows them as they are and changes nothing.
+		PlayerRun again = Reopen(data, file, "screen\ntap 1015 10\nwait 0.5\ntap 828 38\nwait 0.5\nscreen\ntap 1015 10\nwait 0.3\n");
+		Assert.Equal(new[] { "moon", "sun" }, Props(again.Screen(0)));
+		Assert.Contains("[kits_selected]", again.Screen(1));
 		Assert.Equal(MiniJSON.Json.Serialize(other), MiniJSON.Json.Serialize(Json(file)["Other"]));
 	}
 
