@@ -6,10 +6,11 @@ using UnityEngine.UI;
 /// ball and its halo, pulsing shapes, the procedural rings, the UV check, the room of tiles that
 /// the space key builds and takes down, the selector container), the world button pinned to a
 /// screen corner, the showcase's GUI pieces (corners, a GUI button, the undo/redo pair, the snap
-/// texture, the dialog, the year panel, the mouse recorder), the full-screen flash, the sun that
-/// aims the environment's light, and the garbage collection throttle.
+/// texture, the dialog, the year panel, the mouse recorder), the full-screen flash and the garbage
+/// collection throttle.
 /// The grid tiles are on the home screen's tiles, the ferris wheel in the realizer, the animated
-/// GUI texture on the realizer's split-by-colour button and the music player on Control.
+/// GUI texture on the realizer's split-by-colour button, the music player on Control and the sun on
+/// the environment's sun prop.
 /// </summary>
 public static partial class Scene {
 	static void BuildComponents() {
@@ -94,11 +95,6 @@ public static partial class Scene {
 
 		// The flash covers the whole screen, whatever its size.
 		state.flashTexture.gameObject.AddComponent<FillScreen>();
-
-		// The sun the environment's light follows: it faces back along the light.
-		GameObject sun = Obj("Sun");
-		sun.transform.rotation = Quaternion.LookRotation(-(Quaternion.Euler(50, -30, 0) * Vector3.forward));
-		sun.AddComponent<Sun>();
 
 		Obj("GCHack").AddComponent<GCHack>();
 	}

@@ -470,6 +470,11 @@ public static partial class Scene {
 		GameObject model = Model("Model", prop, CubeMesh(), false);
 		model.transform.localPosition = place;
 		model.transform.localScale = Vector3.one * 0.8f;
+		// The sun faces out from the centre; the environment's light shines back from it, wherever it is dragged.
+		if (name == "sun") {
+			model.transform.localRotation = Quaternion.LookRotation(place);
+			model.AddComponent<Sun>();
+		}
 		GameObject handle = Obj("Handle", prop);
 		handle.transform.localPosition = place;
 		SphereCollider sphere = handle.AddComponent<SphereCollider>();
