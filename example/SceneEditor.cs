@@ -70,6 +70,8 @@ public static partial class Scene {
 
 		EnvironDrawerRoot env = Drawer<EnvironDrawerRoot>("EnvironmentDrawer", 3);
 		gui.environDrawer = env;
+		// Opening a level selects nothing by itself: the drawer shows the environment as saved.
+		env.noAutoSelect = true;
 		env.environmentTransition = BuildEnvironment();
 		// The background mask each kit brings: space moon+stars, underwater planet, ruins sun,
 		// ice stars, desert sun+redplanet.
@@ -468,6 +470,11 @@ public static partial class Scene {
 		GameObject model = Model("Model", prop, CubeMesh(), false);
 		model.transform.localPosition = place;
 		model.transform.localScale = Vector3.one * 0.8f;
+		// The sun faces out from the centre; the environment's light shines back from it, wherever it is dragged.
+		if (name == "sun") {
+			model.transform.localRotation = Quaternion.LookRotation(place);
+			model.AddComponent<Sun>();
+		}
 		GameObject handle = Obj("Handle", prop);
 		handle.transform.localPosition = place;
 		SphereCollider sphere = handle.AddComponent<SphereCollider>();
