@@ -58,7 +58,7 @@ public class RealizerTests {
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings
 				+ "tap 480 250\nkey Backspace\nkey Backspace\nkey Backspace\nkey Backspace\ntype 8088\ntap 600 530\ntap 600 440\n"
 				+ Output + MakerBot + Connect)) {
-			player.Until(() => Read(settingsFile).Contains("\"fullname\":\"Tinker Player\""));
+			player.Until(() => Read(settingsFile).Contains("\"fullname\":\"Sam Parker\""));
 			JsonNode settings = JsonNode.Parse(Read(settingsFile));
 			Assert.Equal("Ultimaker", (string)settings["printer"]["maker"]);
 			Assert.Equal("Ultimaker 2", (string)settings["printer"]["type"]);
@@ -72,7 +72,7 @@ public class RealizerTests {
 			Assert.NotEmpty(given);
 			Assert.NotEmpty(kept);
 			Assert.DoesNotContain(given, kept);
-			Assert.Contains("\"Tinkerplay is connected to MakerBot Thingiverse.\"", player.Do(""));
+			Assert.Contains("\"" + WebServer.APPNAME + " is connected to MakerBot Thingiverse.\"", player.Do(""));
 			// Disconnect.
 			Assert.Contains("\"Connect to Makerbot Cloud\"", player.Do(Connect));
 			player.Send(CloseSettings);
@@ -88,7 +88,7 @@ public class RealizerTests {
 			string page = player.Fetch(address + "/").Text;
 			string[] archives = Regex.Matches(page, "href=\"([^\"]+\\.zip)\"").Select(m => m.Groups[1].Value).ToArray();
 			Assert.Single(archives);
-			Assert.Matches("^Tinkerplay_\\d{4}_\\d{4}_S-100\\.zip$", archives[0]);
+			Assert.Matches("^" + WebServer.APPNAME + "_\\d{4}_\\d{4}_S-100\\.zip$", archives[0]);
 			Dictionary<string, float[]> parts = Stls(player.Fetch(address + "/" + archives[0]).Bytes);
 			// One unit of the creation is 50 mm at 100%.
 			Assert.Equal(new[] { "arm_1_Grey.stl", "arm_2_Grey.stl", "body_Grey.stl", "head_Red.stl" }, parts.Keys.OrderBy(k => k));
@@ -108,15 +108,15 @@ public class RealizerTests {
 		lock (dropbox) dropbox.Files.Clear();
 		string data = PlayerRun.StartedDataFolder();
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + Dropbox + Connect)) {
-			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Tinker Player\""));
+			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Sam Parker\""));
 			player.Send(CloseSettings + Make);
 			player.Until("Upload done, status: 200");
-			Assert.Matches("\"Tinkerplay_\\d{4}_\\d{4} was uploaded to Dropbox \\(1\\.\\d KB\\)\\.\"", player.Do("wait 0.2\n"));
+			Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Dropbox \\(1\\.\\d KB\\)\\.\"", player.Do("wait 0.2\n"));
 			player.Quit();
 		}
 		KeyValuePair<string, byte[]> plate;
 		lock (dropbox) plate = Assert.Single(dropbox.Files);
-		Assert.Matches("^/Tinkerplay_\\d{4}_\\d{4}/Tinkerplay_\\d{4}_\\d{4}_S-100\\.zip$", plate.Key);
+		Assert.Matches("^/(" + WebServer.APPNAME + "_\\d{4}_\\d{4})/\\1_S-100\\.zip$", plate.Key);
 		Assert.Equal(new[] { "arm_1_Grey.stl", "arm_2_Grey.stl", "body_Grey.stl", "head_Red.stl" }, Stls(plate.Value).Keys.OrderBy(k => k));
 	}
 
@@ -215,12 +215,12 @@ public class RealizerTests {
 		string data = PlayerRun.StartedDataFolder();
 		// Split by colour: two plates to send.
 		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Split + Settings + Output + Dropbox + Connect)) {
-			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Tinker Player\""));
+			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Sam Parker\""));
 			// The service answers nothing while the test holds it: the first plate stays on its way.
 			Monitor.Enter(dropbox);
 			try {
 				player.Send(CloseSettings + Make);
-				player.Until("Uploading Tinkerplay_");
+				player.Until("Uploading " + WebServer.APPNAME + "_");
 				Assert.Matches("\ntext Text \\([^)]*\\) \"Cancelling", player.Do(Make));
 			} finally {
 				Monitor.Exit(dropbox);

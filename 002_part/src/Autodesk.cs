@@ -14,7 +14,7 @@ public class Autodesk : MonoBehaviour
 	/// The app's own URL both sign-ins redirect to: 123D adds a "tokenkey", Spark a "code".
 	/// </summary>
 	[System.NonSerialized]
-	public static string REDIRECT_URI = "tinkerplayautodeskdropbox://autodesk";
+	public static string REDIRECT_URI = WebServer.APPNAME.ToLower() + "autodeskdropbox://autodesk";
 
 	[System.NonSerialized]
 	public static string A123D_LOGIN_HOST = "www.123dapp.com";

@@ -30,7 +30,7 @@ public class Dropbox : MonoBehaviour
 	/// The app's own URL the sign-in redirects to, with the token in the fragment.
 	/// </summary>
 	[System.NonSerialized]
-	public static string DISPATCH_URI = "tinkerplayautodeskdropbox://dropbox";
+	public static string DISPATCH_URI = WebServer.APPNAME.ToLower() + "autodeskdropbox://dropbox";
 
 	/// <summary>
 	/// Built once, when the class initializes, from the fields above.

@@ -6,7 +6,7 @@ using Boo.Lang;
 /// <summary>
 /// Takes the URLs the system hands the app (sign-in redirects to the app's own URL) and calls the
 /// handler registered for the URL's prefix with the URL's parameters, e.g.
-/// "tinkerplayautodeskdropbox://dropbox#access_token=abc&amp;uid=1" gives "access_token=abc&amp;uid=1".
+/// "myapp://dropbox#access_token=abc&amp;uid=1" gives "access_token=abc&amp;uid=1".
 /// </summary>
 [Serializable]
 public class URLInvoker : MonoBehaviour

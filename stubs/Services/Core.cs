@@ -347,7 +347,7 @@ namespace Services
 	public abstract class Service
 	{
 		/// <summary>The account the stand-in signs in; every token it gives is this user's.</summary>
-		public string UserName = "player", DisplayName = "Tinker Player";
+		public string UserName = "player", DisplayName = "Sam Parker";
 
 		public abstract string Name { get; }
 		/// <summary>The real host names it answers for.</summary>
