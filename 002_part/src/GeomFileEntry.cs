@@ -35,8 +35,8 @@ public class GeomFileEntry : ArchiveEntry {
 
 
 	/// <summary>
-	/// Queues this entry with two unsignalled events, then polls the first every 50 ms, yielding
-	/// between checks so the main thread keeps running until another party sets it.
+	/// Queues this entry with two unsignalled events, then polls both every 50 ms, yielding between
+	/// checks so the main thread keeps running until another party sets one; the second cancels.
 	/// </summary>
 	public override IEnumerator GetDataCoroutine( StringBuilder sb ) {
 		ManualResetEvent[] events = { new ManualResetEvent(false), new ManualResetEvent(false) };
