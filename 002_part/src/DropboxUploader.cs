@@ -37,7 +37,11 @@ public class DropboxUploader : BaseUploader
 				                     "Authorization: Bearer " + NetUtils.Muddle(token, false) + "\r\n" +
 				                     "Content-Type: application/zip\r\n" +
 				                     "Content-Length: " + data.Length + "\r\n" +
-				                     "\r\n", data, NetUtils.LUMPSIZE);
+				                     "\r\n");
+				// The goal counts the head as well, as requestBytes does.
+				httpConn.requestBytesGoal = httpConn.requestBytes + data.Length;
+				httpConn.SendData(data, NetUtils.LUMPSIZE);
+				httpConn.Flush();
 				httpConn.Receive(Dropbox.MAX_RESPONSE, Dropbox.MAX_RESPONSE);
 			}
 			catch (Exception exp)
