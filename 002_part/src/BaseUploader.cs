@@ -99,6 +99,7 @@ public class BaseUploader : Uploader
 			if (plateIndex < count - 1)
 				geometer.EnqueueTask(plateIndex + 1, CreateGeometry);
 			int plateNum = plateIndex + 1;
+			http.requestBytesGoal = data.Length;
 			bool ok = UploadFile(http, data, PlateFileName(plateIndex), delegate(int attempt)
 			{
 				if (IsTerminalError())

@@ -37,11 +37,7 @@ public class DropboxUploader : BaseUploader
 				                     "Authorization: Bearer " + NetUtils.Muddle(token, false) + "\r\n" +
 				                     "Content-Type: application/zip\r\n" +
 				                     "Content-Length: " + data.Length + "\r\n" +
-				                     "\r\n");
-				// The goal counts the head as well, as requestBytes does.
-				httpConn.requestBytesGoal = httpConn.requestBytes + data.Length;
-				httpConn.SendData(data, NetUtils.LUMPSIZE);
-				httpConn.Flush();
+				                     "\r\n", data, NetUtils.LUMPSIZE);
 				httpConn.Receive(Dropbox.MAX_RESPONSE, Dropbox.MAX_RESPONSE);
 			}
 			catch (Exception exp)

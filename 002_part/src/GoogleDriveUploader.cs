@@ -98,8 +98,6 @@ public class GoogleDriveUploader : BaseUploader
 				                      "Content-Type: multipart/related; boundary=" + multipart.Boundary + "\r\n" +
 				                      "Content-Length: " + multipart.TotalBytes() + "\r\n" +
 				                      "\r\n");
-				// The goal counts the head as well, as requestBytes does; a folder shows no progress.
-				if (data != null) httpConn.requestBytesGoal = httpConn.requestBytes + multipart.TotalBytes();
 				multipart.Write(httpConn);
 				httpConn.Flush();
 				httpConn.Receive(GoogleDrive.MAX_RESPONSE, GoogleDrive.MAX_RESPONSE);
