@@ -72,8 +72,9 @@ public class Http
         // Clears request counters and previous response state, but not the response byte count.
         ResetProtocol(true, false);
 
+        // requestBytes counts the body alone, the bytes the uploaders' progress goals measure.
         byte[] chars = System.Text.Encoding.UTF8.GetBytes(head);
-        SendData(chars);
+        outstream.Write(chars, 0, chars.Length);
         if (data != null)
         {
             SendData(data, lumpSize);

@@ -87,6 +87,8 @@ public class GoogleDriveUploader : BaseUploader
 					multipart.AddRelated(contentType, data);
 				}
 				int contentLength = multipart.End();
+				// The body sent is the whole multipart; a folder shows no progress.
+				if (data != null) httpConn.requestBytesGoal = contentLength;
 				httpConn.ClearDump();
 				httpConn.SSLConnect(GoogleDrive.API_HOST, 443, GoogleDrive.TIMEOUT);
 				httpConn.SendMessage("POST /upload" + GoogleDrive.API_PATH + "/files?uploadType=multipart HTTP/1.1\r\n" +
