@@ -35,7 +35,7 @@ namespace Services
 			using (ServiceHost host = ServiceHost.Start(cert, tls, plain))
 			{
 				// The account's collection the game files its things in.
-				host.Makerbot.AddCollection(WebServer.APPNAME);
+				host.Makerbot.AddCollection(global::Makerbot.COLLECTION_NAME);
 				foreach (Service s in host.All)
 				{
 					string where = s == host.SaveBackup ? host.SaveBackupUrl
