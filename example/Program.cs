@@ -124,14 +124,12 @@ public static class Program {
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 
-	static Touch MakeTouch(int finger, Vector2 position, Vector2 delta, TouchPhase phase) {
+	static Touch MakeTouch(int finger, Vector2 position, TouchPhase phase) {
 		Touch t = new Touch();
 		t.fingerId = finger;
 		t.position = position;
-		t.deltaPosition = delta;
 		t.deltaTime = 1f / FramesPerSecond;
 		t.phase = phase;
-		t.tapCount = 1;
 		return t;
 	}
 
@@ -139,10 +137,10 @@ public static class Program {
 	public static void Tap(float x, float y) {
 		Vector2 p = new Vector2(x, y);
 		Input.SetMouse(p, true);
-		Input.SetTouches(MakeTouch(0, p, Vector2.zero, TouchPhase.Began));
+		Input.SetTouches(MakeTouch(0, p, TouchPhase.Began));
 		Frames(1);
 		Input.SetMouse(p, false);
-		Input.SetTouches(MakeTouch(0, p, Vector2.zero, TouchPhase.Ended));
+		Input.SetTouches(MakeTouch(0, p, TouchPhase.Ended));
 		// uGUI answers the click on release, through the event system.
 		Scene.UIClick(p);
 		Frames(1);
@@ -154,18 +152,16 @@ public static class Program {
 	public static void Drag(float x1, float y1, float x2, float y2, int frames) {
 		Vector2 a = new Vector2(x1, y1), b = new Vector2(x2, y2);
 		Input.SetMouse(a, true);
-		Input.SetTouches(MakeTouch(0, a, Vector2.zero, TouchPhase.Began));
+		Input.SetTouches(MakeTouch(0, a, TouchPhase.Began));
 		Frames(1);
-		Vector2 last = a;
 		for (int i = 1; i <= frames; i++) {
 			Vector2 p = Vector2.Lerp(a, b, (float)i / frames);
 			Input.SetMouse(p, true);
-			Input.SetTouches(MakeTouch(0, p, p - last, TouchPhase.Moved));
+			Input.SetTouches(MakeTouch(0, p, TouchPhase.Moved));
 			Frames(1);
-			last = p;
 		}
 		Input.SetMouse(b, false);
-		Input.SetTouches(MakeTouch(0, b, Vector2.zero, TouchPhase.Ended));
+		Input.SetTouches(MakeTouch(0, b, TouchPhase.Ended));
 		Frames(1);
 		Input.SetTouches();
 		Frames(10);
@@ -174,16 +170,14 @@ public static class Program {
 	/// <summary>Two fingers side by side, 100 pixels apart, moved together from one point to another.</summary>
 	public static void Pan(float x1, float y1, float x2, float y2, int frames) {
 		Vector2 half = new Vector2(50, 0), a = new Vector2(x1, y1), b = new Vector2(x2, y2);
-		Input.SetTouches(MakeTouch(0, a - half, Vector2.zero, TouchPhase.Began), MakeTouch(1, a + half, Vector2.zero, TouchPhase.Began));
+		Input.SetTouches(MakeTouch(0, a - half, TouchPhase.Began), MakeTouch(1, a + half, TouchPhase.Began));
 		Frames(1);
-		Vector2 last = a;
 		for (int i = 1; i <= frames; i++) {
 			Vector2 p = Vector2.Lerp(a, b, (float)i / frames);
-			Input.SetTouches(MakeTouch(0, p - half, p - last, TouchPhase.Moved), MakeTouch(1, p + half, p - last, TouchPhase.Moved));
-			last = p;
+			Input.SetTouches(MakeTouch(0, p - half, TouchPhase.Moved), MakeTouch(1, p + half, TouchPhase.Moved));
 			Frames(1);
 		}
-		Input.SetTouches(MakeTouch(0, b - half, Vector2.zero, TouchPhase.Ended), MakeTouch(1, b + half, Vector2.zero, TouchPhase.Ended));
+		Input.SetTouches(MakeTouch(0, b - half, TouchPhase.Ended), MakeTouch(1, b + half, TouchPhase.Ended));
 		Frames(1);
 		Input.SetTouches();
 		Frames(10);
@@ -193,17 +187,17 @@ public static class Program {
 	public static void Pinch(float x, float y, float from, float to, int frames) {
 		Vector2 c = new Vector2(x, y);
 		Vector2[] last = { c - new Vector2(from / 2, 0), c + new Vector2(from / 2, 0) };
-		Input.SetTouches(MakeTouch(0, last[0], Vector2.zero, TouchPhase.Began), MakeTouch(1, last[1], Vector2.zero, TouchPhase.Began));
+		Input.SetTouches(MakeTouch(0, last[0], TouchPhase.Began), MakeTouch(1, last[1], TouchPhase.Began));
 		Frames(1);
 		for (int i = 1; i <= frames; i++) {
 			float d = Mathf.Lerp(from, to, (float)i / frames) / 2;
 			Vector2 p0 = c - new Vector2(d, 0), p1 = c + new Vector2(d, 0);
-			Input.SetTouches(MakeTouch(0, p0, p0 - last[0], TouchPhase.Moved), MakeTouch(1, p1, p1 - last[1], TouchPhase.Moved));
+			Input.SetTouches(MakeTouch(0, p0, TouchPhase.Moved), MakeTouch(1, p1, TouchPhase.Moved));
 			last[0] = p0;
 			last[1] = p1;
 			Frames(1);
 		}
-		Input.SetTouches(MakeTouch(0, last[0], Vector2.zero, TouchPhase.Ended), MakeTouch(1, last[1], Vector2.zero, TouchPhase.Ended));
+		Input.SetTouches(MakeTouch(0, last[0], TouchPhase.Ended), MakeTouch(1, last[1], TouchPhase.Ended));
 		Frames(1);
 		Input.SetTouches();
 		Frames(10);

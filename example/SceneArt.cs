@@ -6,7 +6,6 @@ using UnityEngine;
 /// </summary>
 public static partial class Scene {
 	static Mesh cube, quad;
-	static Material plain;
 
 	public static Mesh CubeMesh() {
 		if (cube != null) return cube;

@@ -1,4 +1,4 @@
-// Stand-in for the app store's billing plugin: every purchase and restore answers unpaid (failed), a moment later, on the main thread; only a test's own call may set it paid.
+// Stand-in for the app store's billing plugin: every purchase and restore answers unpaid (failed), a moment later, on the main thread.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -7,15 +7,12 @@ namespace Prime31
 {
 	public static class Store
 	{
-		/// <summary>Whether the store answers paid. False in every run of the game; only a test sets it.</summary>
-		public static bool paid;
-
 		/// <summary>How long the store's sheet takes to answer, in game seconds.</summary>
 		public const float AnswerDelay = 0.5f;
 
 		static AbstractManager manager;
 
-		/// <summary>Asks the store to sell the product; the answer (paid or not) comes on a later frame.</summary>
+		/// <summary>Asks the store to sell the product; the answer comes on a later frame.</summary>
 		public static void Purchase(string productId, Action<bool> answer)
 		{
 			Ask("purchase", productId, answer);
@@ -36,14 +33,14 @@ namespace Prime31
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				manager = go.AddComponent<AbstractManager>();
 			}
-			manager.StartCoroutine(Answer(request, productId, paid, answer));
+			manager.StartCoroutine(Answer(request, productId, answer));
 		}
 
-		static IEnumerator Answer(string request, string productId, bool ok, Action<bool> answer)
+		static IEnumerator Answer(string request, string productId, Action<bool> answer)
 		{
 			yield return new WaitForSeconds(AnswerDelay);
-			Debug.Log("[Store] " + request + " " + productId + ": " + (ok ? "paid" : "unpaid"));
-			answer(ok);
+			Debug.Log("[Store] " + request + " " + productId + ": unpaid");
+			answer(false);
 		}
 	}
 }

@@ -46,9 +46,6 @@ namespace Services
 			if ((r.Method == "PUT" || r.Method == "POST") && (m = Regex.Match(r.Path, "^/1/files_put/(auto|dropbox|sandbox)/(.+)$")).Success)
 			{
 				string path = "/" + string.Join("/", m.Groups[2].Value.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString));
-				bool overwrite = !r.Query.TryGetValue("overwrite", out string o) || o != "false";
-				string stem = System.IO.Path.ChangeExtension(path, null), extension = System.IO.Path.GetExtension(path);
-				for (int n = 1; !overwrite && Files.ContainsKey(path); n++) path = stem + " (" + n + ")" + extension;
 				Files[path] = r.Body;
 				return Response.Json(200, new JsonObject
 				{

@@ -42,7 +42,7 @@ namespace Services
 						: string.Join(", ", s.Hosts.Select(h => "https://" + h)) + " -> https://127.0.0.1:" + host.Tls.Port + (s == host.Autodesk ? ", http://127.0.0.1:" + host.Plain.Port : "");
 					Console.WriteLine(s.Name.PadRight(22) + where);
 				}
-				Console.WriteLine("Sign-in pages:         " + string.Join(" ", host.SignIn.Prefixes));
+				Console.WriteLine("Sign-in pages:         " + string.Join(" ", host.All.SelectMany(s => s.SignInUrls)));
 				Console.WriteLine("SSL_CERT_FILE=" + host.CertificatePath);
 				Console.WriteLine("UNITY_HOST_MAP=" + host.HostMap);
 				Console.WriteLine("/etc/hosts lines (or set the services' static host fields to localhost; s3.amazonaws.com has no field):");

@@ -21,7 +21,6 @@ namespace Services
 		public readonly S3Server S3 = new S3Server();
 		/// <summary>In the order a request with an unknown host is offered to them.</summary>
 		public readonly Service[] All;
-		public readonly SignIn SignIn;
 
 		public HttpServer Tls { get; private set; }
 		public HttpServer Plain { get; private set; }
@@ -31,7 +30,6 @@ namespace Services
 		ServiceHost()
 		{
 			All = new Service[] { Makerbot, GoogleDrive, Dropbox, Hubs3D, Autodesk, Mixpanel, SaveBackup, S3 };
-			SignIn = new SignIn(All);
 		}
 
 		/// <summary>Every name the certificate holds: the services' hosts and localhost (127.0.0.1 is in it as an address).</summary>

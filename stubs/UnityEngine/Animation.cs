@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class Animation : Behaviour
 	{
-		public AnimationClip clip;
 		public WrapMode wrapMode = WrapMode.Default;
 
 		List<AnimationState> states = new List<AnimationState>();
@@ -26,31 +25,6 @@ namespace UnityEngine
 			states.Add(new AnimationState(clip, newName));
 		}
 
-		public int GetClipCount() { return states.Count; }
-
-		public bool isPlaying
-		{
-			get
-			{
-				foreach (AnimationState s in states)
-					if (s.enabled) return true;
-				return false;
-			}
-		}
-
-		public bool IsPlaying(string name)
-		{
-			AnimationState s = this[name];
-			return s != null && s.enabled;
-		}
-
-		public bool Play()
-		{
-			if (clip == null) return false;
-			if (this[clip.name] == null) AddClip(clip, clip.name);
-			return Play(clip.name);
-		}
-
 		// Stops the other clips; a clip already playing goes on from where it is.
 		public bool Play(string animation)
 		{
@@ -64,33 +38,6 @@ namespace UnityEngine
 				if (s != state) s.enabled = false;
 			if (!state.enabled) state.Start(0f);
 			return true;
-		}
-
-		public void CrossFade(string animation)
-		{
-			Play(animation);
-		}
-
-		public void CrossFade(string animation, float fadeLength)
-		{
-			Play(animation);
-		}
-
-		public void Stop()
-		{
-			foreach (AnimationState s in states)
-			{
-				s.enabled = false;
-				s.time = 0f;
-			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = this[name];
-			if (s == null) return;
-			s.enabled = false;
-			s.time = 0f;
 		}
 
 		void Update()

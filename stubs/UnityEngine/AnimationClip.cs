@@ -36,16 +36,6 @@ namespace UnityEngine
 			}
 		}
 
-		public AnimationEvent[] events
-		{
-			get { return eventList.ToArray(); }
-			set
-			{
-				eventList.Clear();
-				if (value != null) foreach (AnimationEvent e in value) AddEvent(e);
-			}
-		}
-
 		// Kept in time order; an event at a time already used goes after the ones there.
 		public void AddEvent(AnimationEvent evt)
 		{
@@ -60,11 +50,6 @@ namespace UnityEngine
 			bindings.RemoveAll(b => b.path == (relativePath ?? "") && b.type == type && b.propertyName == propertyName);
 			if (curve != null)
 				bindings.Add(new CurveBinding { path = relativePath ?? "", type = type, propertyName = propertyName, curve = curve });
-		}
-
-		public void ClearCurves()
-		{
-			bindings.Clear();
 		}
 
 		// Flips the sign of rotation keys that lie on the far side of the previous key, so the

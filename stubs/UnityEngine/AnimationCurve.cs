@@ -13,8 +13,6 @@ namespace UnityEngine
 		public WrapMode preWrapMode = WrapMode.ClampForever;
 		public WrapMode postWrapMode = WrapMode.ClampForever;
 
-		public AnimationCurve() { }
-
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys;
@@ -38,56 +36,6 @@ namespace UnityEngine
 		{
 			// OrderBy is stable, so keys at equal times keep their order.
 			m_Keys = m_Keys.OrderBy(k => k.time).ToList();
-		}
-
-		// Adds a key unless one exists at that time (then -1); returns its index.
-		public int AddKey(Keyframe key)
-		{
-			int index = 0;
-			while (index < m_Keys.Count && m_Keys[index].time < key.time) index++;
-			if (index < m_Keys.Count && m_Keys[index].time == key.time) return -1;
-			m_Keys.Insert(index, key);
-			return index;
-		}
-
-		// The new key gets smooth tangents: the mean of the slopes to its neighbours (or the one
-		// slope at an end).
-		public int AddKey(float time, float value)
-		{
-			int index = AddKey(new Keyframe(time, value));
-			if (index < 0) return index;
-			float slope = 0f;
-			bool hasPrev = index > 0, hasNext = index < m_Keys.Count - 1;
-			float prevSlope = hasPrev ? Slope(m_Keys[index - 1], m_Keys[index]) : 0f;
-			float nextSlope = hasNext ? Slope(m_Keys[index], m_Keys[index + 1]) : 0f;
-			if (hasPrev && hasNext) slope = 0.5f * (prevSlope + nextSlope);
-			else if (hasPrev) slope = prevSlope;
-			else if (hasNext) slope = nextSlope;
-			Keyframe k = m_Keys[index];
-			k.inTangent = slope;
-			k.outTangent = slope;
-			m_Keys[index] = k;
-			return index;
-		}
-
-		static float Slope(Keyframe a, Keyframe b)
-		{
-			float dx = b.time - a.time;
-			return dx != 0f ? (b.value - a.value) / dx : 0f;
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			m_Keys.RemoveAt(index);
-			int at = 0;
-			while (at < m_Keys.Count && m_Keys[at].time < key.time) at++;
-			m_Keys.Insert(at, key);
-			return at;
-		}
-
-		public void RemoveKey(int index)
-		{
-			m_Keys.RemoveAt(index);
 		}
 
 		public float Evaluate(float time)

@@ -10,7 +10,6 @@ namespace UnityEngine
 		public AnimationClip clip;
 		public float time;
 		public float speed = 1f;
-		public float weight;
 		public bool enabled;
 		public WrapMode wrapMode = WrapMode.Default;
 
@@ -24,18 +23,9 @@ namespace UnityEngine
 			wrapMode = clip.wrapMode;
 		}
 
-		public float length { get { return clip.length; } }
-
-		public float normalizedTime
-		{
-			get { float l = length; return l > 0f ? time / l : 0f; }
-			set { time = value * length; }
-		}
-
 		internal void Start(float atTime)
 		{
 			enabled = true;
-			weight = 1f;
 			time = atTime;
 			fresh = true;
 		}

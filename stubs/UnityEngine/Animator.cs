@@ -9,8 +9,6 @@ namespace UnityEngine
 		public float speed = 1f;
 
 		Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		Dictionary<string, float> floats = new Dictionary<string, float>();
-		Dictionary<string, int> ints = new Dictionary<string, int>();
 		List<string> triggers = new List<string>();
 
 		// The clip started by each parameter; the last started one is the current state.
@@ -20,11 +18,6 @@ namespace UnityEngine
 		public void SetTrigger(string name)
 		{
 			if (!Begin(name, true) && !triggers.Contains(name)) triggers.Add(name);
-		}
-
-		public void ResetTrigger(string name)
-		{
-			triggers.Remove(name);
 		}
 
 		public void SetBool(string name, bool value)
@@ -42,32 +35,12 @@ namespace UnityEngine
 			return value;
 		}
 
-		public void SetFloat(string name, float value) { floats[name] = value; }
-
-		public float GetFloat(string name)
-		{
-			float value;
-			floats.TryGetValue(name, out value);
-			return value;
-		}
-
-		public void SetInteger(string name, int value) { ints[name] = value; }
-
-		public int GetInteger(string name)
-		{
-			int value;
-			ints.TryGetValue(name, out value);
-			return value;
-		}
-
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			AnimatorStateInfo info = new AnimatorStateInfo();
 			if (current != null)
 			{
 				info.stateName = current.name;
-				info.stateLength = current.length;
-				info.stateNormalizedTime = current.enabled ? current.normalizedTime : 1f;
 			}
 			return info;
 		}

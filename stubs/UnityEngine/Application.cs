@@ -43,9 +43,6 @@ namespace UnityEngine
 		/// <summary>Set by Quit; the player ends when it sees it.</summary>
 		public static bool isQuitRequested;
 
-		/// <summary>Every URL the game asked the OS to open, in order.</summary>
-		public static List<string> openedUrls = new List<string>();
-
 		/// <summary>URLs starting with the prefix are handed to the handler (the longest matching
 		/// prefix wins) after being printed and recorded.</summary>
 		public static void RegisterUrlHandler(string prefix, Action<string> handler)
@@ -56,7 +53,6 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Console.WriteLine("OpenURL: " + url);
-			openedUrls.Add(url);
 			Action<string> handler = null;
 			int best = -1;
 			foreach (var entry in urlHandlers)

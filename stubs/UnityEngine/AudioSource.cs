@@ -41,8 +41,6 @@ namespace UnityEngine
             endTime = loop ? float.PositiveInfinity : Time.time + clip.length;
         }
 
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;

@@ -191,14 +191,6 @@ namespace UnityEngine
                 m[2, 0] * p.x + m[2, 1] * p.y + m[2, 2] * p.z + m[2, 3]);
         }
 
-        public static Vector3 MultiplyVector(Matrix4x4 m, Vector3 v)
-        {
-            return new Vector3(
-                m[0, 0] * v.x + m[0, 1] * v.y + m[0, 2] * v.z,
-                m[1, 0] * v.x + m[1, 1] * v.y + m[1, 2] * v.z,
-                m[2, 0] * v.x + m[2, 1] * v.y + m[2, 2] * v.z);
-        }
-
         // Clip-space x, y and w of a camera-space point.
         public static void Project(Matrix4x4 p, Vector3 v, out float x, out float y, out float w)
         {

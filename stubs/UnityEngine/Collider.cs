@@ -52,7 +52,7 @@ namespace UnityEngine
         }
 
         // Casts against triangles given in local space through the object's transform; front faces only,
-        // as Unity's queries skip back faces. triangleIndex counts over all index lists in order.
+        // as Unity's queries skip back faces.
         internal bool CastTriangles(Vector3[] local, int[][] lists, Vector2[] uv, Vector3 o, Vector3 d, float radius, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();
@@ -63,28 +63,23 @@ namespace UnityEngine
             bool flip = Determinant3(m) < 0;
             float best = maxDistance;
             bool found = false;
-            int triBase = 0;
             foreach (int[] tris in lists)
             {
                 for (int t = 0; t + 2 < tris.Length; t += 3)
                 {
                     int ia = tris[t], ib = flip ? tris[t + 2] : tris[t + 1], ic = flip ? tris[t + 1] : tris[t + 2];
                     float tHit;
-                    Vector3 point, normal;
-                    if (!SweepTriangle(o, d, radius, w[ia], w[ib], w[ic], best, out tHit, out point, out normal)) continue;
+                    Vector3 point;
+                    if (!SweepTriangle(o, d, radius, w[ia], w[ib], w[ic], best, out tHit, out point)) continue;
                     best = tHit;
                     found = true;
                     Vector3 bc = Barycentric(point, w[tris[t]], w[tris[t + 1]], w[tris[t + 2]]);
                     hit.point = point;
-                    hit.normal = normal;
                     hit.distance = tHit;
                     hit.collider = this;
-                    hit.triangleIndex = (triBase + t) / 3;
-                    hit.barycentricCoordinate = bc;
                     if (uv != null && uv.Length == local.Length)
                         hit.textureCoord = uv[tris[t]] * bc.x + uv[tris[t + 1]] * bc.y + uv[tris[t + 2]] * bc.z;
                 }
-                triBase += tris.Length;
             }
             return found;
         }
@@ -111,9 +106,9 @@ namespace UnityEngine
 
         // First time in [0, maxT] at which the moving sphere touches the front side of triangle abc:
         // on its face, else (for a sphere) on an edge or a corner.
-        static bool SweepTriangle(Vector3 o, Vector3 d, float r, Vector3 a, Vector3 b, Vector3 c, float maxT, out float tHit, out Vector3 point, out Vector3 normal)
+        static bool SweepTriangle(Vector3 o, Vector3 d, float r, Vector3 a, Vector3 b, Vector3 c, float maxT, out float tHit, out Vector3 point)
         {
-            tHit = 0; point = Vector3.zero; normal = Vector3.zero;
+            tHit = 0; point = Vector3.zero;
             Vector3 n = Vector3.Cross(b - a, c - a);
             float len = n.magnitude;
             if (len == 0) return false;
@@ -130,7 +125,7 @@ namespace UnityEngine
                 const float eps = -1e-6f;
                 if (bc.x >= eps && bc.y >= eps && bc.z >= eps)
                 {
-                    tHit = t; point = q; normal = n;
+                    tHit = t; point = q;
                     return true;
                 }
             }
@@ -167,7 +162,6 @@ namespace UnityEngine
             }
             if (!found) return false;
             tHit = best;
-            normal = (o + d * best - point).normalized;
             return true;
         }
     }
@@ -201,11 +195,7 @@ namespace UnityEngine
             Vector3[] corners = new Vector3[8];
             for (int i = 0; i < 8; i++)
                 corners[i] = center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z);
-            bool found = CastTriangles(corners, boxTriangles, null, o, d, radius, maxDistance, out hit);
-            // Unity reports no triangle or texture coordinate for a box.
-            hit.triangleIndex = -1;
-            hit.barycentricCoordinate = Vector3.zero;
-            return found;
+            return CastTriangles(corners, boxTriangles, null, o, d, radius, maxDistance, out hit);
         }
     }
 
@@ -254,10 +244,8 @@ namespace UnityEngine
             if (t < 0 || t > maxDistance) return false;
             Vector3 n = (o + d * t - c) / R;
             hit.point = c + n * r;
-            hit.normal = n;
             hit.distance = t;
             hit.collider = this;
-            hit.triangleIndex = -1;
             return true;
         }
     }
@@ -265,7 +253,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         /// <summary>Added to an object with a MeshFilter, the collider takes its mesh, as in Unity.</summary>
         protected internal override void Initialize()

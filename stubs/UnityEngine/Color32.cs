@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color32: RGBA colour of bytes, converting to and from Color.
+// Stand-in for UnityEngine.Color32: RGBA colour of bytes.
 using System;
 
 namespace UnityEngine
@@ -11,20 +11,6 @@ namespace UnityEngine
 		public byte a;
 
 		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-		public static implicit operator Color32(Color c)
-		{
-			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-		}
-		public static implicit operator Color(Color32 c)
-		{
-			return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		}
-
-		static byte ToByte(float f)
-		{
-			return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-		}
 
 		public override string ToString()
 		{

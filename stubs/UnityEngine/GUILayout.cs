@@ -95,8 +95,5 @@ namespace UnityEngine
 
 	public sealed class GUILayoutOption
 	{
-		internal GUILayoutOption()
-		{
-		}
 	}
 }

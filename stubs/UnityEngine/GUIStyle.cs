@@ -89,13 +89,5 @@ namespace UnityEngine
 		public RectOffset()
 		{
 		}
-
-		public RectOffset(int left, int right, int top, int bottom)
-		{
-			this.left = left;
-			this.right = right;
-			this.top = top;
-			this.bottom = bottom;
-		}
 	}
 }

@@ -34,11 +34,8 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
 
-		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(KeyCodeNames.Parse(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(KeyCodeNames.Parse(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(KeyCodeNames.Parse(name)); }
 
 		public static float GetAxis(string axisName)
@@ -101,7 +98,6 @@ namespace UnityEngine
 					continue;
 				}
 				t.phase = TouchPhase.Stationary;
-				t.deltaPosition = default(Vector2);
 				touchList[i] = t;
 			}
 		}

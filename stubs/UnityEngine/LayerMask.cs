@@ -6,13 +6,6 @@ namespace UnityEngine
 		/// <summary>The name of each of the 32 layers ("" for unnamed ones).</summary>
 		public static string[] layerNames = NewTable();
 
-		int mask;
-
-		public int value { get { return mask; } set { mask = value; } }
-
-		public static implicit operator int(LayerMask m) { return m.mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.mask = intVal; return m; }
-
 		public static int NameToLayer(string layerName)
 		{
 			for (int i = 0; i < layerNames.Length; i++)

@@ -1,23 +1,14 @@
-// Stand-in for UnityEngine.Matrix4x4: 4x4 float matrix ([row, column] indexer, column-major [index]), TRS, inverse and OpenGL-style projections.
+// Stand-in for UnityEngine.Matrix4x4: 4x4 float matrix ([row, column] indexer, column-major [index]), TRS and product.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30;
 		public float m01, m11, m21, m31;
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
-
-		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-		{
-			m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
-			m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
-			m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
-			m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
-		}
 
 		public float this[int row, int column]
 		{
@@ -51,146 +42,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = 1f; m.m11 = 1f; m.m22 = 1f; m.m33 = 1f;
-				return m;
-			}
-		}
-
-		public bool isIdentity { get { return this == identity; } }
-
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 4; i++)
-					for (int j = 0; j < 4; j++)
-						r[i, j] = this[j, i];
-				return r;
-			}
-		}
-
-		public float determinant
-		{
-			get
-			{
-				double[] a = ToArray();
-				double[] inv = Cofactors(a);
-				return (float)(a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12]);
-			}
-		}
-
-		// The zero matrix when singular.
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				double[] a = ToArray();
-				double[] inv = Cofactors(a);
-				double det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
-				if (det == 0 || double.IsNaN(det)) return zero;
-				double invDet = 1.0 / det;
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] * invDet);
-				return r;
-			}
-		}
-
-		public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
-		public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
-		double[] ToArray()
-		{
-			double[] a = new double[16];
-			for (int i = 0; i < 16; i++) a[i] = this[i];
-			return a;
-		}
-
-		// Adjugate of a column-major 4x4 matrix (also column-major).
-		static double[] Cofactors(double[] m)
-		{
-			double[] inv = new double[16];
-			inv[0] = m[5] * m[10] * m[15] - m[5] * m[11] * m[14] - m[9] * m[6] * m[15] + m[9] * m[7] * m[14] + m[13] * m[6] * m[11] - m[13] * m[7] * m[10];
-			inv[4] = -m[4] * m[10] * m[15] + m[4] * m[11] * m[14] + m[8] * m[6] * m[15] - m[8] * m[7] * m[14] - m[12] * m[6] * m[11] + m[12] * m[7] * m[10];
-			inv[8] = m[4] * m[9] * m[15] - m[4] * m[11] * m[13] - m[8] * m[5] * m[15] + m[8] * m[7] * m[13] + m[12] * m[5] * m[11] - m[12] * m[7] * m[9];
-			inv[12] = -m[4] * m[9] * m[14] + m[4] * m[10] * m[13] + m[8] * m[5] * m[14] - m[8] * m[6] * m[13] - m[12] * m[5] * m[10] + m[12] * m[6] * m[9];
-			inv[1] = -m[1] * m[10] * m[15] + m[1] * m[11] * m[14] + m[9] * m[2] * m[15] - m[9] * m[3] * m[14] - m[13] * m[2] * m[11] + m[13] * m[3] * m[10];
-			inv[5] = m[0] * m[10] * m[15] - m[0] * m[11] * m[14] - m[8] * m[2] * m[15] + m[8] * m[3] * m[14] + m[12] * m[2] * m[11] - m[12] * m[3] * m[10];
-			inv[9] = -m[0] * m[9] * m[15] + m[0] * m[11] * m[13] + m[8] * m[1] * m[15] - m[8] * m[3] * m[13] - m[12] * m[1] * m[11] + m[12] * m[3] * m[9];
-			inv[13] = m[0] * m[9] * m[14] - m[0] * m[10] * m[13] - m[8] * m[1] * m[14] + m[8] * m[2] * m[13] + m[12] * m[1] * m[10] - m[12] * m[2] * m[9];
-			inv[2] = m[1] * m[6] * m[15] - m[1] * m[7] * m[14] - m[5] * m[2] * m[15] + m[5] * m[3] * m[14] + m[13] * m[2] * m[7] - m[13] * m[3] * m[6];
-			inv[6] = -m[0] * m[6] * m[15] + m[0] * m[7] * m[14] + m[4] * m[2] * m[15] - m[4] * m[3] * m[14] - m[12] * m[2] * m[7] + m[12] * m[3] * m[6];
-			inv[10] = m[0] * m[5] * m[15] - m[0] * m[7] * m[13] - m[4] * m[1] * m[15] + m[4] * m[3] * m[13] + m[12] * m[1] * m[7] - m[12] * m[3] * m[5];
-			inv[14] = -m[0] * m[5] * m[14] + m[0] * m[6] * m[13] + m[4] * m[1] * m[14] - m[4] * m[2] * m[13] - m[12] * m[1] * m[6] + m[12] * m[2] * m[5];
-			inv[3] = -m[1] * m[6] * m[11] + m[1] * m[7] * m[10] + m[5] * m[2] * m[11] - m[5] * m[3] * m[10] - m[9] * m[2] * m[7] + m[9] * m[3] * m[6];
-			inv[7] = m[0] * m[6] * m[11] - m[0] * m[7] * m[10] - m[4] * m[2] * m[11] + m[4] * m[3] * m[10] + m[8] * m[2] * m[7] - m[8] * m[3] * m[6];
-			inv[11] = -m[0] * m[5] * m[11] + m[0] * m[7] * m[9] + m[4] * m[1] * m[11] - m[4] * m[3] * m[9] - m[8] * m[1] * m[7] + m[8] * m[3] * m[5];
-			inv[15] = m[0] * m[5] * m[10] - m[0] * m[6] * m[9] - m[4] * m[1] * m[10] + m[4] * m[2] * m[9] + m[8] * m[1] * m[6] - m[8] * m[2] * m[5];
-			return inv;
-		}
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			return new Vector3(
-				m00 * point.x + m01 * point.y + m02 * point.z + m03,
-				m10 * point.x + m11 * point.y + m12 * point.z + m13,
-				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			return new Vector3(
-				m00 * vector.x + m01 * vector.y + m02 * vector.z,
-				m10 * vector.x + m11 * vector.y + m12 * vector.z,
-				m20 * vector.x + m21 * vector.y + m22 * vector.z);
-		}
-
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-			return m;
-		}
-
-		public static Matrix4x4 Scale(Vector3 vector)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = vector.x; m.m11 = vector.y; m.m22 = vector.z; m.m33 = 1f;
-			return m;
-		}
-
-		public static Matrix4x4 Rotate(Quaternion q)
-		{
-			return TRS(Vector3.zero, q, Vector3.one);
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
@@ -205,34 +56,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		// OpenGL-style projection (clip z from -1 at near to 1 at far), as Unity's cameras use.
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float cotangent = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			float deltaZ = zNear - zFar;
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = cotangent / aspect;
-			m.m11 = cotangent;
-			m.m22 = (zFar + zNear) / deltaZ;
-			m.m23 = 2f * zNear * zFar / deltaZ;
-			m.m32 = -1f;
-			return m;
-		}
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
 			Matrix4x4 r = new Matrix4x4();
@@ -240,41 +63,6 @@ namespace UnityEngine
 				for (int j = 0; j < 4; j++)
 					r[i, j] = lhs[i, 0] * rhs[0, j] + lhs[i, 1] * rhs[1, j] + lhs[i, 2] * rhs[2, j] + lhs[i, 3] * rhs[3, j];
 			return r;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1)
-				&& lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-		}
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
-
-		public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
-		public bool Equals(Matrix4x4 other)
-		{
-			for (int i = 0; i < 16; i++) if (!this[i].Equals(other[i])) return false;
-			return true;
-		}
-		public override int GetHashCode()
-		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-		}
-		public override string ToString()
-		{
-			CultureInfo c = CultureInfo.InvariantCulture;
-			string s = "";
-			for (int i = 0; i < 4; i++)
-				s += this[i, 0].ToString("F5", c) + "\t" + this[i, 1].ToString("F5", c) + "\t" + this[i, 2].ToString("F5", c) + "\t" + this[i, 3].ToString("F5", c) + "\n";
-			return s;
 		}
 	}
 }

@@ -36,8 +36,6 @@ namespace UnityEngine
             set { uvs = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
         }
 
-        public int vertexCount { get { return verts.Length; } }
-
         /// <summary>All submeshes' triangles in order; setting makes a single submesh and recalculates the bounds.</summary>
         public int[] triangles
         {

@@ -4,14 +4,10 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
         /// <summary>UV at the hit on a MeshCollider (weights of the hit triangle's corners); zero on other colliders.</summary>
         public Vector2 textureCoord { get; internal set; }
-        public int triangleIndex { get; internal set; }
-        public Vector3 barycentricCoordinate { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public static class Physics

@@ -16,11 +16,6 @@ namespace UnityEngine
 			m_Normal = inNormal.normalized;
 			m_Distance = d;
 		}
-		public Plane(Vector3 a, Vector3 b, Vector3 c)
-		{
-			m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-			m_Distance = -Vector3.Dot(m_Normal, a);
-		}
 
 		public Vector3 normal
 		{
@@ -31,34 +26,6 @@ namespace UnityEngine
 		{
 			get { return m_Distance; }
 			set { m_Distance = value; }
-		}
-
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-		{
-			m_Normal = inNormal.normalized;
-			m_Distance = -Vector3.Dot(m_Normal, inPoint);
-		}
-
-		public float GetDistanceToPoint(Vector3 point)
-		{
-			return Vector3.Dot(m_Normal, point) + m_Distance;
-		}
-
-		public bool GetSide(Vector3 point)
-		{
-			return Vector3.Dot(m_Normal, point) + m_Distance > 0f;
-		}
-
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-		{
-			float d0 = GetDistanceToPoint(inPt0);
-			float d1 = GetDistanceToPoint(inPt1);
-			return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
-		}
-
-		public Vector3 ClosestPointOnPlane(Vector3 point)
-		{
-			return point - m_Normal * (Vector3.Dot(m_Normal, point) + m_Distance);
 		}
 
 		// enter is the distance along the ray; it is negative when the plane lies behind the ray

@@ -24,7 +24,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
 		static bool inEndOfFrame;
 
-		static readonly string[] scriptMessages = { "Start", "Update", "LateUpdate", "OnGUI", "OnApplicationPause", "OnApplicationFocus", "OnApplicationQuit" };
+		static readonly string[] scriptMessages = { "Start", "Update", "LateUpdate", "OnGUI", "OnApplicationFocus", "OnApplicationQuit" };
 		static readonly Type[] noArgs = Type.EmptyTypes, boolArg = { typeof(bool) };
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 		static readonly Dictionary<Type, PropertyInfo> isDoneProperties = new Dictionary<Type, PropertyInfo>();
@@ -54,7 +54,6 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		public static void SendApplicationPause(bool pause) { SendToAll("OnApplicationPause", pause); }
 		public static void SendApplicationFocus(bool focus) { SendToAll("OnApplicationFocus", focus); }
 		public static void SendApplicationQuit() { SendToAll("OnApplicationQuit"); }
 
@@ -368,7 +367,7 @@ namespace UnityEngine
 			var key = new KeyValuePair<Type, string>(type, message);
 			MethodInfo m;
 			if (methods.TryGetValue(key, out m)) return m;
-			Type[] args = message == "OnApplicationPause" || message == "OnApplicationFocus" ? boolArg : noArgs;
+			Type[] args = message == "OnApplicationFocus" ? boolArg : noArgs;
 			for (Type t = type; t != null && m == null; t = t.BaseType)
 				m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args, null);
 			methods[key] = m;

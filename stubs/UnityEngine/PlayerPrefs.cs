@@ -48,34 +48,15 @@ namespace UnityEngine
 			return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
 		}
 
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			string v = Get(key, "float");
-			return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
-		}
-
 		public static string GetString(string key, string defaultValue = "")
 		{
 			return Get(key, "string") ?? defaultValue;
 		}
 
 		public static void SetInt(string key, int value) { Set(key, "int", value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, "string", value ?? ""); }
 
 		public static bool HasKey(string key) { return Entries.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			if (Entries.Remove(key))
-				Save();
-		}
-
-		public static void DeleteAll()
-		{
-			Entries.Clear();
-			Save();
-		}
 
 		public static void Save()
 		{

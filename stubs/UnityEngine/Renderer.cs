@@ -117,15 +117,5 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public Rect rect;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            Sprite s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            return s;
-        }
     }
 }

@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine.Resources: TextAssets from the Resources folder, prefabs the scene registered, blank placeholders for missing art.
+// Stand-in for UnityEngine.Resources: TextAssets from the Resources folder, prefabs the scene registered, blank placeholders for missing textures and sprites.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -14,7 +13,6 @@ namespace UnityEngine
 
 		static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
-		static readonly string[] artTypes = { "Texture2D", "Texture", "AudioClip", "Material", "Sprite", "Font" };
 
 		/// <summary>Makes an asset the scene provides (a prefab) loadable under the path.</summary>
 		public static void Register(string path, Object asset)
@@ -43,7 +41,7 @@ namespace UnityEngine
 				if (file != null)
 					return new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
 			}
-			if (Array.IndexOf(artTypes, systemTypeInstance.Name) >= 0 && systemTypeInstance.Namespace == "UnityEngine")
+			if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Sprite))
 				return Placeholder(path, systemTypeInstance);
 			return null;
 		}
@@ -100,47 +98,17 @@ namespace UnityEngine
 			return null;
 		}
 
-		// A blank asset of an art type, made once per path and type through any constructor (or static Create) that works.
+		// A blank texture or sprite, made once per path and type.
 		static Object Placeholder(string path, Type type)
 		{
-			if (type.IsAbstract || type.Name == "Texture")
-				type = typeof(Resources).Assembly.GetType("UnityEngine.Texture2D") ?? type;
-			string key = type.FullName + ":" + path;
-			Object cached;
-			if (placeholders.TryGetValue(key, out cached) && cached != null)
-				return cached;
-			string assetName = Path.GetFileName(path);
-			var makers = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-				.Cast<MethodBase>()
-				.Concat(type.GetMethods(BindingFlags.Static | BindingFlags.Public).Where(m => m.Name == "Create" && m.ReturnType == type))
-				.OrderBy(m => m.IsPublic ? 0 : 1).ThenBy(m => m.GetParameters().Length);
-			foreach (MethodBase maker in makers)
-			{
-				ParameterInfo[] ps = maker.GetParameters();
-				var args = new object[ps.Length];
-				for (int i = 0; i < ps.Length; i++)
-				{
-					Type p = ps[i].ParameterType;
-					if (p == typeof(int)) args[i] = 16;
-					else if (p == typeof(float)) args[i] = 16f;
-					else if (p == typeof(string)) args[i] = assetName;
-					else if (p.IsValueType) args[i] = Activator.CreateInstance(p);
-					else if (p.Name == "Texture2D" || p.Name == "Texture") args[i] = Placeholder(path, p);
-					else args[i] = null;
-				}
-				try
-				{
-					var made = (Object)(maker is ConstructorInfo ctor ? ctor.Invoke(args) : maker.Invoke(null, args));
-					if (made == null)
-						continue;
-					made.name = assetName;
-					placeholders[key] = made;
-					return made;
-				}
-				catch (TargetInvocationException) { }
-				catch (ArgumentException) { }
-			}
-			return null;
+			string key = type.Name + ":" + path;
+			Object made;
+			if (placeholders.TryGetValue(key, out made) && made != null)
+				return made;
+			made = type == typeof(Sprite) ? new Sprite() : (Object)new Texture2D(16, 16);
+			made.name = Path.GetFileName(path);
+			placeholders[key] = made;
+			return made;
 		}
 	}
 }

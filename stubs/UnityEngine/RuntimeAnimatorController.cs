@@ -22,17 +22,6 @@ namespace UnityEngine
 			transitions.Add(new Transition { parameter = parameter, value = value, clip = clip });
 		}
 
-		public AnimationClip[] animationClips
-		{
-			get
-			{
-				var clips = new List<AnimationClip>();
-				foreach (Transition t in transitions)
-					if (!clips.Contains(t.clip)) clips.Add(t.clip);
-				return clips.ToArray();
-			}
-		}
-
 		internal AnimationClip ClipFor(string parameter, bool value)
 		{
 			foreach (Transition t in transitions)

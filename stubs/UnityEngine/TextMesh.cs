@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         public string text = "";
         public int fontSize;
-        public Color color = new Color(1, 1, 1, 1);
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
             Allocate(width, height, format);
         }
 
-        public TextureFormat format { get { return fmt; } }
-
         void Allocate(int width, int height, TextureFormat format)
         {
             w = width; h = height; fmt = format;
@@ -56,13 +54,6 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>Out-of-range coordinates repeat, as with Unity's default wrap mode.</summary>
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels.Length == 0) return new Color(0, 0, 0, 0);
-            return ToColor(pixels[Wrap(y, h) * w + Wrap(x, w)]);
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (pixels.Length == 0) return;
@@ -76,11 +67,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color32[] GetPixels32()
-        {
-            return (Color32[])pixels.Clone();
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length < pixels.Length)
@@ -88,23 +74,10 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++) pixels[i] = Stored(ToColor32(colors[i]));
         }
 
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors.Length < pixels.Length)
-                throw new ArgumentException("SetPixels32: the array holds fewer pixels than the texture");
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = Stored(colors[i]);
-        }
-
         /// <summary>Unity leaves the contents undefined after a resize; here they are cleared.</summary>
         public bool Resize(int width, int height)
         {
             Allocate(width, height, fmt);
-            return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            Allocate(width, height, format);
             return true;
         }
 

@@ -26,9 +26,6 @@ namespace UnityEngine
 		byte[] body = new byte[0];
 		string failure;
 		Encoding charset = Encoding.UTF8;
-		readonly Dictionary<string, string> received = new Dictionary<string, string>();
-
-		public string url { get; private set; }
 
 		public WWW(string url) : this(url, (byte[])null, null)
 		{
@@ -41,7 +38,6 @@ namespace UnityEngine
 		/// <summary>A POST of postData with the given headers (a GET when postData is null).</summary>
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
-			this.url = url;
 			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (postData != null)
 			{
@@ -73,11 +69,6 @@ namespace UnityEngine
 				using (request)
 				using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token))
 				{
-					received["STATUS"] = "HTTP/" + response.Version.ToString(2) + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-					foreach (var h in response.Headers)
-						received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-					foreach (var h in response.Content.Headers)
-						received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
 					string name = response.Content.Headers.ContentType?.CharSet;
 					if (!string.IsNullOrEmpty(name))
 					{
@@ -105,8 +96,6 @@ namespace UnityEngine
 		/// <summary>Null while loading or on success; the status line or the failure otherwise.</summary>
 		public string error { get { return done ? failure : null; } }
 
-		public byte[] bytes { get { return done ? body : new byte[0]; } }
-
 		public string text
 		{
 			get
@@ -115,12 +104,6 @@ namespace UnityEngine
 				using (var reader = new StreamReader(new MemoryStream(body), charset, true))
 					return reader.ReadToEnd();
 			}
-		}
-
-		/// <summary>The response headers, names in upper case, with "STATUS" holding the status line.</summary>
-		public Dictionary<string, string> responseHeaders
-		{
-			get { return done ? received : new Dictionary<string, string>(); }
 		}
 
 		public void Dispose()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWWForm: form fields and files, encoded as multipart/form-data (with files) or urlencoded.
+// Stand-in for UnityEngine.WWWForm: files, encoded as multipart/form-data.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,6 @@ namespace UnityEngine
 		readonly List<string> types = new List<string>();
 		readonly List<byte[]> values = new List<byte[]>();
 		readonly string boundary;
-		bool containsFiles;
 
 		public WWWForm()
 		{
@@ -24,22 +23,8 @@ namespace UnityEngine
 			boundary = new string(b);
 		}
 
-		public void AddField(string fieldName, string value)
-		{
-			fieldNames.Add(fieldName);
-			fileNames.Add(null);
-			types.Add("text/plain; charset=\"utf-8\"");
-			values.Add(Encoding.UTF8.GetBytes(value ?? ""));
-		}
-
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
-		}
-
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
 		{
-			containsFiles = true;
 			fieldNames.Add(fieldName);
 			fileNames.Add(fileName ?? "file.dat");
 			types.Add(mimeType ?? "application/octet-stream");
@@ -51,9 +36,7 @@ namespace UnityEngine
 			get
 			{
 				var h = new Dictionary<string, string>();
-				h["Content-Type"] = containsFiles
-					? "multipart/form-data; boundary=\"" + boundary + "\""
-					: "application/x-www-form-urlencoded";
+				h["Content-Type"] = "multipart/form-data; boundary=\"" + boundary + "\"";
 				return h;
 			}
 		}
@@ -63,31 +46,18 @@ namespace UnityEngine
 			get
 			{
 				var output = new MemoryStream();
-				if (containsFiles)
+				for (int i = 0; i < fieldNames.Count; i++)
 				{
-					for (int i = 0; i < fieldNames.Count; i++)
-					{
-						var head = new StringBuilder();
-						head.Append("--").Append(boundary).Append("\r\n");
-						head.Append("Content-Type: ").Append(types[i]).Append("\r\n");
-						head.Append("Content-disposition: form-data; name=\"").Append(fieldNames[i]).Append('"');
-						if (fileNames[i] != null)
-							head.Append("; filename=\"").Append(fileNames[i]).Append('"');
-						head.Append("\r\n\r\n");
-						Write(output, head.ToString());
-						output.Write(values[i], 0, values[i].Length);
-						Write(output, "\r\n");
-					}
-					Write(output, "--" + boundary + "--\r\n");
+					var head = new StringBuilder();
+					head.Append("--").Append(boundary).Append("\r\n");
+					head.Append("Content-Type: ").Append(types[i]).Append("\r\n");
+					head.Append("Content-disposition: form-data; name=\"").Append(fieldNames[i]).Append("\"; filename=\"").Append(fileNames[i]).Append('"');
+					head.Append("\r\n\r\n");
+					Write(output, head.ToString());
+					output.Write(values[i], 0, values[i].Length);
+					Write(output, "\r\n");
 				}
-				else
-				{
-					for (int i = 0; i < fieldNames.Count; i++)
-					{
-						if (i > 0) Write(output, "&");
-						Write(output, WWW.EscapeURL(fieldNames[i]) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(values[i])));
-					}
-				}
+				Write(output, "--" + boundary + "--\r\n");
 				return output.ToArray();
 			}
 		}
