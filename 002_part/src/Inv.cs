@@ -11,7 +11,6 @@ public static class Inv {
 	/// </summary>
 	[Flags]
 	public enum PartFlags {
-		None = 0,
 		LRUCACHE = 1,
 		Apply = 2
 	}

@@ -192,11 +192,9 @@ public class Inventory : MonoBehaviour, IInventory {
 		part.numVerts = part.verts.Length;
 		part.numTids = part.tids.Length;
 
-		Vector2[] uv = mesh.uv;
-		part.uvs = uv != null && uv.Length == part.numVerts ? uv : new Vector2[part.numVerts];
+		part.uvs = mesh.uv;
 
 		Vector3[] normals = mesh.normals;
-		if (normals == null || normals.Length != part.numVerts) normals = FaceNormals(part.verts, part.tids);
 		part.dnorms = new Vector3[part.numVerts];
 		for (int i = 0; i < part.numVerts; i++) part.dnorms[i] = normals[i].normalized;
 
@@ -230,18 +228,5 @@ public class Inventory : MonoBehaviour, IInventory {
 		part.ShrinkToFit();
 		part.mvList = Geometry.CreateMultiVertexList(part.masterMap);
 		return part;
-	}
-
-	// Area-weighted vertex normals, for a mesh that has none.
-	static Vector3[] FaceNormals(Vector3[] verts, int[] tids) {
-		Vector3[] n = new Vector3[verts.Length];
-		for (int i = 0; i + 2 < tids.Length; i += 3) {
-			Vector3 a = verts[tids[i]];
-			Vector3 face = Vector3.Cross(verts[tids[i + 1]] - a, verts[tids[i + 2]] - a);
-			n[tids[i]] += face;
-			n[tids[i + 1]] += face;
-			n[tids[i + 2]] += face;
-		}
-		return n;
 	}
 }

@@ -181,7 +181,7 @@ public class SelectorGridAnim : MonoBehaviour {
         HideBacks();
         foreach (GridTile tile in tiles) {
             // ShowBacks is given as the callback to the tile's Fly call.
-            StartCoroutine(tile.Fly(false, startWait * Random.value, animLength, new ActionCallback(ShowBacks)));
+            StartCoroutine(tile.Fly(false, startWait * Random.value, animLength, new SettingsPane.StringCallback(arg => ShowBacks())));
         }
         isBuilt = false;
         buildTimer = 0;
@@ -201,22 +201,6 @@ public class SelectorGridAnim : MonoBehaviour {
     public void ShowBacks() {
         foreach (GameObject backPanel in backs) {
             backPanel.SetActive(true);
-        }
-    }
-
-    /// <summary>
-    /// Adapts a method without arguments to the Boo callable interface GridTile.Fly takes.
-    /// </summary>
-    private class ActionCallback : Boo.Lang.ICallable {
-        private readonly System.Action handler;
-
-        public ActionCallback(System.Action handler) {
-            this.handler = handler;
-        }
-
-        public object Call(object[] args) {
-            handler();
-            return null;
         }
     }
 }

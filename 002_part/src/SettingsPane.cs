@@ -2174,7 +2174,7 @@ public class SettingsPane : SlidePane, ISettingsPane
     /// This adapts a string handler to the Boo callable interface used by the URL invoker, the
     /// OAuth server and the thread pool. The first argument must be a string.
     /// </summary>
-    private class StringCallback : Boo.Lang.ICallable
+    internal class StringCallback : Boo.Lang.ICallable
     {
         private readonly Action<string> handler;
 

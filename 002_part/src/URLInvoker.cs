@@ -17,14 +17,11 @@ public class URLInvoker : MonoBehaviour
 	public IDictionary<string, ICallable> dispatch = new Dictionary<string, ICallable>();
 
 	/// <summary>
-	/// Kept for the system's web authentication broker, which answers "SUCCESS:" + URL or an
-	/// error; no broker runs on this platform.
+	/// For the system's web authentication broker, which answers "SUCCESS:" + URL or an
+	/// error; no broker runs on this platform, so the callback is not kept.
 	/// </summary>
-	private ICallable authBrokerCallback;
-
 	public virtual void SetAuthBrokerCallback(ICallable callback)
 	{
-		authBrokerCallback = callback;
 	}
 
 	public virtual void Start()
