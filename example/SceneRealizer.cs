@@ -29,6 +29,7 @@ public static partial class Scene {
 		realizer.plateMaterial = PlainMaterial("Plate");
 		realizer.plateMaterial.color = Color.cyan;
 		realizer.makeButtonGrayed = Blank();
+		realizer.makeButtonGrayed.name = "MakeGrayed";
 		realizer.makeButtonRemoteGrayed = Blank();
 		realizer.skyboxCamera = state.skyboxCameraSet.gameObject;
 

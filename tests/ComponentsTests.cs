@@ -17,11 +17,15 @@ public class ComponentsTests {
 
 			DiscoBall disco = ((DiscoBall)UnityEngine.Object.FindObjectOfType(typeof(DiscoBall)));
 			Assert.Equal(50 * t % 360, disco.transform.eulerAngles.y, 1);
-			Assert.NotEqual(Color.white, disco.GetComponentInChildren<Light>().color);
+			// A second a colour, each blending into the next: red, yellow, green, blue.
+			Color[] colors = { Color.red, Color.yellow, Color.green, Color.blue };
+			Assert.Equal(Color.Lerp(colors[(int)t % 4], colors[((int)t + 1) % 4], t % 1).ToString(), disco.GetComponentInChildren<Light>().color.ToString());
 
 			Mesh rings = ((ApplyProcTexture)UnityEngine.Object.FindObjectOfType(typeof(ApplyProcTexture))).GetComponent<MeshFilter>().mesh;
-			Assert.Equal(2, rings.subMeshCount);
-			Assert.NotEmpty(rings.vertices);
+			// A ring of 100 segments from radius 1.85 to 2.05, then a disc of radius 1.2 two units up.
+			Assert.Equal(new[] { 600, 300 }, new[] { rings.GetTriangles(0).Length, rings.GetTriangles(1).Length });
+			Assert.Equal(new Vector3(1.85f, 0, 0), rings.vertices[0]);
+			Assert.Equal(new Vector3(0, 2, 0), rings.vertices[202]);
 
 			PopulateYearPanel years = ((PopulateYearPanel)UnityEngine.Object.FindObjectOfType(typeof(PopulateYearPanel)));
 			Assert.Equal(Enumerable.Range(0, years.numEntries).Select(i => (DateTime.Now.Year - i).ToString()),
@@ -31,7 +35,9 @@ public class ComponentsTests {
 			Assert.Equal(Screen.width, corner.x, 0);
 			Assert.Equal(Screen.height, corner.y, 0);
 
-			Assert.Contains(AudioSource.played, clip => clip.name.StartsWith("Song"));
+			MusicPlayer music = ((MusicPlayer)UnityEngine.Object.FindObjectOfType(typeof(MusicPlayer)));
+			Assert.True(music.musicOn);
+			Assert.Contains(music.song, music.songs);
 		} finally {
 			PlayerLoop.Reset();
 		}

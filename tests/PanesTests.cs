@@ -50,14 +50,13 @@ public class PanesTests {
 	}
 
 	[Fact]
-	public void HelpPlaysAndPagesAndAboutSwitchesAnalytics() {
+	public void HelpPlaysAndPagesAndSupportOpens() {
 		string data = PlayerRun.NewDataFolder();
 		PlayerRun run = PlayerRun.Start(data, PlayerRun.FirstStart + "tap 972 712\nscreen\nwait 1.2\nscreen\ndrag 700 400 300 400 10\nwait 2\nscreen\n"
-			+ "tap 445 182\nwait 1\ntap 166 174\nwait 1\ntap 20 20\nwait 1\ntap 579 182\nwait 1\nquit\n");
+			+ "tap 445 182\nwait 1\ntap 20 20\nwait 1\ntap 579 182\nwait 1\nquit\n");
 		Assert.Contains("[Video0Frame0]", run.Screen(0));
 		Assert.Contains("[Video0Frame1]", run.Screen(1));
 		Assert.Matches("texture HelpVideo\\(Clone\\) \\(0,250 461x346\\) \\[Video1Frame", run.Screen(2));
-		Assert.Contains("\"analyticsOn\":false", File.ReadAllText(Path.Combine(data, "settings")));
 		Assert.Contains("OpenURL: http://support.example", run.Output);
 	}
 
@@ -72,6 +71,7 @@ public class PanesTests {
 			Assert.All(events, e => Assert.True(e.Properties.ContainsKey("distinct_id") && e.Properties.ContainsKey("token") && e.Properties.ContainsKey("Platform")));
 			events.Clear();
 		}
+		Assert.Contains("\"analyticsOn\":false", File.ReadAllText(Path.Combine(data, "settings")));
 		PlayerRun.Start(data, "wait 1\ntap 972 712\nwait 1\ntap 445 182\nwait 2\nquit\n");
 		lock (events) Assert.Empty(events);
 	}

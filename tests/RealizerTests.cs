@@ -32,7 +32,8 @@ public class RealizerTests {
 	[Fact]
 	public void PrintViewLaysOutThePartsAndEstimates() {
 		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + "screen\n" + Plus + "screen\n" + Minus + Minus + "screen\n"
-			+ NoParts + "wait 0.5\nscreen\n" + AllParts + "wait 0.5\ntap 263 380\nwait 0.5\nscreen\nquit\n");
+			+ NoParts + "wait 0.5\nscreen\n" + AllParts + "wait 0.5\ntap 263 380\nwait 0.5\nscreen\n" + Minus + Minus + "screen\n"
+			+ OrderMode + Minus + "screen\n" + string.Concat(Enumerable.Repeat(Plus, 10)) + "screen\nquit\n");
 		// The parts' estimates at 100%: 23.5 g and 2 h 23 min; the size factors scale them.
 		string full = run.Screen(0);
 		Assert.Equal(new[] { "100%", "2:23", "24 g", "120 x 25 x 75 mm" },
@@ -49,6 +50,8 @@ public class RealizerTests {
 		string threeParts = run.Screen(4);
 		Assert.Equal(3, Regex.Matches(threeParts, "^object Mesh\\(Clone\\)", RegexOptions.Multiline).Count);
 		Assert.Equal(new[] { "1:12", "10 g" }, new[] { "TimeText", "WeightText" }.Select(n => Text(threeParts, n)));
+		// The size stops at 50%, an order at 75% and both at 300%.
+		Assert.Equal(new[] { "50%", "75%", "300%" }, new[] { 5, 6, 7 }.Select(i => Text(run.Screen(i), "SizeText")));
 	}
 
 	[Fact]
@@ -176,16 +179,6 @@ public class RealizerTests {
 	// ------------------------------------------------------------------ the rules the jobs rest on
 
 	[Fact]
-	public void SizeStopsAtItsLimits() {
-		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + Minus + Minus + Minus + "screen\n"
-			+ OrderMode + Minus + "screen\n" + string.Concat(Enumerable.Repeat(Plus, 10)) + "screen\nquit\n");
-		Assert.Equal("50%", Text(run.Screen(0), "SizeText"));
-		// An order is never made smaller than 75%.
-		Assert.Equal("75%", Text(run.Screen(1), "SizeText"));
-		Assert.Equal("300%", Text(run.Screen(2), "SizeText"));
-	}
-
-	[Fact]
 	public void SplitByColourMakesOnePlatePerColour() {
 		using (LivePlayer player = new LivePlayer(PlayerRun.StartedDataFolder(), OpenPrintView + Split + Make)) {
 			string address = player.Address();
@@ -203,9 +196,10 @@ public class RealizerTests {
 
 	[Fact]
 	public void NothingIsMadeWithNoParts() {
-		PlayerRun run = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + NoParts + Make + "screen\nquit\n");
-		Assert.DoesNotContain("Web Server", run.Output);
-		Assert.DoesNotContain("Download at", run.Screen());
+		string screen = PlayerRun.Start(PlayerRun.StartedDataFolder(), OpenPrintView + NoParts + Make + "wait 1\nscreen\nquit\n").Screen();
+		// The make button under the tap is greyed, and its download pane stays below the screen.
+		Assert.Contains("texture MakeButton (880,15 120x80) [MakeGrayed]", screen);
+		Assert.Contains("texture DownloadPane (212,-100 600x90)", screen);
 	}
 
 	[Fact]

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.AudioClip and AudioSource: no sound device; playing records the clip and lasts the clip's length of game time.
-using System.Collections.Generic;
+// Stand-in for UnityEngine.AudioClip and AudioSource: no sound device; playing lasts the clip's length of game time.
 
 namespace UnityEngine
 {
@@ -22,9 +21,6 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        /// <summary>Every clip started by Play or PlayOneShot, in order, across all sources.</summary>
-        public static readonly List<AudioClip> played = new List<AudioClip>();
-
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
@@ -37,14 +33,12 @@ namespace UnityEngine
         public void Play()
         {
             if (clip == null) return;
-            played.Add(clip);
             endTime = loop ? float.PositiveInfinity : Time.time + clip.length;
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
-            played.Add(clip);
             if (!float.IsPositiveInfinity(endTime)) endTime = System.Math.Max(endTime, Time.time + clip.length);
         }
 
