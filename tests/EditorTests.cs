@@ -381,4 +381,20 @@ public class EditorTests {
 		Assert.Equal(Names(Parts(centred)).OrderBy(n => n, StringComparer.Ordinal), BotParts(undoingNothing.Run.Screen(0)));
 		Assert.Equal(File.ReadAllText(centred), File.ReadAllText(Centred(undoingNothing.Data)));
 	}
+
+	// The last blueprint tile, two to the right, is the spider kit's, which is for sale.
+	static readonly Session buying = new Session(BlueprintRow, "drag 700 384 300 384 10\nwait 0.5\ndrag 700 384 300 384 10\nwait 0.5\n",
+		"tap 512 384\nwait 0.5\nscreen\n");
+
+	[Fact]
+	public void ABlueprintOfAKitNotGrantedCannotBeStarted() {
+		PlayerRun run = buying.Run;
+		Assert.Matches("text KitText .* \"spider\"", run.Screen(0));
+		Assert.Contains("texture BuyPane (212,134 600x500)", run.Screen(0));
+		Assert.DoesNotContain("ConstructionReference", run.Screen(0));
+		Assert.Empty(BotParts(run.Screen(0)));
+		Assert.Equal(Directory.GetFiles(PlayerRun.FirstStartFolder, "cr*").Select(Path.GetFileName).OrderBy(n => n),
+			Directory.GetFiles(buying.Data, "cr*").Select(Path.GetFileName).OrderBy(n => n));
+		Assert.Equal(File.ReadAllText(Path.Combine(PlayerRun.FirstStartFolder, "localstate")), File.ReadAllText(Path.Combine(buying.Data, "localstate")));
+	}
 }
