@@ -447,7 +447,7 @@ public static class Geometry
           
           // A shared edge is split once, from the lower edge index; the other side completes it
           // through the -1 marker above, even without room.
-          if (noroom || ref_tmp1 < tmp1 ) continue;
+          if (noroom || ref_tmp1 < tmp1 || ref_tmp1 >= lastNT) continue;
           
           tmp2 = i + PlusOneMod3[j];	   // Just used for vertex access (tmp2=i+(j+1)%3)
           int p0 = tids[(tmp1)];		  // 0 => j (so 0: 0-1, 1: 1-2, 2: 2-0)
