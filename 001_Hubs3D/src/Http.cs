@@ -286,7 +286,7 @@ public class Http
         else
         {
             // Without content-length the body is read until maxLen bytes or the stream ends.
-            if (len > 0)
+            if (headers.ContainsKey("content-length"))
             {
                 if (len > maxLen)
                 {
@@ -303,6 +303,7 @@ public class Http
             {
                 responseData = new byte[maxLen];
                 ReceiveData(maxLen, chunkSize);
+                Array.Resize(ref responseData, responseBytes);
             }
         }
 
@@ -354,8 +355,14 @@ public class Http
 
             if (chunkLen == 0)
             {
-                // After the zero-size chunk, trailing headers replace the response headers.
+                // After the zero-size chunk, trailing headers are merged into the response headers.
+                Dictionary<string, string> mainHeaders = headers;
                 ReadHeaders();
+                foreach (KeyValuePair<string, string> trailer in headers)
+                {
+                    mainHeaders[trailer.Key] = trailer.Value;
+                }
+                headers = mainHeaders;
                 break;
             }
 
