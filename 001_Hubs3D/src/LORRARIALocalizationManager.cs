@@ -182,9 +182,7 @@ public class LORRARIALocalizationManager : ScriptableObject {
 	}
 	
 	public void RegisterLanguageChangeEventHandler(ChangeLanguageEventHandler listener) {
-		if(ReferenceEquals(OnChangeLanguageHandler, null)) {
-			OnChangeLanguageHandler += listener;
-		}
+		OnChangeLanguageHandler += listener;
 	}
 	
 	public void RemoveLanguageChangeEventHandler(ChangeLanguageEventHandler listener) {
