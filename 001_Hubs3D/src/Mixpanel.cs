@@ -181,7 +181,7 @@ public static class Mixpanel
 
         // Encode payload to base64
         string payloadJSON64Encoded = EncodeTo64(jsonPayload);
-        var url = string.Format(API_URL_FORMAT, payloadJSON64Encoded);
+        var url = string.Format(API_URL_FORMAT, Uri.EscapeDataString(payloadJSON64Encoded));
         StartCoroutine(SendEventCoroutine(url));
     }
 
@@ -207,10 +207,17 @@ public static class Mixpanel
         {
             var go = new GameObject("Mixpanel Coroutines");
             GameObject.DontDestroyOnLoad(go);
-            _coroutineObject = go.AddComponent<MonoBehaviour>();
+            _coroutineObject = go.AddComponent<CoroutineHost>();
         }
 
         _coroutineObject.StartCoroutine(coroutine);
+    }
+
+    /// <summary>
+    /// Concrete component used only to host the send coroutines.
+    /// </summary>
+    private class CoroutineHost : MonoBehaviour
+    {
     }
 
     /// <summary>

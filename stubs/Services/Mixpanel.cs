@@ -26,10 +26,9 @@ namespace Services
 		public override Response Handle(Request r)
 		{
 			if (r.Path != "/track" && r.Path != "/track/") return null;
-			string data = null;
-			// Base64 in a query keeps its '+' (the game does not escape it), so no form decoding here.
-			foreach (string pair in (r.Method == "POST" ? r.Text : r.RawQuery).Split('&'))
-				if (pair.StartsWith("data=")) data = Uri.UnescapeDataString(pair.Substring(5)).Replace(' ', '+');
+			// Form decoding, as a web server does: a '+' left bare in the base64 text is a space.
+			string data;
+			HttpServer.DecodeForm(r.Method == "POST" ? r.Text : r.RawQuery).TryGetValue("data", out data);
 			try
 			{
 				JsonObject e = JsonNode.Parse(Convert.FromBase64String(data ?? "")) as JsonObject;
