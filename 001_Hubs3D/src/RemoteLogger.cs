@@ -24,6 +24,7 @@ public class RemoteLogger {
 	/// uploading is both the worker's run flag and the gate that lets LogHook queue lines.
 	/// </summary>
 	private bool uploading;
+	private bool sending;
 	private Mutex logsLock = new Mutex();
 	private Queue<string> logs;
 	private bool logsPending;
@@ -86,7 +87,7 @@ public class RemoteLogger {
 
 	//define:remoteLogging
 	private void LogHook(string s) {
-		if (uploading) {
+		if (uploading && !sending) {
 			logsLock.WaitOne();
 			logs.Enqueue(s);
 			logsLock.ReleaseMutex();
@@ -139,7 +140,7 @@ public class RemoteLogger {
 				string tmpSession = session + "_" + numSent.ToString("D3");
 
 				//Disable logging while the upload is going on
-				uploading = false;
+				sending = true;
 
 				//Create the request
 				Https h = null;
@@ -166,7 +167,7 @@ public class RemoteLogger {
 
 				if (h != null)
 					h.Close();
-				uploading = true;
+				sending = false;
 
 			}
 		}
