@@ -43,7 +43,7 @@ public class WebServer : MonoBehaviour {
             //do some checking to see if this was a valid file extension request we support
             string[] splits = fileName.ToLower().Split(new char[] { '.' });
             string ext = null;
-            if (splits.Length > 0) {
+            if (splits.Length > 1) {
                 ext = splits[splits.Length-1];
             }
 
@@ -244,8 +244,8 @@ public class WebServer : MonoBehaviour {
     /// The <see cref="System.Object"/> being a certain task that has been enqueued.
     /// </param>
     protected virtual void RequestHandler(System.Object task) {
+        Http request = (Http)task;
         try {
-            Http request = (Http)task;
 
             byte[] messageBytes = null;
 
@@ -288,11 +288,18 @@ public class WebServer : MonoBehaviour {
                 }
             }
 
-            // Close is skipped when an exception is thrown above. The exception is only logged.
-            request.Close();
         }
         catch (Exception e) {
             SimpleThreadPool.Log("Exception processing request: " + e);
+        }
+        finally {
+            // The connection is closed whether or not an exception was thrown above.
+            try {
+                request.Close();
+            }
+            catch (Exception e) {
+                SimpleThreadPool.Log("Exception closing request: " + e);
+            }
         }
     }
 
