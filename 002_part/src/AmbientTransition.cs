@@ -23,14 +23,16 @@ public class AmbientTransition : MonoBehaviour {
 
 	public void SwapTo (int index, bool instant)
 	{
-		// A repeated index is ignored. A negative index is not rejected. An instant swap only sets
-		// the target, and Update applies it through the current blend value.
+		// A repeated index is ignored. A negative index is not rejected. An instant swap sets
+		// both source and target, so Update applies it at once whatever the blend value.
 		if (index < ambientList.Length && index != currentIndex) {
 			targetColor = ambientList[index];
 			currentIndex = index;
 
 			if (!instant) {
 				animator.SetTrigger("switch");
+			} else {
+				sourceColor = targetColor;
 			}
 		}
 	}
