@@ -274,7 +274,7 @@ public class AutodeskUploader : BaseUploader
 				// Autodesk Spark doesn't include media_type_id
 				string speciaK = !isSpark ? "&media_type_id=25" : "";
 				dict = NetUtils.RESTRequest(httpConn,
-					"POST " + api_path + "/assets?title=" + assetName + speciaK + "&description=" + desc + "&tags=" + tags
+					"POST " + api_path + "/assets?title=" + WWW.EscapeURL(assetName) + speciaK + "&description=" + desc + "&tags=" + tags
 					+  "&publish=" + Autodesk.PUBLISH_ASSET + "&software=87&progress_status=1" + parentAssetJson + " HTTP/1.1\r\n"
 					+ "User-Agent: " + APPNAME + " App 1.0\r\n"
 					+ "Host: " + api_host + "\r\n"
@@ -394,7 +394,7 @@ public class AutodeskUploader : BaseUploader
 	// Get our upload server between uploads
 	void GetUploadServer (object task)
 	{
-		uploadServer = "";
+		uploadServer = null;
 		Http http = new Http();
 		try {
 			SimpleThreadPool.Log("Getting an upload server");
