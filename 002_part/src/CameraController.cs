@@ -444,6 +444,7 @@ public class CameraController : Controller {
         }
         //prevents jitter from changing finger directions
         //maintains zoom space for zoom out calculations
+        float lastPinchDist = currentPinchDist;
         if (currentPinchScale > currentPinchDist + pinchBuffer) {
             currentPinchDist += currentPinchScale - (currentPinchDist + pinchBuffer);
         } else if (currentPinchScale < currentPinchDist - pinchBuffer) {
@@ -459,10 +460,10 @@ public class CameraController : Controller {
         var zoomAmount = zoomTarget - StateControl.activeBotControl.transform.position.z;
 
         Vector3 translate = Vector3.zero;
-        if (currentPinchScale > currentPinchDist + pinchBuffer) {   //zoom in
+        if (currentPinchScale > lastPinchDist + pinchBuffer) {   //zoom in
             translate = StateControl.editorCamera.transform.position + Vector3.forward - point;
         }
-        if (currentPinchScale < currentPinchDist - pinchBuffer) {     //zoom out
+        if (currentPinchScale < lastPinchDist - pinchBuffer) {     //zoom out
             Vector3 zAdjust = StateControl.editorCamera.transform.position;
             zAdjust.z = StateControl.cameraMaxZ;
             translate = StateControl.activeBotControl.rootPart.transform.position - zAdjust;
