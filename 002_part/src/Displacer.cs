@@ -321,7 +321,7 @@ public class Displacer : MonoBehaviour
         }
         else
         {
-            if (stateChanges || dispChanges)
+            if ((stateChanges || dispChanges) && part != null)
             {
                 timeLastChanged = now;
                 // A state change needs new topology; a displacement-only change just needs a
