@@ -103,6 +103,7 @@ public class DrawerLevel : MonoBehaviour
         {
             if(openCurve.Position() >= 1)
             {
+                openValue = openCurve.V();
                 openCurve = null;
                 if(shrinkCurve == null)
                     transitioning = false;
