@@ -143,7 +143,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 		} else if( maxOpen && !dragging ) {		//if being swiped closed then dont adjust
 			// Another drawer claimed max, so this one only eases back to size 1 rather than
 			// growing.
-			if( otherDrawerOpen && value < 1 )	//close if other drawer causes open
+			if( otherDrawerOpen && value > 1 )	//close if other drawer causes open
 			{
 				if( RuntimeServices.EqualityOperator( openCurve, null ) ) {
 					openCurve = new LinearInterpol( value, 1, openTime );
@@ -265,7 +265,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 				{
 					if( i == 0 || levels[i - 1].open )	//is parent opened then launch level
 					{
-						if( same )
+						if( !same )
 						{
 							levels[i].ClearItems();
 							this.SetLevel( i, (DrawerItem[])openLevels[i] );
