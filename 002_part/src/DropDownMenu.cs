@@ -27,7 +27,7 @@ public class DropDownMenu : MonoBehaviour {
     public virtual void Init(String[] menuItems)
     {
         // Clean up first since the menu can be opened more than once
-        Button[] buttons = GetComponentsInChildren<Button>();
+        Button[] buttons = GetComponentsInChildren<Button>(true);
         for(int i = 0; i < buttons.Length; ++i)
             Destroy(buttons[i].gameObject);
 
