@@ -97,7 +97,7 @@ public class EnvironmentController : Controller {
 
     /// <summary>
     /// Finds where the view ray meets the drag sphere, taking the far hit along the ray. A ray that
-    /// misses makes the square root negative and gives NaN.
+    /// misses takes the point on the ray nearest the sphere's centre.
     /// </summary>
     public virtual Vector3 GetHitPosition(Vector2 screenPosition) {
         Ray ray = StateControl.editorCamera.ScreenPointToRay(screenPosition);
@@ -106,7 +106,7 @@ public class EnvironmentController : Controller {
         //Create point on line
         Vector3 pointOnLine = ray.origin + Vector3.Project(toPoint, ray.direction);
         float sq_distanceFromCenterToProjection = (pointOnLine - center).sqrMagnitude;
-        float deltaSq_distance = Mathf.Sqrt(radiusSquared - sq_distanceFromCenterToProjection);
+        float deltaSq_distance = Mathf.Sqrt(Mathf.Max(0f, radiusSquared - sq_distanceFromCenterToProjection));
         float hitDist;
         if (Vector3.Dot(toPoint, ray.direction) >= 0) hitDist = Vector3.Distance(ray.origin, pointOnLine) + deltaSq_distance;
         else hitDist = deltaSq_distance - Vector3.Distance(ray.origin, pointOnLine);
