@@ -100,6 +100,7 @@ public class GridAnim : MonoBehaviour{
 	
 	public virtual  void UnBuild (){
 		if (!isBuilt) return;
+		StopAllCoroutines();
 		foreach (object tile in tiles) {
 			GridTile t = tile as GridTile;
 			StartCoroutine(t.Anim(false, startWait*Random.value, animLength));
