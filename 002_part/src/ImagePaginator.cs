@@ -38,6 +38,8 @@ public class ImagePaginator : Controller {
 		guiRect = GetComponent<GUITexture>().pixelInset;
 
 		// The array is created afresh, so every slot here is null and only new objects get built.
+		if (this.hasInit)
+			this.Destroy();
 		imageTextures = new GUITexture[images.Length];
 
 		for (int i=0; i<images.Length; i++) {
@@ -88,6 +90,8 @@ public class ImagePaginator : Controller {
 		}
 
 		images[index] = texture;
+		if (index < imageTextures.Length && imageTextures[index] != null)
+			imageTextures[index].texture = texture;
 	}
 
 	public virtual void Destroy() {
