@@ -359,8 +359,8 @@ public class MakerbotUploader : BaseUploader
 	}
 
 	/// <summary>
-	/// Runs on fileAdder. On failure it leaves fileMulti null and never sets fileReady, so the
-	/// upload loop ends only by cancel.
+	/// Runs on fileAdder. On failure it leaves fileMulti null and still sets fileReady unless
+	/// cancelling, so the upload loop sees the null slot and ends.
 	/// </summary>
 	private void AddThingFileToThing(object fileName)
 	{
@@ -372,6 +372,10 @@ public class MakerbotUploader : BaseUploader
 			fileMulti = (MultipartBuilder)RuntimeServices.Coerce(array[0], typeof(MultipartBuilder));
 			fileActionURL = (string)RuntimeServices.Coerce(array[1], typeof(string));
 			fileFinalizeURL = (string)RuntimeServices.Coerce(array[2], typeof(string));
+			fileReady.Set();
+		}
+		else if (!IsCanceling())
+		{
 			fileReady.Set();
 		}
 	}
