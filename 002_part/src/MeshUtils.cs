@@ -171,6 +171,8 @@ public class MeshUtils : MonoBehaviour
         
         for (int s = 0; s < nsubmesh; ++s) {
             int[] tri = mesh.GetTriangles(s);
+            // Copy made in this submesh for each shared original vertex.
+            Dictionary<int, int> copies = new Dictionary<int, int>();
             
             for (int j = 0; j < (int) tri.Length; ++j) {
                 int curr = tri[j];
@@ -178,6 +180,12 @@ public class MeshUtils : MonoBehaviour
                 if (seen[curr] == -1)
                     seen[curr] = s;
                 else if (seen[curr] != s) {
+                    int copy;
+                    if (copies.TryGetValue(curr, out copy)) {
+                        tri[j] = copy;
+                        continue;
+                    }
+                    copies[curr] = idx;
                     nverts[idx]   = verts[curr];
                     nuvs[idx]     = uvs[curr];
                     nnorms[idx]   = norms[curr];
