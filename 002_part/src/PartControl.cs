@@ -491,9 +491,10 @@ public class PartControl : MonoBehaviour
 		float volume = MeshUtils.MeshAreaAndVolume(meshFilter.mesh, 1f)[1];
 		if (volume > maxVolume)
 		{
-			// Volume grows with the cube of the scale, so maxVolume/volume shrinks the part by
-			// more than needed. For example, 10/20 gives scale 0.5 and 1/8 of the volume.
-			float reduce = maxVolume / volume;
+			// Volume grows with the cube of the scale, so the cube root of maxVolume/volume
+			// brings the volume down to maxVolume. For example, 10/20 gives scale about 0.79 and
+			// half of the volume.
+			float reduce = Mathf.Pow(maxVolume / volume, 1f / 3f);
 			transform.localScale = Vector3.one * reduce;
 		}
 	}
@@ -538,7 +539,7 @@ public class PartControl : MonoBehaviour
 	{
 		// remove existing connector part
 		if (jointConnections[jointIndex] != null && jointConnections[jointIndex].tag == "EmptyJoint") {
-			Destroy(jointConnections[jointIndex]);
+			Destroy(jointConnections[jointIndex].gameObject);
 			jointConnections[jointIndex] = null;
 		}
 		
@@ -1778,14 +1779,13 @@ public class PartControl : MonoBehaviour
 	{
 		var botToPart = botControl.transform.position - position;
 		var alpha = Mathf.Deg2Rad * Vector3.Angle(botToPart, screenVector);
-		// This is a law-of-sines solve. alpha is the angle at the part between the bot direction
-		// and the view ray. The result is the distance along the ray that puts the part
-		// floatDistance (6) from the line through the bot. When alpha is 0, or the arcsine
-		// argument exceeds 1, the result is NaN.
-		var Rsideb = floatDistance / Mathf.Sin(alpha);
-		var beta = Mathf.Asin(botToPart.magnitude / Rsideb);
-		var gamma = Mathf.PI - beta - alpha;
-		var Rsided = Rsideb * Mathf.Sin(gamma);
+		// This is the closed form of a law-of-sines solve. alpha is the angle at the part between
+		// the bot direction and the view ray. The result is the distance along the ray that puts
+		// the part floatDistance (6) from the bot. When the ray passes farther than floatDistance
+		// from the bot, the point of closest approach is used.
+		var Rsideb = botToPart.magnitude;
+		var sinAlpha = Mathf.Sin(alpha);
+		var Rsided = Rsideb * Mathf.Cos(alpha) + Mathf.Sqrt(Mathf.Max(0f, floatDistance * floatDistance - Rsideb * Rsideb * sinAlpha * sinAlpha));
 		return position + screenVector.normalized * Rsided;
 	}
 	
