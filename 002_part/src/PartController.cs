@@ -152,7 +152,7 @@ public class PartController : Controller {
 	public virtual void CloseOpenGizmos() {
 		foreach(PartControl pc in StateControl.activeBotControl.parts) {
 			Poser poser = pc.poser;
-			if(poser.IsGizmoOpen()) poser.closeGizmo = true;
+			if(poser != null && poser.IsGizmoOpen()) poser.closeGizmo = true;
 		}
 	}
 
