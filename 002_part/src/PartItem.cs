@@ -265,7 +265,7 @@ public class PartItem : DrawerItem {
 	
 	/// <summary>
 	/// A null or empty texFile removes the highlight. A new or different file creates a texture,
-	/// but an older texture object is not destroyed first.
+	/// and an older texture object is destroyed first.
 	/// </summary>
 	public virtual void SetHighlight(String texFile) {
 		if(String.IsNullOrEmpty(texFile) && String.IsNullOrEmpty(highlight) == false) {
@@ -279,6 +279,8 @@ public class PartItem : DrawerItem {
         if((String.IsNullOrEmpty(texFile) == false && String.IsNullOrEmpty(highlight)) ||
            (String.IsNullOrEmpty(texFile) == false && String.IsNullOrEmpty(highlight) == false && highlight != texFile)) {
 
+            if(highlightTex)
+                MonoBehaviour.Destroy(highlightTex.gameObject);
             highlightTex = Util.CreateGUITexture(texFile, "partHighlight");
             if(highlightTex)
                 highlightTex.gameObject.layer = LayerMask.NameToLayer("DrawerLayers");
