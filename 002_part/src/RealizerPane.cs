@@ -2157,8 +2157,8 @@ public class RealizerPane : Controller, IRealizerPane
                         {
                             return new int[]{j,1};
                         }
-                        // In remote mode parts[j] is null, so a wheel-camera hit there throws.
-                        if(i==1 && parts[j].transform==hitObj.transform)
+                        // In remote mode parts[j] is null, so a wheel-camera hit skips it there.
+                        if(i==1 && parts[j]!=null && parts[j].transform==hitObj.transform)
                         {
                             return new int[]{j,0};
                         }
