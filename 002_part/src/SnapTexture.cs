@@ -30,7 +30,9 @@ public class SnapTexture : MonoBehaviour {
 		// The active render texture is saved here and restored after the capture, so other
 		// rendering is left as it was.
 		RenderTexture oldRT = RenderTexture.active;
-		RenderTexture renderTexture = new RenderTexture(Screen.width, Screen.height, 16, RenderTextureFormat.ARGB32);
+		int rtWidth = Mathf.Max(Screen.width, (int)realShotSize);
+		int rtHeight = Mathf.Max(Screen.height, (int)realShotSize);
+		RenderTexture renderTexture = new RenderTexture(rtWidth, rtHeight, 16, RenderTextureFormat.ARGB32);
 		Texture2D tex = new Texture2D((int)realShotSize, (int)realShotSize, TextureFormat.ARGB32, true);
 
 		renderTexture.Create();
@@ -60,9 +62,9 @@ public class SnapTexture : MonoBehaviour {
 		                
 		// Reads a square centred on the screen. With a 1920x1080 screen and realShotSize 1024, the
 		// rectangle starts at (448, 28).
-		tex.ReadPixels(new Rect(Screen.width/2 - realShotSize/2, Screen.height/2 - realShotSize/2, realShotSize, realShotSize), 0, 0);
+		tex.ReadPixels(new Rect(rtWidth/2 - realShotSize/2, rtHeight/2 - realShotSize/2, realShotSize, realShotSize), 0, 0);
 		
-		tex.Apply(false);
+		tex.Apply(true);
 		
         guiTex.texture = tex;
         
