@@ -433,6 +433,7 @@ public class StateControl : MonoBehaviour {
     public static void ReloadStructures() {
         StructureLoader.CleanSave();
         creationThumbnailContainer.ClearThumbnails(false);
+        blueprintThumbnailContainer.ClearThumbnails(true);
         creationIDs = StructureLoader.GetCreationIDs();
         blueprintIDs = StructureLoader.GetBlueprintIDs();
         creationNames = StructureLoader.GetCreationNames();
@@ -444,9 +445,9 @@ public class StateControl : MonoBehaviour {
         blueprintThumbnailContainer.LoadThumbnails(blueprintNames, true);
         blueprintThumbnailContainer.LoadThumbnails(kitNames, true);
 
-        // Assumes at least one creation exists after reload. If creationIDs is empty, index 0
-        // throws.
-        SetActiveStructure(creationIDs[0]);
+        // The first creation becomes active when at least one exists after reload.
+        if (creationIDs.Count > 0)
+            SetActiveStructure(creationIDs[0]);
     }
 
     public static bool CreationListEmpty() {
