@@ -545,9 +545,9 @@ public class Util : MonoBehaviour {
         return (UnityScript.Lang.Array) new bool[]{false};
     }
 	public static bool ScreenPointCollision2D(Collider2D collider, Vector2 point) {
-		// Unity's constructor here is Plane(inNormal, inPoint), so the collider position is passed
-		// as the normal and -Z as the point.
-		Vector3 pointInPlane = GetPointInPlane (new Plane (collider.transform.position, -Vector3.forward), point);
+		// Unity's constructor here is Plane(inNormal, inPoint), so -Z is passed as the normal and
+		// the collider position as the point.
+		Vector3 pointInPlane = GetPointInPlane (new Plane (-Vector3.forward, collider.transform.position), point);
 		return collider.OverlapPoint(pointInPlane);
 	}
 
@@ -652,7 +652,7 @@ public class Util : MonoBehaviour {
         byte[] bytes = texture.EncodeToPNG();
         // A bare file name gives an empty folder name, which Directory.CreateDirectory rejects.
         string folder = Path.GetDirectoryName(path);
-        if (!Directory.Exists(folder))
+        if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
             Directory.CreateDirectory(folder);
         File.WriteAllBytes(path, bytes);
     }
