@@ -257,8 +257,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void InitPartCollections(List<PartControl> botPartsList, bool makeClones)
     {
-        RealizerPane self_;
-        self_ = this;
         int i;
         PartControl botPart;
         Transform botTransform;
@@ -287,11 +285,11 @@ public class RealizerPane : Controller, IRealizerPane
             }
             // The color index is looked up from the live material name, which ends in "
             // (Instance)".
-            partsColorIndex[i] = self_.GetMaterialIndexForMaterial(((UnityEngine.Object)botPart.mesh.material).name);
+            partsColorIndex[i] = this.GetMaterialIndexForMaterial(((UnityEngine.Object)botPart.mesh.material).name);
             if (makeClones)
             {
                 // makeClones is true only in local mode, where clones are placed on the plates.
-                buildPlateClone = self_.CopyPart(((Component)botPart).gameObject);
+                buildPlateClone = this.CopyPart(((Component)botPart).gameObject);
                 parts[i] = buildPlateClone.transform;
                 botPart.buildPlateClone = ((Component)((Component)buildPlateClone.transform)).gameObject;
             }
@@ -312,7 +310,7 @@ public class RealizerPane : Controller, IRealizerPane
                 mins = (displacer.time - hours) * 100f;
                 printTime[i] = hours * 3600 + mins * 60;
             }
-            dispComplexity[i] = self_.DisplacementComplexity(displacer);
+            dispComplexity[i] = this.DisplacementComplexity(displacer);
             Vector3 position;
             position = bot.InverseTransformPoint(meshChild.transform.position);
             Quaternion rotation;
@@ -386,8 +384,8 @@ public class RealizerPane : Controller, IRealizerPane
             }
             else
             {
-                if (isLocal) (this).UpdatePlateDimensions();
-                (this).ResetParts();
+                if (isLocal) this.UpdatePlateDimensions();
+                this.ResetParts();
 
                 if (!StateControl.activeBot)
                 {
@@ -411,7 +409,7 @@ public class RealizerPane : Controller, IRealizerPane
                 List<Dictionary<string, System.Object>> filteredBotStructs;
                 botPartsList = bot.parts;
                 botStructs = StructureLoader.GetStructureData(bot.modelID);
-                filteredBotStructs = (this).FilterOutFloating((List<Dictionary<string, System.Object>>)botStructs);
+                filteredBotStructs = this.FilterOutFloating((List<Dictionary<string, System.Object>>)botStructs);
                 // Per-part arrays are indexed by both lists together, so a count mismatch aborts
                 // the open.
                 if (botPartsList.Count != filteredBotStructs.Count)
@@ -424,9 +422,9 @@ public class RealizerPane : Controller, IRealizerPane
                 // not the pose it has mid-move.
                 botOrgPos = !Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.botPosCurve, null) ? this.botPosCurve.VVector3(float.PositiveInfinity) : this.bot.position;
                 botOrgRot = !Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.botRotCurve, null) ? this.botRotCurve.VQuaternion(float.PositiveInfinity) : this.bot.rotation;
-                cm.MoveBot(isLocal);
+                this.MoveBot(isLocal);
 
-                cm.ReadStructureData(filteredBotStructs);
+                this.ReadStructureData(filteredBotStructs);
                 // All per-part arrays must be sized to numPieces before InitPartCollections fills
                 // them.
                 numPieces = botPartsList.Count;
@@ -441,14 +439,14 @@ public class RealizerPane : Controller, IRealizerPane
                 printTime = new Single[numPieces];
                 dispComplexity = new Single[numPieces];
                 // Clones are made only in local mode. In remote mode parts[] stays null per entry.
-                cm.InitPartCollections(botPartsList, isLocal);
+                this.InitPartCollections(botPartsList, isLocal);
 
-                cm.ComputeBaseAreasAndVolumes();
-                cm.UpdateTotalVolume();
+                this.ComputeBaseAreasAndVolumes();
+                this.UpdateTotalVolume();
                 if (!isLocal)
                 {
-                    cm.MapPartColors();
-                    cm.ComputePriceEstimate();
+                    this.MapPartColors();
+                    this.ComputePriceEstimate();
                 }
 
                 // Button rects are captured once, before any make-mode animation moves them. Later
@@ -486,8 +484,8 @@ public class RealizerPane : Controller, IRealizerPane
 
                 // Bumping the hash forces Update() to see a change and run Layout().
                 this.stateHash.Bump();
-                (this).SetPartSize(partSize);
-                (this).PropagateNewSize();
+                this.SetPartSize(partSize);
+                this.PropagateNewSize();
                 GameObject.FindGameObjectWithTag("DimensionsTool").SendMessage("UpdateScale", RealizerPane.PART_SIZES[partSize]);
 
                 Inventory.global.Timeout(5, 0);
@@ -508,8 +506,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     public virtual void Close()
     {
-        RealizerPane inner;
-        inner = this;
 
         if (!isLocal && hubs3D != null)
         {
@@ -520,7 +516,7 @@ public class RealizerPane : Controller, IRealizerPane
         if (!isLocal)
         {
             this.ToggleAllOrNoParts(false);
-            inner.RestoreAllMaterials();
+            this.RestoreAllMaterials();
         }
 
         if ((bool)(this.openState))
@@ -549,11 +545,11 @@ public class RealizerPane : Controller, IRealizerPane
             {
                 if ((bool)(isLocal))
                 {
-                    inner.SetupPieceFlight(null);
-                    inner.SetupFerrisPlates(null);
+                    this.SetupPieceFlight(null);
+                    this.SetupFerrisPlates(null);
                     // Clones are destroyed after the return flight so they stay visible while
                     // flying back.
-                    inner.DestroyParts(plateAnimLen * 1.5f);
+                    this.DestroyParts(plateAnimLen * 1.5f);
                 }
 
                 if (uploader != null)
@@ -659,19 +655,17 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void Layout()
     {
-        RealizerPane self_;
-        self_ = this;
         if (!(bool)(this.ferrisWheel) || !(bool)(this.protoPlate))
         {
             Debug.Log("Setup incomplete (need Ferris Wheel and Proto Plate");
             return;
         }
-        layout = self_.GetBuildPlateLayout();
-        self_.SetupFerrisPlates(layout);
-        self_.SetupPieceFlight(layout);
-        self_.UpdateTotalVolume();
-        if (isLocal) self_.ComputeTimeWeightEstimates();
-        if (!isLocal) self_.ComputePriceEstimate();
+        layout = this.GetBuildPlateLayout();
+        this.SetupFerrisPlates(layout);
+        this.SetupPieceFlight(layout);
+        this.UpdateTotalVolume();
+        if (isLocal) this.ComputeTimeWeightEstimates();
+        if (!isLocal) this.ComputePriceEstimate();
         Debug.Log(("Total area cm2: " + totalArea) + ", total volume cm3: " + totalVolume);
         layoutChanged = true;
         for (int i = 0; i < geoms.Length; i++)
@@ -692,8 +686,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     public virtual void Start()
     {
-        RealizerPane self;
-        self = this;
         this.stateHash = new Hasher();
         // Raycasts hit every layer except Grid.
         this.raycastIgnore = ~(int)(1 << (LayerMask.NameToLayer("Grid") & 31));
@@ -723,10 +715,10 @@ public class RealizerPane : Controller, IRealizerPane
             return;
         }
 
-        this.layoutPane = self.GetPane("LayoutPane");
-        this.downloadPane = self.GetPane("DownloadPane");
-        this.uploadPane = self.GetPane("UploadPane");
-        this.layoutPaneRemote = self.GetPane("LayoutPaneRemote");
+        this.layoutPane = this.GetPane("LayoutPane");
+        this.downloadPane = this.GetPane("DownloadPane");
+        this.uploadPane = this.GetPane("UploadPane");
+        this.layoutPaneRemote = this.GetPane("LayoutPaneRemote");
         
 		if (!((bool)(this.settings)))
         {
@@ -772,8 +764,8 @@ public class RealizerPane : Controller, IRealizerPane
 
         if (!isLocal)
         {
-            cm.UpdateTotalVolume();
-            cm.ComputePriceEstimate();
+            this.UpdateTotalVolume();
+            this.ComputePriceEstimate();
         }
     }
     /// <summary>
@@ -812,24 +804,24 @@ public class RealizerPane : Controller, IRealizerPane
 
             isLocal = this.targetState;
             this.ToggleAllOrNoParts(false);
-            ds.MoveBot(isLocal);
+            this.MoveBot(isLocal);
 
             if (isLocal)
             {
-                ds.RestoreAllMaterials();
-                ds.InitPartCollections(StateControl.activeBotControl.parts, true);
+                this.RestoreAllMaterials();
+                this.InitPartCollections(StateControl.activeBotControl.parts, true);
                 makeButton = Sharp.Utils.GetComponentByName<GUITexture>(layoutPane, "MakeButton");
                 timeField = Sharp.Utils.GetComponentByName<GUIText>(layoutPane, "TimeText");
                 weightField = Sharp.Utils.GetComponentByName<GUIText>(layoutPane, "WeightText");
-				ds.Layout ();
-                ds.UpdatePlateDimensions();
+				this.Layout ();
+                this.UpdatePlateDimensions();
                 printColorDrawer.gameObject.SetActive(false);
             }
             else
             {
-                ds.SetupPieceFlight(null);
-                ds.SetupFerrisPlates(null);
-                ds.DestroyParts(plateAnimLen * 1.5f);
+                this.SetupPieceFlight(null);
+                this.SetupFerrisPlates(null);
+                this.DestroyParts(plateAnimLen * 1.5f);
 
                 makeButton = Sharp.Utils.GetComponentByName<GUITexture>(layoutPaneRemote, "MakeButton");
                 timeField = Sharp.Utils.GetComponentByName<GUIText>(layoutPaneRemote, "TimeText");
@@ -849,7 +841,7 @@ public class RealizerPane : Controller, IRealizerPane
                         StateControl.activeBotControl.parts[i].SetMaterial(colorSet.GetMaterial(partsColorIndexRemote[i]));
             }
 
-            ds.TogglePanesMode();
+            this.TogglePanesMode();
         }
 
         if (this.open && !isLocal)
@@ -880,7 +872,7 @@ public class RealizerPane : Controller, IRealizerPane
             if(colorsMapped == false)
             { 
                 if(botFadersStable)
-                    ds.MapPartColors();
+                    this.MapPartColors();
             }
 
             if(totalVolume == 0 && makeButton.texture == makeButtonRemoteImage)
@@ -889,7 +881,7 @@ public class RealizerPane : Controller, IRealizerPane
                 makeButton.texture = makeButtonRemoteImage;
         }
 
-        ds.HandleGeomFileEntries();
+        this.HandleGeomFileEntries();
         float time;
         time = Time.time;
         // After closing, a reset runs MAX_EXIT_DELAY seconds later so the exit animations can
@@ -899,22 +891,22 @@ public class RealizerPane : Controller, IRealizerPane
             if ((timeLastClosed == 0)) return;
             if ((time - timeLastClosed > RealizerPane.MAX_EXIT_DELAY))
             {
-                ds.ResetParts();
+                this.ResetParts();
                 timeLastClosed = 0;
-                ds.RestoreAllMaterials();
+                this.RestoreAllMaterials();
                 return;
             }
         }
 
-        ds.UpdatePlateDimensions();
+        this.UpdatePlateDimensions();
         int oldHash;
         oldHash = (int)(this.stateHash.hashCode);
         // The hash covers every input that changes the layout. Any change triggers Layout() in
         // local mode. Bump() elsewhere forces a change.
         if (this.stateHash.Reset().Hash(partSize).Hash(splitByColor).Hash(plateHeightMargin).Hash(plateHeightFactor).Hash(plateDimensions).hashCode != oldHash && openState && isLocal)
-            ds.Layout();
-        (this).TweakFerrisWheel();
-        (this).ferrisWheel.transform.position = this.ferrisPosCurve.VVector3(time);
+            this.Layout();
+        this.TweakFerrisWheel();
+        this.ferrisWheel.transform.position = this.ferrisPosCurve.VVector3(time);
         this.ferrisWheel.Update();
         bool transitionFinished;
         transitionFinished = false;
@@ -1069,9 +1061,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void PaneUpdate(SlidePane pane)
     {
-        bool t = true;
-        RealizerPane self_;
-        self_ = this;
         if ((bool)(moveButtonCurve != null))
         {
             Rect r;
@@ -1089,7 +1078,7 @@ public class RealizerPane : Controller, IRealizerPane
             {
                 String bottomMsg;
                 bottomMsg = null;
-                if(uploader!=null && (bool)(uploadDone==t))
+                if(uploader!=null && uploadDone)
                 {
                     int status;
                     status = http.statusCode;
@@ -1254,8 +1243,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void EnterMakeMode()
     {
-        RealizerPane inner;
-        inner = this;
         if(isLocal && settings.OutputType!= SettingsPane.OUTPUT_LOCALWEB && settings.CurrentAuthToken == null)
         {   // We don't have the required auth information
             settings.Show(settings.OutputType, settings.CurrentMessage);
@@ -1264,7 +1251,7 @@ public class RealizerPane : Controller, IRealizerPane
         makeMode = true;
         closedInMake = false;
         timeCancelBegan = 0;
-        (this).modeTab.open = false;
+        this.modeTab.open = false;
         this.localModeButton.open = false;
         this.remoteModeButton.open = false;
 
@@ -1275,7 +1262,7 @@ public class RealizerPane : Controller, IRealizerPane
 
         moveButtonCurve = new RectInterpol(makeButtonRect, cancelButtonRect, downloadPane.expandTime * 1.2f);
         if(isLocal)
-            inner.EnterMakeModeLocal();
+            this.EnterMakeModeLocal();
         List<ArchiveEntry[]> geoms;
         List<Byte[]> manifests;
         geoms = new List<ArchiveEntry[]>();
@@ -1311,22 +1298,22 @@ public class RealizerPane : Controller, IRealizerPane
             {
                 StateControl.UpdateThumbnail();
                 printColorDrawer.gameObject.SetActive(false);
-                inner.Enter3DHubsMode(geoms);
+                this.Enter3DHubsMode(geoms);
             }
             else
             {
 				int outputType;
 				outputType = settings.OutputType;
 				if(outputType == SettingsPane.OUTPUT_LOCALWEB)
-					inner.EnterDownloadMode(geoms, manifests);
+					this.EnterDownloadMode(geoms, manifests);
 				else if(outputType == SettingsPane.OUTPUT_MAKERBOT)
-					this.StartCoroutine(inner.EnterMakerbotLibMode(geoms, manifests));
+					this.StartCoroutine(this.EnterMakerbotLibMode(geoms, manifests));
 				else if(outputType == SettingsPane.OUTPUT_DROPBOX)
-					inner.EnterDropboxMode(geoms);
+					this.EnterDropboxMode(geoms);
 				else if(outputType == SettingsPane.OUTPUT_GOOGLEDRIVE)
-					inner.EnterGoogleDriveMode(geoms);
+					this.EnterGoogleDriveMode(geoms);
 				else if(outputType == SettingsPane.OUTPUT_AUTODESK123D)
-					this.StartCoroutine(inner.EnterAutodeskMode(geoms, settings.OutputType));
+					this.StartCoroutine(this.EnterAutodeskMode(geoms, settings.OutputType));
             }
             // -1 is Unity's never-sleep value, and LeaveMakeMode restores -2.
             Screen.sleepTimeout = -1; // Keep screen awake
@@ -1339,8 +1326,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void EnterDownloadMode(List<ArchiveEntry[]> geoms, List<Byte[]> manifests)
     {
-        RealizerPane self_;
-        self_ = this;
         WebServer server;
         server = (WebServer)this.GetComponent<WebServer>();
         if(server)
@@ -1348,7 +1333,7 @@ public class RealizerPane : Controller, IRealizerPane
             Mixpanel.LogUploadStarted(splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, NumPlaced);
             this.downloadPane.open = true;
             makeOutputType = SettingsPane.OUTPUT_LOCALWEB;
-            self_.CancelMeshRequests();
+            this.CancelMeshRequests();
             string listHtml;
             listHtml = "<ul>\n";
             for(int i=0; i < geoms.Count; i++)
@@ -1356,7 +1341,7 @@ public class RealizerPane : Controller, IRealizerPane
                 string baseFilename;
                 Dictionary<string, Byte[]> metaParts;
                 ArchiveEntry[] fileEntries;
-                baseFilename = self_.GetPlateFilename(i);
+                baseFilename = this.GetPlateFilename(i);
                 metaParts = new Dictionary<string, byte[]>();
                 metaParts["manifest.json"] = manifests[i];
 
@@ -1428,9 +1413,7 @@ public class RealizerPane : Controller, IRealizerPane
         int i;
 		byte[] archive;
 
-        RealizerPane o_O;
-        o_O = this;
-        fileNames = o_O.GetPlateFilenames();
+        fileNames = this.GetPlateFilenames();
         savingLocally = true;
         savingToPath = path;
         savingDone = false;
@@ -1451,8 +1434,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     IEnumerator EnterMakerbotLibMode(List<ArchiveEntry[]> geoms, List<Byte[]> manifests)
     {
-        RealizerPane inner;
-        inner = this;
         this.uploadPane.open = true;
         this.makeOutputType = SettingsPane.OUTPUT_MAKERBOT;
         this.uploadDone = false;
@@ -1462,12 +1443,12 @@ public class RealizerPane : Controller, IRealizerPane
         {
             yield return new WaitForEndOfFrame();
             byte[] imageBytes;
-            imageBytes = (this).TakeSnapshot();
+            imageBytes = this.TakeSnapshot();
 
-            this.uploader = new MakerbotUploader(this.http, (this).GetPlateBaseFilename(), geoms,
-                                                (this).GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize],
+            this.uploader = new MakerbotUploader(this.http, this.GetPlateBaseFilename(), geoms,
+                                                this.GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize],
                                                 manifests, this.settings.MakerbotUsername, this.settings.CurrentAuthToken,
-                                                imageBytes, (this).GetPlateBaseFilename()+".png", "image/png");
+                                                imageBytes, this.GetPlateBaseFilename()+".png", "image/png");
             latestToken = settings.CurrentAuthToken;
             GUIText sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
             Mixpanel.LogUploadStarted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, geoms.Count, NumPlaced, weightField.text, timeField.text, sizeLabel.text);
@@ -1476,10 +1457,10 @@ public class RealizerPane : Controller, IRealizerPane
 
         // uploadDone is set from the worker thread and read by PaneUpdate on the main thread.
         uploadThreads.EnqueueTask(() => {
-            inner.uploader.SendBuildPlates();
-            inner.http.Close();
-            inner.uploadDone = true;
-            Mixpanel.LogUploadCompleted(inner.splitByColor, inner.settings.PrinterMaker, inner.settings.PrinterType, inner.settings.OutputTypeDesc, GeomFileEntry.numGenerated);
+            this.uploader.SendBuildPlates();
+            this.http.Close();
+            this.uploadDone = true;
+            Mixpanel.LogUploadCompleted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, GeomFileEntry.numGenerated);
         });
     }
 
@@ -1515,13 +1496,11 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void Enter3DHubsMode(List<ArchiveEntry[]> geoms)
     {
-        RealizerPane self_;
-        self_ = this;
         this.uploadPane.open = true;
         this.uploadDone = false;
         this.http = new Http();
         bool[] ignoredParts;
-        ignoredParts = (this).GetIgnoredParts(geoms);
+        ignoredParts = this.GetIgnoredParts(geoms);
         if(!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.uploader == null, null) || layoutChanged)
         {
             this.hubs3Dgo = (GameObject)Instantiate(this.hubs3Dprefab);
@@ -1530,7 +1509,7 @@ public class RealizerPane : Controller, IRealizerPane
                                             null, null,                                                       //but really shouldn't help with generating file
                                             0, null, null);
             this.hubs3D.Prepare(this.http, geoms[0], ignoredParts, 								//call this "Prepare" instead of "Upload" as it creates/launches the popup					
-                            (this).GetPlateFilenames(), (ISettingsPane)this.settings, On3DHubsUploadComplete);
+                            this.GetPlateFilenames(), (ISettingsPane)this.settings, On3DHubsUploadComplete);
             hubs3Dgo.SetActive(true);
             GUIText sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
             Mixpanel.RemotePrinting.LogRemotePrintUploadStarted("3dhubs", geoms[0].Length, sizeLabel.text, weightField.text);
@@ -1540,16 +1519,14 @@ public class RealizerPane : Controller, IRealizerPane
 
     void EnterDropboxMode(List<ArchiveEntry[]> geoms)
     {
-        RealizerPane self_;
-        self_ = this;
         this.uploadPane.open = true;
         this.makeOutputType = SettingsPane.OUTPUT_DROPBOX;
         this.uploadDone = false;
         this.http = new Http();
         if(!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.uploader == null, null) || layoutChanged || latestToken != this.settings.CurrentAuthToken)
         {
-            this.uploader = new DropboxUploader(this.http, self_.GetPlateBaseFilename(), geoms,
-                                                self_.GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize], this.settings.CurrentAuthToken);
+            this.uploader = new DropboxUploader(this.http, this.GetPlateBaseFilename(), geoms,
+                                                this.GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize], this.settings.CurrentAuthToken);
             latestToken = settings.CurrentAuthToken;
             GUIText sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
             Mixpanel.LogUploadStarted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, geoms.Count, NumPlaced, weightField.text, timeField.text, sizeLabel.text);
@@ -1566,16 +1543,14 @@ public class RealizerPane : Controller, IRealizerPane
 
     void EnterGoogleDriveMode(List<ArchiveEntry[]> geoms)
     {
-        RealizerPane self_;
-        self_ = this;
         this.uploadPane.open = true;
         this.makeOutputType = SettingsPane.OUTPUT_GOOGLEDRIVE;
         this.uploadDone = false;
         this.http = new Http();
         if(!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.uploader == null, null) || layoutChanged || latestToken != this.settings.CurrentAuthToken)
         {
-            this.uploader = new GoogleDriveUploader(this.http, self_.GetPlateBaseFilename(), geoms,
-                                                    self_.GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize],
+            this.uploader = new GoogleDriveUploader(this.http, this.GetPlateBaseFilename(), geoms,
+                                                    this.GetPlateFilenames(), RealizerPane.PART_SIZES[this.partSize],
                                                     this.googleToken, this.settings.CurrentAuthToken, this.googleRootFolderID);
 			GUIText sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
 			Mixpanel.LogUploadStarted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, geoms.Count, NumPlaced, weightField.text, timeField.text, sizeLabel.text);
@@ -1596,8 +1571,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     IEnumerator EnterAutodeskMode(List<ArchiveEntry[]> geoms, int output)
     {
-        RealizerPane inner;
-        inner = this;
         this.uploadPane.open = true;
         this.makeOutputType = output;
         bool isSpark;
@@ -1609,14 +1582,14 @@ public class RealizerPane : Controller, IRealizerPane
         {
             yield return new WaitForEndOfFrame();
             byte[] imageBytes;
-            imageBytes = (this).TakeSnapshot();
+            imageBytes = this.TakeSnapshot();
             string token;
             token = !isSpark ? this.settings.CurrentAuthToken : this.autodeskSparkToken;
-            this.uploader = new AutodeskUploader(isSpark, this.http, (this).GetPlateBaseFilename(), geoms,
-                                                (this).GetPlateFilenames(),
+            this.uploader = new AutodeskUploader(isSpark, this.http, this.GetPlateBaseFilename(), geoms,
+                                                this.GetPlateFilenames(),
                                                 RealizerPane.PART_SIZES[this.partSize],
                                                 token, this.settings.CurrentAuthToken,
-                                                imageBytes, (this).GetPlateBaseFilename()+".png", "image/png");
+                                                imageBytes, this.GetPlateBaseFilename()+".png", "image/png");
             latestToken = settings.CurrentAuthToken;
             GUIText sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
             Mixpanel.LogUploadStarted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, geoms.Count, NumPlaced, weightField.text, timeField.text, sizeLabel.text);
@@ -1624,10 +1597,10 @@ public class RealizerPane : Controller, IRealizerPane
         this.layoutChanged = false;
 
         uploadThreads.EnqueueTask(() => {
-            inner.uploader.SendBuildPlates();
-            inner.http.Close();
-            inner.uploadDone = true;
-            Mixpanel.LogUploadCompleted(inner.splitByColor, inner.settings.PrinterMaker, inner.settings.PrinterType, inner.settings.OutputTypeDesc, GeomFileEntry.numGenerated);
+            this.uploader.SendBuildPlates();
+            this.http.Close();
+            this.uploadDone = true;
+            Mixpanel.LogUploadCompleted(this.splitByColor, this.settings.PrinterMaker, this.settings.PrinterType, this.settings.OutputTypeDesc, GeomFileEntry.numGenerated);
         });
     }
 
@@ -1727,8 +1700,6 @@ public class RealizerPane : Controller, IRealizerPane
 
     void LeaveMakeMode()
     {
-        RealizerPane outer;
-        outer = this;
         this.LeaveMakeMode(false, false);
     }
     /// <summary>
@@ -1737,13 +1708,11 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void LeaveMakeMode(bool closing, bool preserveMaterials)
     {
-        RealizerPane inner;
-        inner = this;
         if (!isLocal)
         {
-            this.StartCoroutine(inner.Cleanup3DHubs());
+            this.StartCoroutine(this.Cleanup3DHubs());
             if(!preserveMaterials)
-                inner.RestoreAllMaterials();
+                this.RestoreAllMaterials();
         }
 
         makeMode = false;
@@ -1762,7 +1731,7 @@ public class RealizerPane : Controller, IRealizerPane
 
         downloadPane.open = (uploadPane.open = false);
         moveButtonCurve = new RectInterpol(cancelButtonRect, makeButtonRect, downloadPane.expandTime * 1.2f);
-        (this).modeTab.open = true;
+        this.modeTab.open = true;
         this.localModeButton.open = true;
         this.remoteModeButton.open = true;
 
@@ -1771,7 +1740,7 @@ public class RealizerPane : Controller, IRealizerPane
             if (!StateControl.activeBotControl ||
                 (bool)(StateControl.activeBotControl.isEmpty))
             {
-                (this).ResetParts();
+                this.ResetParts();
                 this.Close();
                 StateControl.ExitRealizerMode();
             }
@@ -1801,7 +1770,7 @@ public class RealizerPane : Controller, IRealizerPane
         }
 
         Screen.sleepTimeout = -2;
-        (this).CancelMeshRequests();
+        this.CancelMeshRequests();
         if (uploader != null)
         {
             this.uploader.Cancel();
@@ -1946,9 +1915,7 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     string GetPlateFilename(int plateIndex)
     {
-        RealizerPane o_O;
         string retVal;
-        o_O = this;
         if(Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.layout, null))
         {
             Debug.LogWarning("this.layout == null");
@@ -1971,7 +1938,7 @@ public class RealizerPane : Controller, IRealizerPane
                 if(colorStr == "_AcidGreen")
                     colorStr = "_MintGreen";
             }
-            retVal = (o_O.GetPlateBaseFilename()+numPlates+"_S-"+scaleInd)+colorStr;
+            retVal = (this.GetPlateBaseFilename()+numPlates+"_S-"+scaleInd)+colorStr;
         }
         return retVal;
     }
@@ -1980,10 +1947,10 @@ public class RealizerPane : Controller, IRealizerPane
     {
         DateTime today;
 		today = System.DateTime.Now;
-        string mDH_Hms;
-		mDH_Hms = (today.Month.ToString("D2")+today.Day.ToString("D2")+"_"+today.Hour.ToString("D2")+today.Minute.ToString("D2"));
+        string timestamp;
+		timestamp = (today.Month.ToString("D2")+today.Day.ToString("D2")+"_"+today.Hour.ToString("D2")+today.Minute.ToString("D2"));
         string retVal;
-		retVal = ((SettingsPane.APPNAME+"_")+mDH_Hms);
+		retVal = ((SettingsPane.APPNAME+"_")+timestamp);
 
         return retVal;
     }
@@ -1994,10 +1961,8 @@ public class RealizerPane : Controller, IRealizerPane
         if((bool)(this.isLocal))
         {
             retVal = new String[layout.Count];
-            RealizerPane o_O;
-            o_O = this;
             for(int i=0; i < layout.Count; i++)
-                retVal[i] = o_O.GetPlateFilename(i);
+                retVal[i] = this.GetPlateFilename(i);
         }
         else
         {
@@ -2021,8 +1986,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     public override bool Tap(Finger finger, int catchOrder)
     {
-        RealizerPane o_O;
-        o_O = this;
         if ((!((bool)(enableInput))
                     || ((bool)(!(bool)(this.open))
                         || ((localModeButton.Hit(finger.position))
@@ -2032,20 +1995,20 @@ public class RealizerPane : Controller, IRealizerPane
         {
             return false;
         }
-        int[] pi;
-        pi = GetGameObjectAtPos(finger.position);
-        if(pi != null)
+        int[] hit;
+        hit = GetGameObjectAtPos(finger.position);
+        if(hit != null)
         {
             int i;
-            i = pi[0];
+            i = hit[0];
             if((bool)(isLocal || !(bool)(_disablePartRemoval))) //In local mode, toggle parts on and off if they are actually tapped
             {
                 this.placements[i].omit = (!((bool)(this.placements[i].omit)));
-                // pi[1] is 1 when the hit was on the bot itself, and only then does the bot part
+                // hit[1] is 1 when the hit was on the bot itself, and only then does the bot part
                 // pulse.
-                if (pi[1] != 0)
+                if (hit[1] != 0)
                     this.anims[i].botScaler.Replay();
-                o_O.RecalculateThings();
+                this.RecalculateThings();
                 if(placements[i].omit)
                     StateControl.guiAudio.Play("realizer_part_off");
                 else
@@ -2179,8 +2142,6 @@ public class RealizerPane : Controller, IRealizerPane
 
     void RecalculateThings()
     {
-        RealizerPane o_O;
-        o_O = this;
         this.PropagateNewSize();
         this.UpdateTotalVolume();
         this.ComputePriceEstimate();
@@ -2189,8 +2150,6 @@ public class RealizerPane : Controller, IRealizerPane
 
     public virtual bool PaneHit(SlidePane pane, string elem)
     {
-        RealizerPane cm;
-        cm = this;
         if ((bool)(printModeHelp.activeInHierarchy || remoteModeHelp.activeInHierarchy || settings.open))
             return false;
 
@@ -2217,7 +2176,7 @@ public class RealizerPane : Controller, IRealizerPane
         }
         if(isChanged)
         {
-            cm.RecalculateThings();
+            this.RecalculateThings();
             return true;
         }
         if(elem == "AllParts" || elem == "NoParts")
@@ -2247,19 +2206,19 @@ public class RealizerPane : Controller, IRealizerPane
         // Local make needs a first plate with at least one piece.
         if(elem == "MakeButton" && isLocal && !makeMode && layout.Count > 0 && Boo.Lang.Runtime.RuntimeServices.GetArrayLength(layout[0]) > 0)
         {
-            cm.EnterMakeMode();
+            this.EnterMakeMode();
             StateControl.guiAudio.Play("realizer_download");
             return true;
         }
         if(elem == "MakeButton" && !isLocal && NumPlaced > 0)
         {
-            cm.EnterMakeMode();
+            this.EnterMakeMode();
             StateControl.guiAudio.Play("realizer_download");
             return true;
         }
         if(elem == "CancelButton" && makeMode)
         {
-            cm.LeaveMakeMode(false, true);
+            this.LeaveMakeMode(false, true);
             StateControl.guiAudio.Play("realizer_click");
             return true;
         }
@@ -2403,11 +2362,9 @@ public class RealizerPane : Controller, IRealizerPane
     }
     public virtual void SuspendFerrisWheel()
     {
-        RealizerPane cm;
-        cm = this;
         ToggleAllOrNoParts(true);
-        cm.SetupPieceFlight(null);
-        cm.SetupFerrisPlates(null);
+        this.SetupPieceFlight(null);
+        this.SetupFerrisPlates(null);
         if (bot != null)
         {
             botPosCurve = new LinearInterpol(bot.position, botOrgPos, plateAnimLen);
@@ -2420,11 +2377,9 @@ public class RealizerPane : Controller, IRealizerPane
     }
     public virtual void RestoreFerrisWheel()
     {
-        RealizerPane cm;
-        cm = this;
-        layout = cm.GetBuildPlateLayout();
-        cm.SetupFerrisPlates(layout);
-        cm.SetupPieceFlight(layout);
+        layout = this.GetBuildPlateLayout();
+        this.SetupFerrisPlates(layout);
+        this.SetupPieceFlight(layout);
         ToggleAllOrNoParts(false);
         suspended = false;
         botOrgPos = !Boo.Lang.Runtime.RuntimeServices.EqualityOperator(botPosCurve, null) ? botPosCurve.VVector3(Mathf.Infinity) : bot.position;
@@ -2805,14 +2760,12 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void ResetParts()
     {
-        RealizerPane cm;
-        cm = this;
         if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(anims, null) && isLocal)
         {
             for (int i = 0; i < RuntimeServices.GetArrayLength(anims); i++)
                 anims[i].botFader.Reset();
         }
-        cm.DestroyParts(0);
+        this.DestroyParts(0);
     }
 
     void DestroyParts(float delay)
@@ -2835,8 +2788,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     public virtual void SetPartSize(int newSize)
     {
-        RealizerPane ds;
-        ds = this;
         partSize = newSize;
         this.stateHash.Bump();
         GUIText sizeLabel;
@@ -2851,7 +2802,7 @@ public class RealizerPane : Controller, IRealizerPane
         else
             Debug.LogError("sizeLabel == null");
         if(!isLocal)
-            ds.ComputePriceEstimate();
+            this.ComputePriceEstimate();
     }
 
 
@@ -2934,9 +2885,9 @@ public class RealizerPane : Controller, IRealizerPane
         tax = 1.1815f;
         double estimate;
 		estimate = (this.startupCost + this.totalMaterial * this.dollarsPerCubicCentimeter) * tax;
-		int wtf;
-		wtf = (int)Math.Ceiling(estimate);
-        this.weightField.text = ("$" + wtf);
+		int roundedPrice;
+		roundedPrice = (int)Math.Ceiling(estimate);
+        this.weightField.text = ("$" + roundedPrice);
     }
     /// <summary>
     /// Areas are converted by 0.01 and volumes by 0.001 after scaling by PRINT_SIZE_RATIO.
@@ -3013,8 +2964,6 @@ public class RealizerPane : Controller, IRealizerPane
     /// </summary>
     void ReadStructureData(List<Dictionary<string, System.Object>> structs)
     {
-        RealizerPane cm;
-        cm = this;
         try
         {
             int numParts;
@@ -3081,7 +3030,7 @@ public class RealizerPane : Controller, IRealizerPane
                 place.minBounds.y = min.x;
                 place.maxBounds.x = max.y;
                 place.maxBounds.y = max.x;
-                place = cm.ComputeBounds(place);
+                place = this.ComputeBounds(place);
                 placements[i] = place;
 
             }
