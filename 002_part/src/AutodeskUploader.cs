@@ -270,12 +270,12 @@ public class AutodeskUploader : BaseUploader
 				// URI escape in case we get name or desc with spaces or nonstandard characters
 				string desc = WWW.EscapeURL(GetDescription());
 				string tags = WWW.EscapeURL(APPNAME);
-				string parentAssetJson = (parentAsset <= 0) ? "" : "&parent_asset_id=" + parentAsset;
+				string parentAssetParam = (parentAsset <= 0) ? "" : "&parent_asset_id=" + parentAsset;
 				// Autodesk Spark doesn't include media_type_id
-				string speciaK = !isSpark ? "&media_type_id=25" : "";
+				string mediaTypeParam = !isSpark ? "&media_type_id=25" : "";
 				dict = NetUtils.RESTRequest(httpConn,
-					"POST " + api_path + "/assets?title=" + WWW.EscapeURL(assetName) + speciaK + "&description=" + desc + "&tags=" + tags
-					+  "&publish=" + Autodesk.PUBLISH_ASSET + "&software=87&progress_status=1" + parentAssetJson + " HTTP/1.1\r\n"
+					"POST " + api_path + "/assets?title=" + WWW.EscapeURL(assetName) + mediaTypeParam + "&description=" + desc + "&tags=" + tags
+					+  "&publish=" + Autodesk.PUBLISH_ASSET + "&software=87&progress_status=1" + parentAssetParam + " HTTP/1.1\r\n"
 					+ "User-Agent: " + APPNAME + " App 1.0\r\n"
 					+ "Host: " + api_host + "\r\n"
 					+ AuthLines()
