@@ -24,14 +24,14 @@ public static class SnapshotCamera
 		
 		// The render height is height / pHeight pixels. For example, width 400, height 200 and
 		// pHeight 0.5 give a 400-pixel-high render and scale 2, so the texture is 800x400.
-		float pWidth= height / pHeight;
+		float renderHeight= height / pHeight;
 		
 		// Scale our image the proper way
 		float imageScale = width / height;
-		float newPWidth = (imageScale * pWidth);
+		float renderWidth = (imageScale * renderHeight);
 		
 		// Create a new RenderTexture (camera data blob) and tell the camera to render to it
-		RenderTexture rt = new RenderTexture((int)newPWidth, (int)pWidth, 16, RenderTextureFormat.Default);
+		RenderTexture rt = new RenderTexture((int)renderWidth, (int)renderHeight, 16, RenderTextureFormat.Default);
 		rt.Create();
 		
 		// Create the blank camera GameObject and attach a Skybox if a material was given
@@ -79,7 +79,7 @@ public static class SnapshotCamera
 		
 		// This crops a width x height rectangle from the centre of the render. In the 800x400
 		// example, the crop starts at (200,100).
-		image.ReadPixels(new Rect(newPWidth/2f - width/2f, pWidth/2f - height/2f, width, height), 0, 0, false);
+		image.ReadPixels(new Rect(renderWidth/2f - width/2f, renderHeight/2f - height/2f, width, height), 0, 0, false);
 
 		// Downsample the image to half size with bilinear filtering
 		TextureScale.Bilinear(image, image.width / 2, image.height / 2);

@@ -125,8 +125,7 @@ public class CameraController : Controller {
             // Horizontal FOV from vertical: fovx = 2·atan(tan(fovy/2)·aspect). With fovy 60° and
             // aspect 16/9 that is about 91°, so the orbit is shortened by about 41°.
             var fovx = 2 * Mathf.Atan(Mathf.Tan(fovy / 2) * StateControl.editorCamera.aspect);
-            var POSTROTrad = fovx;
-            float modAngle = Mathf.Rad2Deg * POSTROTrad * 0.45f;
+            float modAngle = Mathf.Rad2Deg * fovx * 0.45f;
             // The orbit is shortened by at most its own size, so it reaches zero and never changes
             // sign.
             orbitAngle -= Mathf.Min(modAngle, Mathf.Abs(orbitAngle)) * Mathf.Sign(orbitAngle);
@@ -145,8 +144,7 @@ public class CameraController : Controller {
                             Vector3.Angle(direction, StateControl.activeBot.transform.up);
         if (stopWhenOnScreen) {
             // fieldOfView is already in degrees, so no radian conversion is needed for tilt.
-            var POSTROTrad = StateControl.editorCamera.fieldOfView;
-            float modAngle = POSTROTrad * 0.45f;
+            float modAngle = StateControl.editorCamera.fieldOfView * 0.45f;
             tiltAngle -= Mathf.Min(modAngle, Mathf.Abs(tiltAngle)) * Mathf.Sign(tiltAngle);
         }
         tiltCurve = new LinearInterpol(0, tiltAngle, time);

@@ -65,15 +65,15 @@ public class DisplacementMap
 			
 			Dictionary<string, object> j_layer0 = (Dictionary<string, object>)temp;
 
-			object wt = j_layer0["tileRows"];
-			object ht = j_layer0["tileColumns"];
+			object tileRows = j_layer0["tileRows"];
+			object tileColumns = j_layer0["tileColumns"];
 			// Validation passes the tileRows value as width, but the assignment below puts it into
 			// hTiles. Both values must be a power of two from 1 to 64.
-			if (!(IsValidDispmapSize(RuntimeServices.UnboxInt32(wt), RuntimeServices.UnboxInt32(ht))))
+			if (!(IsValidDispmapSize(RuntimeServices.UnboxInt32(tileRows), RuntimeServices.UnboxInt32(tileColumns))))
 				throw new Exception("Invalid tile rows and/or columns in Displacer JSON data");
 			
-			wTiles = RuntimeServices.UnboxInt32(ht);
-			hTiles = RuntimeServices.UnboxInt32(wt);
+			wTiles = RuntimeServices.UnboxInt32(tileColumns);
+			hTiles = RuntimeServices.UnboxInt32(tileRows);
 			
 			// Initialize must run before the layers are filled, because it resets layers to an
 			// empty array and marks every tile dirty.
