@@ -408,7 +408,7 @@ public static class Geometry
     int j=0;
     int tmp1=0;
     int tmp2=0;
-    int lim=0;
+    int mid=0;
     for(int iterations=0; iterations<maxIterations; iterations++)
     {			
       // The loop stops once a pass adds at most 1% of the indices it started with: from 3000, 30
@@ -423,7 +423,7 @@ public static class Geometry
         bool noroom = ((nv + 6) >= mx) || ((nt + 18) >= mx1);
         
         // Buffer info about edges that should be tesselated
-        int TESSELATEEDGES = 0;
+        int tessellateCount = 0;
         int[] tessellate_this = new int[] { -1000000, -1000000, -1000000 };
         int[] triangle_upto = new int[] { -1000000, -1000000, -1000000 };
         
@@ -439,9 +439,9 @@ public static class Geometry
           // that triangle, at ref_tmp1 + 3, becomes this side's half.
           if (ref_tmp1 >= lastNT && oeind < nt && tids[(oeind)] == -1)
           {
-            tessellate_this[TESSELATEEDGES] = j;
-            triangle_upto[TESSELATEEDGES] = ref_tmp1 + 3;
-            TESSELATEEDGES++;
+            tessellate_this[tessellateCount] = j;
+            triangle_upto[tessellateCount] = ref_tmp1 + 3;
+            tessellateCount++;
             continue;
           }
           
@@ -459,31 +459,31 @@ public static class Geometry
           Vector2 uv0 = uvs[p0];
           Vector2 uv1 = uvs[p1];
           bool edge_len_long = (n0-n1).sqrMagnitude > metric;
-          bool normal_short = false;
+          bool splitEdge = false;
           if (edge_len_long)
           {
             // Split only if the edge is longer than maxEdgeLen and some endpoint normal, on either
             // side of a seam, is longer than minNormalLen.
-            normal_short = nm0.sqrMagnitude > metric2 || nm1.sqrMagnitude > metric2;
+            splitEdge = nm0.sqrMagnitude > metric2 || nm1.sqrMagnitude > metric2;
             // Differing vertex indices on the neighbour edge mean a seam, so its normals are
             // checked as well.
             if (p0 != tids[(ref_tmp1 + OffsetHiMod3[ref_tmp1%3] )] || p1 != tids[(ref_tmp1)])
             {
               iv1 = norms[tids[(ref_tmp1)]];
               iv2 = norms[tids[(ref_tmp1 + OffsetHiMod3[ref_tmp1 %3] )]];
-              normal_short |= iv1.sqrMagnitude > metric2 || iv2.sqrMagnitude > metric2;
+              splitEdge |= iv1.sqrMagnitude > metric2 || iv2.sqrMagnitude > metric2;
             }
           }
-          if (normal_short)
+          if (splitEdge)
           {
-            tessellate_this[TESSELATEEDGES] = j;
-            triangle_upto[TESSELATEEDGES] = nt;
-            TESSELATEEDGES++;
+            tessellate_this[tessellateCount] = j;
+            triangle_upto[tessellateCount] = nt;
+            tessellateCount++;
             
-            lim = nv++;
-            verts[lim] = (n0 + n1) * 0.5f;
-            uvs[lim] = (uv0+uv1)*0.5f;
-            norms[lim] = Vector3.Slerp(nm0, nm1, 0.5f);
+            mid = nv++;
+            verts[mid] = (n0 + n1) * 0.5f;
+            uvs[mid] = (uv0+uv1)*0.5f;
+            norms[mid] = Vector3.Slerp(nm0, nm1, 0.5f);
             // Across a seam a second midpoint takes the neighbour side's UVs and normals and is
             // ringed with the first in the master map.
             if (p0 != tids[(ref_tmp1 + OffsetHiMod3[ref_tmp1 %3] )] || p1 != tids[(ref_tmp1)])
@@ -493,17 +493,17 @@ public static class Geometry
               uv0 = uvs[tids[(ref_tmp1)]];
               uv1 = uvs[tids[(ref_tmp1 + OffsetHiMod3[ref_tmp1 %3] )]];
               
-              verts[nv1] = verts[lim];
+              verts[nv1] = verts[mid];
               uvs[nv1] = (uv0 + uv1) * 0.5f;
               norms[nv1] = Vector3.Slerp(iv1, iv2, 0.5f);
               if (mMap!=null){
-                mMap[lim]= nv1;
-                mMap[nv1]=lim;}
+                mMap[mid]= nv1;
+                mMap[nv1]=mid;}
             }
             else
             {
-              nv1 = lim;
-              if (mMap!= null) mMap[lim]=lim;
+              nv1 = mid;
+              if (mMap!= null) mMap[mid]=mid;
             }
 
             //Record tesselation
@@ -512,7 +512,7 @@ public static class Geometry
             // -1) for the other; each first edge pairs with the other side's shortened original
             // edge.
             enMap[ref_tmp1]=nt;
-            tids[nt++]=p0;tids[nt++]=lim;tids[nt++]=-1;// triangle in the form a o o
+            tids[nt++]=p0;tids[nt++]=mid;tids[nt++]=-1;// triangle in the form a o o
             enMap[nt]=tmp1;
             enMap[tmp1]=nt;
             tids[nt++]=tids[(ref_tmp1)];tids[nt++]=nv1;tids[nt++]=-1;// add  o a o
@@ -523,7 +523,7 @@ public static class Geometry
         int[] nextEdge = new int[3];
         
         // Rewrite all adjusted triangles
-        for (int k=0; k<TESSELATEEDGES; k++)
+        for (int k=0; k<tessellateCount; k++)
         {
             // The original triangle keeps its slot with corner ti moved to the midpoint, (mid, v1,
             // v2); the triangle at ufrom becomes (v0, mid, v2).
@@ -543,7 +543,7 @@ public static class Geometry
             nextEdge[ti] = enMap[tmp2];
         }
         
-        for (int k=0; k<TESSELATEEDGES; k++)
+        for (int k=0; k<tessellateCount; k++)
         {
            
           int ufrom = triangle_upto[k];
