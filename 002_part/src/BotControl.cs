@@ -77,19 +77,19 @@ public class BotControl : MonoBehaviour
 										Destroy (rootIndicator.gameObject);
 										rootIndicator = null;
 								}
-						PartControl[] parts = (PartControl[])FindObjectsOfType (typeof(PartControl)); 
+						PartControl[] sceneParts = (PartControl[])FindObjectsOfType (typeof(PartControl)); 
 						bool needtoadd = true;
-						for (int i = 0; i < parts.Length; i++)
-								if (parts [i].IsConnectedToRoot ()) {
+						for (int i = 0; i < sceneParts.Length; i++)
+								if (sceneParts [i].IsConnectedToRoot ()) {
 										needtoadd = false;
 										// The hint is rebuilt only when the root-connected part
 										// has a different partID, so it is not recreated every
 										// frame while the same part stays attached.
-										if ((rootIndicator == null) || (rootIndicator.displacer.partID != parts [i].displacer.partID)) {
+										if ((rootIndicator == null) || (rootIndicator.displacer.partID != sceneParts [i].displacer.partID)) {
 												if (rootIndicator != null)
 														Destroy (rootIndicator.gameObject);
 										
-												GameObject rootobj = Instantiate (parts [i].gameObject) as GameObject;
+												GameObject rootobj = Instantiate (sceneParts [i].gameObject) as GameObject;
 												// Instantiate appends the seven-character "(Clone)"
 												// suffix to the copy's name, so the copy is trimmed
 												// back to the source part's name.
@@ -105,7 +105,7 @@ public class BotControl : MonoBehaviour
 												rootIndicator.deadPart = true;
                                                 rootIndicator.blueprint = true;
                                                 rootIndicator.Start();
-                                                indicatorPart = parts[i];
+                                                indicatorPart = sceneParts[i];
 										}
 										break;
 								}
@@ -113,12 +113,12 @@ public class BotControl : MonoBehaviour
 						// grabbed part found instead. It stays until no part is grabbed.
 						if (needtoadd) {
 								bool noneconnected = true;
-								for (int i = 0; i < parts.Length; i++)
-										if (parts [i].IsGrabbed ()) {
+								for (int i = 0; i < sceneParts.Length; i++)
+										if (sceneParts [i].IsGrabbed ()) {
 												noneconnected = false;
 												if ((rootIndicator == null)) {
 													
-														GameObject rootobj = Instantiate (parts [i].gameObject) as GameObject;
+														GameObject rootobj = Instantiate (sceneParts [i].gameObject) as GameObject;
 														rootobj.name = rootobj.name.Substring (0, rootobj.name.Length - 7);
 														rootobj.transform.SetParent (transform);
 														rootobj.transform.localPosition = Vector3.zero;
@@ -127,7 +127,7 @@ public class BotControl : MonoBehaviour
 														rootIndicator.deadPart = true;
                                                         rootIndicator.blueprint = true;
                                                         rootIndicator.Start();
-                                                        indicatorPart = parts[i];
+                                                        indicatorPart = sceneParts[i];
 												}
 												break;
 										}

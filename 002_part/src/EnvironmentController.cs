@@ -106,10 +106,10 @@ public class EnvironmentController : Controller {
         //Create point on line
         Vector3 pointOnLine = ray.origin + Vector3.Project(toPoint, ray.direction);
         float sq_distanceFromCenterToProjection = (pointOnLine - center).sqrMagnitude;
-        float deltaSq_distance = Mathf.Sqrt(Mathf.Max(0f, radiusSquared - sq_distanceFromCenterToProjection));
+        float halfChord = Mathf.Sqrt(Mathf.Max(0f, radiusSquared - sq_distanceFromCenterToProjection));
         float hitDist;
-        if (Vector3.Dot(toPoint, ray.direction) >= 0) hitDist = Vector3.Distance(ray.origin, pointOnLine) + deltaSq_distance;
-        else hitDist = deltaSq_distance - Vector3.Distance(ray.origin, pointOnLine);
+        if (Vector3.Dot(toPoint, ray.direction) >= 0) hitDist = Vector3.Distance(ray.origin, pointOnLine) + halfChord;
+        else hitDist = halfChord - Vector3.Distance(ray.origin, pointOnLine);
         
         return ray.GetPoint(hitDist);
     }
