@@ -58,18 +58,18 @@ public static bool helpActive;
     public void Init ()
     {
         videoDisplayRatio = 1.3333334f;
-        playerDisplayRatio = (float) Util.screen.width /(Util.screen.height * 1.0f);
+        playerDisplayRatio = Util.screen.width / Util.screen.height;
         // Fraction of the screen width that a 4:3 clip needs for a given height. On a 16:9 screen
         // this is 1.333 / 1.778 = 0.75.
         float widthRatio = videoDisplayRatio/playerDisplayRatio;
         // Pixels per millimetre. When Screen.dpi is unknown, 72 dpi is assumed.
-        float dpi = Screen.dpi <= 0 ? 72f / 25.4f : Screen.dpi / 25.4f; //get the dpi for mm scaling
-        float maxHeightMM = 60f * dpi / Util.screen.height;
-        maxHeightMM = Mathf.Min(maxHeightMM, 0.85f); //maximum resizing vertically
+        float pixelsPerMm = Screen.dpi <= 0 ? 72f / 25.4f : Screen.dpi / 25.4f; //get the dpi for mm scaling
+        float maxHeight = 60f * pixelsPerMm / Util.screen.height;
+        maxHeight = Mathf.Min(maxHeight, 0.85f); //maximum resizing vertically
         float heightVal = 0.65f; //size as proportion of the screen
         // Grows the window so it is at least 60 mm tall, capped at 85% of the screen height, and
         // never shrinks it below 65%.
-        scaleFactor = Mathf.Max(1, maxHeightMM / heightVal); //resize scale factor
+        scaleFactor = Mathf.Max(1, maxHeight / heightVal); //resize scale factor
         heightVal *= scaleFactor;
         float widthVal = 0.45f * widthRatio * scaleFactor;
         float windowPad = 28;
@@ -87,7 +87,7 @@ public static bool helpActive;
         yLowerBounds = Util.screen.height/2 - panelPixelWidth/2;
         yUpperBounds = Util.screen.height/2 + panelPixelWidth/2;
         closePadding = 0.05f;      
-        playerDisplayRatio = (float) Util.screen.width /(Util.screen.height * 1.0f);       
+        playerDisplayRatio = Util.screen.width / Util.screen.height;       
         float minVisualOverlap = 0.05f;
         minVideoPos = minVisualOverlap*Util.screen.width;
         // Drag limits keep at least 5% of the screen width of a clip visible at either end of the

@@ -196,11 +196,11 @@ public class SlidePane : Controller
 		paneOpenRect = new Rect(r.x / virtualWidth, r.y / virtualHeight, r.width / virtualWidth, r.height / virtualHeight);
 		// Without a reported dpi, DEFAULT_DPI is used. Dividing by 25.4 gives pixels per
 		// millimetre, so minPhys sizes are in millimetres.
-		float mmPerInch = Screen.dpi <= 0 ? DEFAULT_DPI / 25.4f : Screen.dpi / 25.4f;
+		float pixelsPerMm = Screen.dpi <= 0 ? DEFAULT_DPI / 25.4f : Screen.dpi / 25.4f;
 		// e.g. 50 mm at 96 dpi is about 189 px; on a 1000 px wide screen that is 0.189 of the
 		// width.
-		float normPhysWidth = minPhysWidth * mmPerInch / Screen.width;
-		float normPhysHeight = minPhysHeight * mmPerInch / Screen.height;
+		float normPhysWidth = minPhysWidth * pixelsPerMm / Screen.width;
+		float normPhysHeight = minPhysHeight * pixelsPerMm / Screen.height;
 		normPhysWidth = Mathf.Min(normPhysWidth, maxWidth);
 		normPhysHeight = Mathf.Min(normPhysHeight, maxHeight);
 		// Scales only enlarge the pane toward the physical minimum, never shrink it.
@@ -244,11 +244,11 @@ public class SlidePane : Controller
 		}
 		paneRect = new RectInterpol(!open ? paneClosedRect : paneOpenRect);
 		paneRect.set_end(expandTime);
-		float vposme = 1f * verticalMargin / virtualHeight;
-		float hposme = 1f * horizontalMargin / virtualWidth;
+		float verticalMarginFraction = 1f * verticalMargin / virtualHeight;
+		float horizontalMarginFraction = 1f * horizontalMargin / virtualWidth;
 		// Closed offset moves the pane just past the screen edge on the anchor side, plus the
 		// margin; an anchor of 0 leaves that axis in place.
-		paneClosedOffs = new Vector2(ThreeWay(horizAnchor, -(paneOpenRect.x + paneOpenRect.width + hposme), 0f, 1f - paneOpenRect.x + hposme), ThreeWay(vertAnchor, -(paneOpenRect.y + paneOpenRect.height + vposme), 0f, 1f - paneOpenRect.y + vposme));
+		paneClosedOffs = new Vector2(ThreeWay(horizAnchor, -(paneOpenRect.x + paneOpenRect.width + horizontalMarginFraction), 0f, 1f - paneOpenRect.x + horizontalMarginFraction), ThreeWay(vertAnchor, -(paneOpenRect.y + paneOpenRect.height + verticalMarginFraction), 0f, 1f - paneOpenRect.y + verticalMarginFraction));
 		setWidth = Screen.width;
 		setHeight = Screen.height;
 	}
