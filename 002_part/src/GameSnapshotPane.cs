@@ -22,16 +22,16 @@ public class GameSnapshotPane : SlidePane{
 		base.Start();
 	}
 	
-	private bool GPlastOpen;
+	private bool wasOpen;
 	
 	public override void Update () {
 		base.Update();
 		// Clears the old code and status only on the frame the pane opens.
-		if (GPlastOpen != open  &&  open){
+		if (wasOpen != open  &&  open){
 			statusText.text = string.Empty;
 			codeText.text = string.Empty;
 		}
-		GPlastOpen = open;
+		wasOpen = open;
 		
 		// Null means nothing new; an empty string means a failure whose text is in latestError.
 		// Both are cleared after one display.

@@ -381,32 +381,30 @@ public class ImageLayer : DispMapLayer {
 
 			uint index = ty * wTiles + tx;
 
-			// Diagonal indices are derived from the edge indices: trd is top-left, fst is
-			// top-right, snd is bottom-right and scd is bottom-left.
 			long lftIndex 	= (lft ) ? index 		: (index-1);
-			long trdIndex 	= (top ) ? lftIndex 	: (lftIndex-wTiles);
+			long topLeftIndex 	= (top ) ? lftIndex 	: (lftIndex-wTiles);
 			uint topIndex 	= (top ) ? index 		: (index-wTiles);
-			long fstIndex 	= (rit ) ? topIndex 	: (topIndex+1);
+			long topRightIndex 	= (rit ) ? topIndex 	: (topIndex+1);
 			long ritIndex 	= (rit ) ? index 		: (index+1);
-			long sndIndex 	= (bot ) ? ritIndex 	: (ritIndex+wTiles);
+			long bottomRightIndex 	= (bot ) ? ritIndex 	: (ritIndex+wTiles);
 			uint botIndex 	= (bot ) ? index 		: (index+wTiles);
-			long scdIndex 	= (lft ) ? botIndex 	: (botIndex-1);
+			long bottomLeftIndex 	= (lft ) ? botIndex 	: (botIndex-1);
 
 			// weights
-			float wgt0 = _weights[(uint)index];
+			float wgt0 = _weights[index];
 			// Each value is the average of the weights meeting at that point: index 0 is the
 			// centre, edge midpoints average 2 weights and corners average 4. For example, a
 			// centre of 1 and a left neighbour of 0 give values[1] = 0.5.
 			float[] values = new float[9] {
 				wgt0+0.00f,
 				(wgt0+_weights[     lftIndex])													*0.5f,
-				(wgt0+_weights[     lftIndex]+_weights[     trdIndex]+_weights[     topIndex])	*0.25f,
+				(wgt0+_weights[     lftIndex]+_weights[     topLeftIndex]+_weights[     topIndex])	*0.25f,
 				(wgt0+_weights[                  topIndex])										*0.5f,
-				(wgt0+_weights[                  topIndex]+_weights[     fstIndex]+_weights[     ritIndex])	*0.25f,
+				(wgt0+_weights[                  topIndex]+_weights[     topRightIndex]+_weights[     ritIndex])	*0.25f,
 				(wgt0+_weights[                              ritIndex])							*0.5f,
-				(wgt0+_weights[                              ritIndex]+_weights[     sndIndex]+_weights[     botIndex])	*0.25f,
+				(wgt0+_weights[                              ritIndex]+_weights[     bottomRightIndex]+_weights[     botIndex])	*0.25f,
 				(wgt0+                                                _weights[     botIndex])	*0.5f,
-				(wgt0+_weights[     lftIndex]+_weights[                              botIndex]+_weights[     scdIndex])	*0.25f
+				(wgt0+_weights[     lftIndex]+_weights[                              botIndex]+_weights[     bottomLeftIndex])	*0.25f
 			};
 
 			Tile blankTile = new Tile();
@@ -416,16 +414,16 @@ public class ImageLayer : DispMapLayer {
 				
 				(!lft ) ? this._tiles[     lftIndex]	: blankTile,
 				!(lft ||
-				 top ) ? this._tiles[     trdIndex]	: blankTile,
+				 top ) ? this._tiles[     topLeftIndex]	: blankTile,
 				(!top ) ? this._tiles[     topIndex]	: blankTile,
 				!(top ||
-				 rit ) ? this._tiles[     fstIndex]	: blankTile,
+				 rit ) ? this._tiles[     topRightIndex]	: blankTile,
 				(!rit ) ? this._tiles[     ritIndex]	: blankTile,
 				!(bot ||
-				 rit ) ? this._tiles[     sndIndex]	: blankTile,
+				 rit ) ? this._tiles[     bottomRightIndex]	: blankTile,
 				(!bot ) ? this._tiles[     botIndex]	: blankTile,
 				!(bot ||
-				 lft ) ? this._tiles[     scdIndex]	: blankTile
+				 lft ) ? this._tiles[     bottomLeftIndex]	: blankTile
 			};
 
 			// Blended tiles are drawn into pixes at the tile's position, in a row of wTiles *

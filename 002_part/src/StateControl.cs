@@ -381,10 +381,10 @@ public class StateControl : MonoBehaviour {
         readyToSave = true;
         HandleCaches();
         
-        bool onWindows7 = WindowsSnapHandler.paused;
+        bool snapPaused = WindowsSnapHandler.paused;
         
-        if (onWindows7 && !paused) PauseApp();
-        if (!onWindows7 && paused) UnpauseApp();
+        if (snapPaused && !paused) PauseApp();
+        if (!snapPaused && paused) UnpauseApp();
         
         // Util.screen keeps the last known size. PauseApp and UnpauseApp compare against it, so it
         // must be updated only after they have run in this frame.
