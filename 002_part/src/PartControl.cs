@@ -1783,10 +1783,10 @@ public class PartControl : MonoBehaviour
 		// the bot direction and the view ray. The result is the distance along the ray that puts
 		// the part floatDistance (6) from the bot. When the ray passes farther than floatDistance
 		// from the bot, the point of closest approach is used.
-		var Rsideb = botToPart.magnitude;
+		var botDistance = botToPart.magnitude;
 		var sinAlpha = Mathf.Sin(alpha);
-		var Rsided = Rsideb * Mathf.Cos(alpha) + Mathf.Sqrt(Mathf.Max(0f, floatDistance * floatDistance - Rsideb * Rsideb * sinAlpha * sinAlpha));
-		return position + screenVector.normalized * Rsided;
+		var rayDistance = botDistance * Mathf.Cos(alpha) + Mathf.Sqrt(Mathf.Max(0f, floatDistance * floatDistance - botDistance * botDistance * sinAlpha * sinAlpha));
+		return position + screenVector.normalized * rayDistance;
 	}
 	
 	public virtual void DropAndFloat() {
@@ -2153,11 +2153,10 @@ public class PartControl : MonoBehaviour
 	}
 	
 	public virtual bool PaintQueuedMeshRecursively(bool reset) {
-		bool returnval = true;
 		if(queuedMaterial != null){
 			PaintMeshRecursively(queuedMaterial);
 			// The material is cleared only when reset is true. The method always returns false.
-			if(reset == returnval) queuedMaterial = null;
+			if(reset) queuedMaterial = null;
 		}		
 		return false;
 	}
@@ -2285,9 +2284,9 @@ public class PartControl : MonoBehaviour
 	}
 
 	public virtual void OnDestroy() {
-		var box = GetComponent(typeof(MeshFilter)) as MeshFilter;
-		if (box)
-			Destroy(box);
+		var meshFilter = GetComponent(typeof(MeshFilter)) as MeshFilter;
+		if (meshFilter)
+			Destroy(meshFilter);
 	}
 	
 	float disableTime;

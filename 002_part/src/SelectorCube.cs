@@ -143,16 +143,16 @@ public class SelectorCube : MonoBehaviour {
     public IEnumerator FadeThumbnailOut(float time) {
         // The fade runs on a detached copy so the real thumbnail can be changed at once while the
         // old image fades where it was.
-        var thumbnailCLone = (GameObject)Instantiate(thumbnailObject);
-        thumbnailCLone.transform.position = frameObject.transform.position;
-        thumbnailCLone.transform.rotation = frameObject.transform.rotation;
-        thumbnailCLone.transform.parent = frameObject.transform.parent;
-        thumbnailCLone.transform.localScale = frameObject.transform.localScale;
+        var thumbnailClone = (GameObject)Instantiate(thumbnailObject);
+        thumbnailClone.transform.position = frameObject.transform.position;
+        thumbnailClone.transform.rotation = frameObject.transform.rotation;
+        thumbnailClone.transform.parent = frameObject.transform.parent;
+        thumbnailClone.transform.localScale = frameObject.transform.localScale;
         // The copy is parented only to take the frame's scale in that space, then unparented so it
         // no longer follows the tile.
-        thumbnailCLone.transform.parent = null;
+        thumbnailClone.transform.parent = null;
 
-        var frameClone = thumbnailCLone.transform.Find("Frame").gameObject;
+        var frameClone = thumbnailClone.transform.Find("Frame").gameObject;
         var backClone = frameClone.transform.Find("Back").gameObject;
 
         float fadeTimer = 0;
@@ -167,9 +167,9 @@ public class SelectorCube : MonoBehaviour {
             // time 0 the loop never runs and the copy is destroyed at once.
             float p  = (fadeTime - fadeTimer) / fadeTime;
 
-            Color c = thumbnailCLone.GetComponent<Renderer>().material.color;
+            Color c = thumbnailClone.GetComponent<Renderer>().material.color;
             c.a = p;
-            thumbnailCLone.GetComponent<Renderer>().material.color = c;
+            thumbnailClone.GetComponent<Renderer>().material.color = c;
 
             var a = backAlpha * (fadeTime - fadeTimer) / fadeTime;
             var b = backClone.GetComponent<Renderer>().material.color;
@@ -183,7 +183,7 @@ public class SelectorCube : MonoBehaviour {
             yield return null;
         }
 
-        Destroy(thumbnailCLone);
+        Destroy(thumbnailClone);
 
     }
     public IEnumerator FadeThumbnailIn(float time) {
@@ -255,7 +255,7 @@ public class SelectorCube : MonoBehaviour {
         buyText.gameObject.transform.localScale = new Vector3(origBuyTextScale.x * scale, origBuyTextScale.y * scale, origBuyTextScale.z);
         buyText.text = price;
 
-        var l = 5;
+        var maxUnscaledLength = 5;
         // Resizing runs only when the price changes; the label's first font size is kept as the
         // base.
         if (price != scaledPrice) {
@@ -263,10 +263,10 @@ public class SelectorCube : MonoBehaviour {
                 originalFontSize = buyText.fontSize;
             }
 
-            if (buyText.text.Length > l) {
+            if (buyText.text.Length > maxUnscaledLength) {
                 // Each character beyond five shrinks the font by ten percent; a seven-character
                 // price gets 0.81 of the base size.
-                buyText.fontSize = (int)(originalFontSize * Mathf.Pow(0.9f, buyText.text.Length - l));
+                buyText.fontSize = (int)(originalFontSize * Mathf.Pow(0.9f, buyText.text.Length - maxUnscaledLength));
             } else {
                 buyText.fontSize = originalFontSize;
             }

@@ -99,7 +99,6 @@ public class TexPaint : Controller {
 	}
 	
 	public virtual void TexturePoint(Vector2 uv, float speed, Displacer displacer) {
-		var go = this;
         
         var dm = displacer.DispMap;
         // Tile index is row-major. For example, uv (0.5, 0.25) on an 8x4 grid gives tile (4, 1)
@@ -108,7 +107,7 @@ public class TexPaint : Controller {
         var tiley = (int)Mathf.Floor(uv.y*dm.hTiles);
         var tIndex = tiley * dm.wTiles+tilex;
 
-        if (go.IsErasing()){
+        if (this.IsErasing()){
             // Erasing lowers every layer, not only the selected one, so a single erase stroke
             // clears both texture and detail.
             for (int i = 0; i < NUM_LAYERS; i++){
@@ -173,11 +172,10 @@ public class TexPaint : Controller {
     }
 
 	public virtual bool TexturePart(PartControl part) {
-        var go = this;
         var displacer = (Displacer) part.mesh.GetComponent(typeof(Displacer));
 		if(displacer) {
             
-            if (go.IsErasing()){ // erase! :)
+            if (this.IsErasing()){ // erase! :)
                 // Erasing a whole part resets the full map instead of lowering weights.
                 displacer.DispMap.Reset();
                 StateControl.guiAudio.Play("texture_erase");
@@ -189,8 +187,8 @@ public class TexPaint : Controller {
                 if (selDispmap == 0) { return false; }
 
                 StateControl.guiAudio.Play("object_texture_global");
-                if (StateControl.mode == Modes.DETAIL) Mixpanel.LogTexturesApplied(go.SelLayerAsString, selWheel.GetSelectedPosition(),true);
-                else Mixpanel.LogTexturesApplied(go.SelLayerAsString, selWheel.GetSelectedPosition());
+                if (StateControl.mode == Modes.DETAIL) Mixpanel.LogTexturesApplied(this.SelLayerAsString, selWheel.GetSelectedPosition(),true);
+                else Mixpanel.LogTexturesApplied(this.SelLayerAsString, selWheel.GetSelectedPosition());
                 
                 // Layers must exist before a fresh map is indexed below.
                 PrepareDisplacerLayers(displacer);
@@ -269,7 +267,6 @@ public class TexPaint : Controller {
 	}
 
 	public override bool Touch(Finger finger, int catchOrder) {
-        var go = this;
         // Only the first catcher handles the touch, and nothing is painted in PREDETAIL.
         if (catchOrder > 0 || StateControl.mode == Modes.PREDETAIL) return false;
         PartControl pc = null;
@@ -280,7 +277,7 @@ public class TexPaint : Controller {
         // In DETAIL, only the active part takes strokes.
         if (StateControl.mode == Modes.DETAIL && pc != StateControl.activePart) return false;
         // we have a real part, proceed
-        go.UpdateBrushSelection();
+        this.UpdateBrushSelection();
         // painttool touched? new behavior
         if (StateControl.mode == Modes.DETAIL) {
             if (StateControl.painting && !StateControl.texturing){
@@ -299,12 +296,12 @@ public class TexPaint : Controller {
                     displacer = GetDisplacer (hit);
                     if (displacer){
                         TextureTiles(ray, hit, finger);
-                        if (go.IsErasing()){
+                        if (this.IsErasing()){
                             Mixpanel.LogTexturesErased("unknown"); 
                             audioSource.clip = eraseClip;
                         }else{
-                            if (StateControl.mode == Modes.DETAIL) Mixpanel.LogTexturesApplied(go.SelLayerAsString, selWheel.GetSelectedPosition(),true);
-                            else Mixpanel.LogTexturesApplied(go.SelLayerAsString, selWheel.GetSelectedPosition());
+                            if (StateControl.mode == Modes.DETAIL) Mixpanel.LogTexturesApplied(this.SelLayerAsString, selWheel.GetSelectedPosition(),true);
+                            else Mixpanel.LogTexturesApplied(this.SelLayerAsString, selWheel.GetSelectedPosition());
                             audioSource.clip = swipeClip;
                         }
                         audioSource.Play();
@@ -330,7 +327,6 @@ public class TexPaint : Controller {
 	}
 
     public override bool Tap(Finger finger, int catchOrder) {
-        var go = this;
         // Only fingers recorded by Touch can tap.
         if (tapFingers.IndexOf(finger) == -1) return false;
         var pc = finger.part;
@@ -346,7 +342,7 @@ public class TexPaint : Controller {
             return true;
 //  TEXTURE TOOL - PAINT MODE
         } else {
-            go.UpdateBrushSelection();
+            this.UpdateBrushSelection();
             // do the textures on tap because we want the undo to register correctly - it won't if we draw
             // after modal strokes
             if (StateControl.mode != Modes.DETAIL && StateControl.painting && StateControl.texturing){
