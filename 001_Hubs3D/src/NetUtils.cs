@@ -45,13 +45,13 @@ public static class NetUtils {
         foreach (string param in strs) {
             // Each pair must split into exactly two pieces, so "a=b=c" and "flag" are logged and
             // skipped. The first value for a repeated key wins, and nothing is URL-decoded.
-            string[] paramName = param.Split(new char[] { '=' });
-            if (paramName.Length != 2)
+            string[] keyValue = param.Split(new char[] { '=' });
+            if (keyValue.Length != 2)
                 Debug.Log("Malformed parameter: " + param);
-            else if (dict.ContainsKey(paramName[0]))
-                Debug.Log("Multiple entries with key: " + paramName[0]);
+            else if (dict.ContainsKey(keyValue[0]))
+                Debug.Log("Multiple entries with key: " + keyValue[0]);
             else
-                dict.Add(paramName[0], paramName[1]);
+                dict.Add(keyValue[0], keyValue[1]);
         }
 
         return dict;
@@ -341,18 +341,18 @@ public static class NetUtils {
         return RESTRequest(http, head2, body, maxLen);
     }
 
-    public static Dictionary<string, object> JSONRequest(Http http, string head, IDictionary params_cs2, int maxLen) {
-        return JSONRequest(http, head, params_cs2, maxLen, null);
+    public static Dictionary<string, object> JSONRequest(Http http, string head, IDictionary parameters, int maxLen) {
+        return JSONRequest(http, head, parameters, maxLen, null);
     }
 
     public static Dictionary<string, object> JSONRequest(Http http, string head, int maxLen) {
         return JSONRequest(http, head, (IDictionary)null, maxLen, null);
     }
-    public static Dictionary<string, object> JSONRequest(Http http, string head, IDictionary params_cs3, int maxLen, List<MiniJSON.Json.EntryInfo> kio) {
+    public static Dictionary<string, object> JSONRequest(Http http, string head, IDictionary parameters, int maxLen, List<MiniJSON.Json.EntryInfo> kio) {
         string head2 = AddHeader(head, "Content-Type: application/json");
 
         // Null params send no body, with Content-Length 0.
-        return RESTRequest(http, head2, params_cs3 != null ? MiniJSON.Json.Serialize(params_cs3) : null, maxLen, kio);
+        return RESTRequest(http, head2, parameters != null ? MiniJSON.Json.Serialize(parameters) : null, maxLen, kio);
     }
     //enddefinition:webserver
 }

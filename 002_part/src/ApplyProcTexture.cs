@@ -9,28 +9,28 @@ public class ApplyProcTexture : MonoBehaviour
 {
 	public virtual void Start()
 	{
-		int num = 256;
-		int num2 = 256;
-		Texture2D texture2D = ProceduralTexGen.Initialize(num, num2);
+		int width = 256;
+		int height = 256;
+		Texture2D texture2D = ProceduralTexGen.Initialize(width, height);
 		ProceduralTexGen.LinearGradient(texture2D, ProceduralTexGen.PassRGBA);
 		ProceduralTexGen.Finalize(texture2D);
-		int num3 = 2;
+		int submeshCount = 2;
 		// One material is shared by every submesh, so a change to it shows on both rings.
 		Material material = new Material(Shader.Find("Selvotra/TransparentDiffuseNOCULLING"));
 		Color color = new Color(0.2f, 0.3f, 0.4f, 1f);
-		material.SetTexture("_MainTex", (Texture)texture2D);
+		material.SetTexture("_MainTex", texture2D);
 		material.SetColor("_Color", color);
-		Material[] array = new Material[num3];
-		int num4;
-		for (num4 = 0; num4 < num3; num4++)
+		Material[] array = new Material[submeshCount];
+		int i;
+		for (i = 0; i < submeshCount; i++)
 		{
-			array[num4] = material;
+			array[i] = material;
 		}
 		// The material array length must match the submesh count given here, two.
-		Mesh mesh = ProceduralGeoGen.Initialize(gameObject, num3, array);
+		Mesh mesh = ProceduralGeoGen.Initialize(gameObject, submeshCount, array);
 		ProceduralGeoGen.CreateCircleGeometry(mesh, Vector3.zero, 100, 1.85f, 2.05f);
 		// The second ring is raised two units and given a single radius.
-		ProceduralGeoGen.CreateCircleGeometry(mesh, new Vector3((float)0, 2f, (float)0), 100, 1.2f);
+		ProceduralGeoGen.CreateCircleGeometry(mesh, new Vector3(0f, 2f, 0f), 100, 1.2f);
 		ProceduralGeoGen.Finalize(gameObject, mesh);
 		Animation animation = ProceduralAnimGen.Initialize(gameObject);
 		AnimationClip animationClip = new AnimationClip();
