@@ -56,13 +56,13 @@ public class Http
 
     public Http(string host, int port, int timeout, string head, byte[] data)
     {
-        SendMessage(host, port, timeout, head, data, 16384);
+        SendMessage(host, port, timeout, head, data, NetUtils.LUMPSIZE);
     }
 
     public Http(string host, int port, int timeout, string head, byte[] data, int maxLen)
     {
         // maxLen caps the response body; the response is read synchronously in the constructor.
-        Request(host, port, timeout, head, data, 16384, maxLen);
+        Request(host, port, timeout, head, data, NetUtils.LUMPSIZE, maxLen);
     }
 
     public void SendMessage(string head, byte[] data, int lumpSize)
@@ -107,31 +107,31 @@ public class Http
     }
     public void SendMessage(string host, int port, int timeout, string head)
     {
-        SendMessage(host, port, timeout, head, null, 65536);
+        SendMessage(host, port, timeout, head, null, NetUtils.CHUNKSIZE);
     }
 
     public byte[] Request(string head, byte[] data, int lumpSize, int maxLen)
     {
         SendMessage(head, data, lumpSize);
-        Receive(maxLen, 65536);
+        Receive(maxLen, NetUtils.CHUNKSIZE);
         return responseData;
     }
 
     public byte[] Request(string head, int maxLen)
     {
-        return Request(head, null, 65536, maxLen);
+        return Request(head, null, NetUtils.CHUNKSIZE, maxLen);
     }
 
     public byte[] Request(string host, int port, int timeout, string head, byte[] data, int lumpSize, int maxLen)
     {
         SendMessage(host, port, timeout, head, data, lumpSize);
-        Receive(maxLen, 65536);
+        Receive(maxLen, NetUtils.CHUNKSIZE);
         return responseData;
     }
 
     public byte[] Request(string host, int port, int timeout, string head, int maxLen)
     {
-        return Request(host, port, timeout, head, null, 65536, maxLen);
+        return Request(host, port, timeout, head, null, NetUtils.CHUNKSIZE, maxLen);
     }
 
     public virtual Http Connect(string host, int port, int timeout)
@@ -623,12 +623,12 @@ public class Https : Http
 
     public Https(string host, int port, int timeout, string head, byte[] data)
     {
-        SendMessage(host, port, timeout, head, data, 16384);
+        SendMessage(host, port, timeout, head, data, NetUtils.LUMPSIZE);
     }
 
     public Https(string host, int port, int timeout, string head, byte[] data, int maxLen)
     {
-        Request(host, port, timeout, head, data, 16384, maxLen);
+        Request(host, port, timeout, head, data, NetUtils.LUMPSIZE, maxLen);
     }
 
     /// <summary>

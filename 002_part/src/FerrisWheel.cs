@@ -216,7 +216,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 				float h = Interpol.SkewedSineSlowStartEnd(x, heightSwing) * height;
 				// cos(x*PI - PI/2) equals sin(x*PI): 0 at both ends and 1 in the middle, so the
 				// middle car is pushed furthest back by depth and tilted most.
-				value = Mathf.Max(0, Mathf.Cos(x * 3.14159265f - 1.5707964f/*PI/2*/));
+				value = Mathf.Max(0, Mathf.Cos(x * Mathf.PI - Mathf.PI / 2));
 				float z = value * depth;
 				pos = new Vector3(posTo.x, h, posTo.z - z);
 			}

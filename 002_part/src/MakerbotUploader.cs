@@ -424,7 +424,7 @@ public class MakerbotUploader : BaseUploader
 	{
 		Https https = null;
 		// Errors and null responses retry on a new connection each time.
-		for (int i = 0; i < 3 && !IsCanceling(); i++)
+		for (int i = 0; i < Makerbot.MAX_RETRIES && !IsCanceling(); i++)
 		{
 			if (IsCanceling())
 			{

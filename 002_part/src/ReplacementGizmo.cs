@@ -57,7 +57,7 @@ public class ReplacementGizmo : ModifyGizmo
 			vector2 = Util.RotateVectorAroundPoint(
 				vector2,
 				vector,
-				num * 0.5f * 57.29578f,
+				num * 0.5f * Mathf.Rad2Deg,
 				-Vector3.forward);
 		}
 		for (int i = 0; i < stateIndicators.Length; i++)
@@ -67,7 +67,7 @@ public class ReplacementGizmo : ModifyGizmo
 				vector2 = Util.RotateVectorAroundPoint(
 					vector2,
 					vector,
-					num * 57.29578f,
+					num * Mathf.Rad2Deg,
 					-Vector3.forward);
 			}
 			stateIndicators[i].transform.position = vector2;

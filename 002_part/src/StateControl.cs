@@ -871,7 +871,7 @@ public class StateControl : MonoBehaviour {
         Vector3 b = part.GetComponent<Collider>().bounds.extents;
         float avgDist = (b.x + b.y + b.z) * 1.5f;
 
-        detailCameraDist = Mathf.Tan(0.5F * 0.0174532925F * editorCamera.fieldOfView) * (avgDist / ratio + detailCameraPadding);
+        detailCameraDist = Mathf.Tan(0.5F * Mathf.Deg2Rad * editorCamera.fieldOfView) * (avgDist / ratio + detailCameraPadding);
 
         activeBotOriginalPosition = activeBot.transform.position;
         activeBotOriginalRotation = activeBot.transform.rotation;

@@ -58,7 +58,7 @@ public class TexPaint : Controller {
         // Start assigns the default add function, and the per-layer arrays are indexed by
         // selLayerIdx, so layerMaxWeights needs one entry per layer; it is rebuilt if the
         // inspector gives a length other than two.
-        if (layerMaxWeights.Length != 2) layerMaxWeights = new float[]{1.5f,1.5f};
+        if (layerMaxWeights.Length != NUM_LAYERS) layerMaxWeights = new float[]{1.5f,1.5f};
 
         // A looping source is added at runtime so a stroke sounds for as long as the finger moves;
         // Touch picks the clip and End stops it.

@@ -101,7 +101,7 @@ namespace Hubs3D
             // Every click opens the cart, but the confirmation is reported only once per popup.
             if (!dialogConfirmed)
             {
-                RemotePrinting.UploadDialogConfirmed("3dhubs", numStls);
+                RemotePrinting.UploadDialogConfirmed(RemotePrinting.Provider.HUBS3D, numStls);
                 dialogConfirmed = true;
             }
         }
@@ -248,7 +248,7 @@ namespace Hubs3D
             {
                 // The last value is parts not uploaded, which is always 0 here because the cart
                 // step is reached only when all parts were uploaded.
-                RemotePrinting.LogRemotePrintUploadComplete("3dhubs", numStls, numStls - _modelIds.Count);
+                RemotePrinting.LogRemotePrintUploadComplete(RemotePrinting.Provider.HUBS3D, numStls, numStls - _modelIds.Count);
             }
         }
 
