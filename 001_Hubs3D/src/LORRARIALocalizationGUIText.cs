@@ -17,7 +17,7 @@ public class LORRARIALocalizationGUIText : MonoBehaviour {
 	
 	private void LocalizeComponent() {
 		if(TranslationKey != null && GUITextComponent != null) {
-			string translatedText = LORRARIALocalizationManager.Instance.GetTranslationForKey("" + TranslationKey);
+			string translatedText = LORRARIALocalizationManager.Instance.GetTranslationForKey(TranslationKey);
 			// A missing translation comes back as null and is written as null; ToUpper uses the
 			// current thread culture.
 			GUITextComponent.text = IsAllCapitalize && translatedText != null ? translatedText.ToUpper() : translatedText;

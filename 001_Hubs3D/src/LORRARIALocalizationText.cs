@@ -16,7 +16,7 @@ public class LORRARIALocalizationText : MonoBehaviour {
 	
 	private void LocalizeComponent() {
 		if(TranslationKey != null && TextComponent != null) {
-			string translatedText = LORRARIALocalizationManager.Instance.GetTranslationForKey("" + TranslationKey);
+			string translatedText = LORRARIALocalizationManager.Instance.GetTranslationForKey(TranslationKey);
 			// A missing translation comes back as null and is written as null; ToUpper uses the
 			// current thread culture.
 			TextComponent.text = IsAllCapitalize && translatedText != null ? translatedText.ToUpper() : translatedText;

@@ -22,9 +22,9 @@ public class BlitRenderTexture : MonoBehaviour
 	{
 		// The target is cleared before the texture is released so the camera never keeps a
 		// destroyed texture.
-		GetComponent<Camera>().targetTexture = ((RenderTexture)null);
+		GetComponent<Camera>().targetTexture = null;
 		renderTexture.Release();
-		Destroy(((UnityEngine.Object)(renderTexture)));
+		Destroy(renderTexture);
 	}
 	
 	public virtual void Main()

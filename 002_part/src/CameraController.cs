@@ -318,7 +318,7 @@ public class CameraController : Controller {
         Vector3 cameraCompare = shipBox.center + pan;
         // 0 at minZoom and 1 at maxZoom; the further out the camera is, the more the clamping box
         // shrinks toward the bounds' centre.
-        float shipBoxLerp = (Vector3.Distance(StateControl.activeBot.transform.position, ((Component)StateControl.editorCamera).transform.position) - StateControl.minZoom)
+        float shipBoxLerp = (Vector3.Distance(StateControl.activeBot.transform.position, StateControl.editorCamera.transform.position) - StateControl.minZoom)
                         / (StateControl.maxZoom - StateControl.minZoom);
         Vector3 camDiff = shipBox.max - shipBox.min;
         Vector3 lowerBoundBase = shipBox.min + (shipBox.size * shipBoxLerp) * 0.5f;

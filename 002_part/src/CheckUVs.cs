@@ -15,7 +15,7 @@ public class CheckUVs : MonoBehaviour
 		MeshFilter component = (MeshFilter)GetComponent(typeof(MeshFilter));
 		Vector2[] uv = component.mesh.uv;
 		int i = 0;
-		while (i < Extensions.get_length((System.Array)uv))
+		while (i < Extensions.get_length(uv))
 		{
 			// A UV can be logged twice when one axis is negative and the other is at least one.
 			if (uv[i].x < 0 || uv[i].y < 0)

@@ -241,7 +241,7 @@ public class DisplacementMap
 						int rowOffsetIndex = tileCornerIndex + u * width;
 						for (int x = 0; x < td; x++)
 							{
-							pixes[rowOffsetIndex + x] = (float)(0);
+							pixes[rowOffsetIndex + x] = 0f;
 							}
 						}
 					
@@ -321,11 +321,11 @@ public class DisplacementMap
 			{
 			int avgNum = mvList[i++];
 			float avgWeight = 1.0f / (float) avgNum;
-			Vector3 avgVert = new Vector3((float)(0), (float)(0), (float)(0));
+			Vector3 avgVert = Vector3.zero;
 			
 			int k = i;
 			for (int j = 0; j < avgNum; j++) 
-				avgVert = avgVert + (dverts[mvList[k++]] * (float) avgWeight);
+				avgVert = avgVert + (dverts[mvList[k++]] * avgWeight);
 			
 			for (int j = 0; j < avgNum; j++)
 				dverts[mvList[i++]] = avgVert;

@@ -219,7 +219,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 			
 			//set levels
 			if( i >= levels.Count ) {
-				this.SetLevel( i, (DrawerItem[])openLevels[i], emptyInput );
+				this.SetLevel( i, openLevels[i], emptyInput );
 					
 				//if dragging open new levels to their arc positions
 				if( dragging )
@@ -237,7 +237,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 			//if level transitioning and they dont match, clear items and relaunch
 			if( levels[i].open && !same && !levels[i].transitioning && levels[i].shrunk ) {
 				levels[i].ClearItems();
-				this.SetLevel( i, (DrawerItem[])openLevels[i] ); 		//swap items and animate
+				this.SetLevel( i, openLevels[i] ); 		//swap items and animate
 			}
 			
 			//if levels open and a reset not necesary, reset arc position and unshrink
@@ -268,7 +268,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 						if( !same )
 						{
 							levels[i].ClearItems();
-							this.SetLevel( i, (DrawerItem[])openLevels[i] );
+							this.SetLevel( i, openLevels[i] );
 							levels[i].Open( offset, openTime );
 						}
 					}	//else wait for parents to finish

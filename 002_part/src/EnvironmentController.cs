@@ -16,7 +16,7 @@ public class EnvironmentController : Controller {
     private Quaternion originalRotation;
 
     public virtual void Start() {
-        if ((bool)touchCollider) {
+        if (touchCollider) {
             // Registered after PartController, so parts get first claim on touches.
             TouchControl.instance.AddAfter(typeof(PartController), this);
             radiusSquared = (touchCollider.transform.position - StateControl.gridCube.transform.position).sqrMagnitude;
@@ -138,7 +138,7 @@ public class EnvironmentController : Controller {
     }
 
     public virtual void SetPositionAndRotation(Vector3 position, Quaternion rotation) {
-        if ((bool)touchCollider) {
+        if (touchCollider) {
             transform.localPosition = position;
             transform.localRotation = rotation;
         }

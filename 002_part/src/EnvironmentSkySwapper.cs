@@ -38,7 +38,7 @@ public class EnvironmentSkySwapper : MonoBehaviour
 	public virtual void  Start ()
 	{
 
-        animator = GetComponent<Animator>() as Animator;
+        animator = GetComponent<Animator>();
 
 	}
 

@@ -171,7 +171,7 @@ public class EnvironmentTransition : MonoBehaviour
     public virtual void EndAnimations()
     {
 
-        Animator a = GetComponent<Animator>() as Animator;
+        Animator a = GetComponent<Animator>();
 
         AnimatorStateInfo state = a.GetCurrentAnimatorStateInfo(0);
 
@@ -204,7 +204,7 @@ public class EnvironmentTransition : MonoBehaviour
     public virtual void ApplyTransition(String name, int index)
     {
 			
-		Animator Anim = GetComponent<Animator>() as Animator;
+		Animator Anim = GetComponent<Animator>();
 
         // Open and Close only act when they change the open state, so repeated calls do nothing.
         if (name == "Open" && !open) {

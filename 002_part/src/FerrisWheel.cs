@@ -344,7 +344,7 @@ public class FerrisWheel : Controller, IFerrisWheel {
 	public virtual int partition(List<Car> items, int left, int right) {
         // Hoare-style partition on target height; returns the first index of the right part, which
         // may equal left+1 past j.
-        var pivot = items[(int)Mathf.Floor(((right + left) / 2))]; 
+        var pivot = items[(right + left) / 2]; 
         var i = left; 
         var j = right; 
         while (i <= j) 

@@ -90,8 +90,7 @@ public class GridAnim : MonoBehaviour{
 	public virtual  void Build (){
 		// Guard stops a second Build from restarting the coroutines mid-animation.
 		if (isBuilt) return;
-		foreach (object tile in tiles) {
-			GridTile t = tile as GridTile;
+		foreach (GridTile t in tiles) {
 			// Each tile waits a random 0..startWait delay, so the wall assembles unevenly.
 			StartCoroutine(t.Anim(true, startWait*Random.value, animLength));
 		}
@@ -101,16 +100,14 @@ public class GridAnim : MonoBehaviour{
 	public virtual  void UnBuild (){
 		if (!isBuilt) return;
 		StopAllCoroutines();
-		foreach (object tile in tiles) {
-			GridTile t = tile as GridTile;
+		foreach (GridTile t in tiles) {
 			StartCoroutine(t.Anim(false, startWait*Random.value, animLength));
 		}
 		isBuilt = false;
 	}
 	
 	public virtual  void TilesOff (){
-		foreach (object tile in tiles) {
-			GridTile t = tile as GridTile;
+		foreach (GridTile t in tiles) {
 			t.gameObject.SetActive(false);
 		}
 	}

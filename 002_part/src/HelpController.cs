@@ -357,9 +357,8 @@ public static bool helpActive;
             t += Time.deltaTime * videoMoveRate * panelPixelWidth/distance;
             for(int i = 0; i < numberOfVideos; i ++)
             {
-                float lerper = (float) Mathf.Lerp((float) startPos[i], (float) endPos[i], t);
                 Rect inset = (helpVideo[i] as GameObject).GetComponent<GUITexture>().pixelInset;
-                inset.x = lerper;
+                inset.x = Mathf.Lerp((float) startPos[i], (float) endPos[i], t);
                 (helpVideo[i] as GameObject).GetComponent<GUITexture>().pixelInset = inset;
             }
             yield return null;

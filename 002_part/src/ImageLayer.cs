@@ -75,10 +75,10 @@ public class ImageLayer : DispMapLayer {
 		_blendImages = true;
 		_blendFunc = BlendFunction.Add;
 		for (int i = 0 ; i < (hTiles * wTiles) ; i++) {
-			this._tiles[i].kitID = (short)0;
-			this._tiles[i].itemID = (short)0;
-			this._tiles[i].x = (short)0;
-			this._tiles[i].y = (short)0;
+			this._tiles[i].kitID = 0;
+			this._tiles[i].itemID = 0;
+			this._tiles[i].x = 0;
+			this._tiles[i].y = 0;
 		}
 	}
 	
@@ -179,10 +179,8 @@ public class ImageLayer : DispMapLayer {
 			= _blendImages;
 
 		// blendFunc
-		int blendFuncValue 
-			= (int)_blendFunc;
 		j_this["blendFunc"] 
-			= blendFuncValue;
+			= (int)_blendFunc;
 		
 		// blendParam1
 		j_this["blendParam1"] 

@@ -43,7 +43,7 @@ public class MeshUtils : MonoBehaviour
     public static int MeshNumTriangles(Mesh mesh) {
         int ntris = 0;
         for (int s = 0; s < mesh.subMeshCount; ++s)
-            ntris += (int)mesh.GetTriangles(s).Length;
+            ntris += mesh.GetTriangles(s).Length;
         // Index counts over all submeshes divided by three, e.g. 36 indices give 12 triangles.
         return ntris / 3;
     }
@@ -99,7 +99,7 @@ public class MeshUtils : MonoBehaviour
         minx = miny = float.MaxValue;
         maxx = maxy = float.MinValue;
         foreach (var idx in tris) {
-            Vector2 uv = UVs[(int)idx];
+            Vector2 uv = UVs[idx];
             minx = Mathf.Min(uv.x, minx);
             maxx = Mathf.Max(uv.x, maxx);
             miny = Mathf.Min(uv.y, miny);
@@ -150,7 +150,7 @@ public class MeshUtils : MonoBehaviour
         Vector2[]  nuvs    = new Vector2[nvert];
         Vector3[]  nnorms  = new Vector3[nvert]; 
         
-        for (int i = 0; i < (int) verts.Length; ++i) {
+        for (int i = 0; i < verts.Length; ++i) {
             nverts[i] = verts[i];
             nuvs[i] = uvs[i];
             nnorms[i] = norms[i];
@@ -161,7 +161,7 @@ public class MeshUtils : MonoBehaviour
         int[] seen = new int[verts.Length];
         
         // To be able to fast forward per subm. and the tris that have already been seen in the subm.
-        for (int i = 0; i < (int) verts.Length; ++i)
+        for (int i = 0; i < verts.Length; ++i)
             seen[i] = -1;
         
         int nsubmesh = mesh.subMeshCount;
@@ -174,7 +174,7 @@ public class MeshUtils : MonoBehaviour
             // Copy made in this submesh for each shared original vertex.
             Dictionary<int, int> copies = new Dictionary<int, int>();
             
-            for (int j = 0; j < (int) tri.Length; ++j) {
+            for (int j = 0; j < tri.Length; ++j) {
                 int curr = tri[j];
                 
                 if (seen[curr] == -1)
@@ -189,7 +189,7 @@ public class MeshUtils : MonoBehaviour
                     nverts[idx]   = verts[curr];
                     nuvs[idx]     = uvs[curr];
                     nnorms[idx]   = norms[curr];
-                    tri[j] = (int) idx;
+                    tri[j] = idx;
                     ++idx;
                 }
             }
@@ -204,7 +204,7 @@ public class MeshUtils : MonoBehaviour
             System.Array.Resize(ref nnorms, idx);
             MeshUtils.UpdateMesh(mesh, nverts, newTris, nuvs, nnorms);
             if (log)
-                Debug.Log("Removed sharing of " + (int)(idx - verts.Length) + " vertices");
+                Debug.Log("Removed sharing of " + (idx - verts.Length) + " vertices");
         }
     }
 
