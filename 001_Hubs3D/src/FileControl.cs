@@ -232,9 +232,9 @@ public static class FileControl{
 
 		string path = Path.Combine(Application.persistentDataPath, STATE_FILE);
 		string str = Json.Serialize(state);
-		StreamWriter sr = File.CreateText(path);
-		sr.Write(str);
-		sr.Close();
+		StreamWriter sw = File.CreateText(path);
+		sw.Write(str);
+		sw.Close();
 	}
 
 	/// <summary>
@@ -285,9 +285,9 @@ public static class FileControl{
 		metaData[index] = meta;
 		string str = Json.Serialize(data);
 		string path = Path.Combine(Application.persistentDataPath, structureFiles[index]);
-		StreamWriter sr = File.CreateText(path);
-		sr.Write(str);
-		sr.Close();
+		StreamWriter sw = File.CreateText(path);
+		sw.Write(str);
+		sw.Close();
 
 		SaveStateFile();
 	}

@@ -104,8 +104,8 @@ public class LORRARIALocalizationManager : ScriptableObject {
 	 * */
 	private Dictionary<string, string> GetLocalization(string languageISO) {
 		// The file is named after the neutral ISO, e.g. Resources/Localization/XX.xml.
-		XmlDocument localizationen = LoadXMLDocument("Localization/"+languageISO); //Get localization xml document
-		XmlNodeList resources = localizationen.GetElementsByTagName("translation"); //Get translations, they are in translation-tags
+		XmlDocument localizationXml = LoadXMLDocument("Localization/"+languageISO); //Get localization xml document
+		XmlNodeList resources = localizationXml.GetElementsByTagName("translation"); //Get translations, they are in translation-tags
 		Dictionary<string, string> localizationDictionary = new Dictionary<string, string>();
 			
 		//For each translation extract translation key and value and save them to string dictionary
@@ -130,8 +130,8 @@ public class LORRARIALocalizationManager : ScriptableObject {
 	 * 
 	 * */
 	private LORRARIALocalizationLanguage[] GetSupportedLanguages() {
-		XmlDocument localizationen = LoadXMLDocument("Localization/Languages");//Get localization xml
-		XmlNodeList languages = localizationen.GetElementsByTagName("language"); //Get supported languages
+		XmlDocument localizationXml = LoadXMLDocument("Localization/Languages");//Get localization xml
+		XmlNodeList languages = localizationXml.GetElementsByTagName("language"); //Get supported languages
 		LORRARIALocalizationLanguage[] supportedLanguages = new LORRARIALocalizationLanguage[languages.Count];
 		//For each language element extract language properties
 		for(int i = 0; i < languages.Count; i++) {

@@ -184,12 +184,12 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 		
 		//levels follow dragging root
 		if( !dragging ) {
-			foreach( var i in levels ) {
-				i.transform.position = this.transform.position;
+			foreach( var level in levels ) {
+				level.transform.position = this.transform.position;
 				//if root maxed or level not changing, update levels to match drawer value
-				if( i.open ) {
-					if( this.maxOpen || !i.IsChanging() ) {
-						i.openValue = value;	
+				if( level.open ) {
+					if( this.maxOpen || !level.IsChanging() ) {
+						level.openValue = value;	
 					}
 				}
 			}
@@ -485,7 +485,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 		//move each level relative opening wheel
 		Vector2 screenPos = (Vector2)StateControl.editorCamera.WorldToScreenPoint( this.transform.position );
 		
-		float worldRadius = Util.WorldToScreenDist( rootRadius + levelWidth * openLevels.Count, this.transform.position.z );
+		float screenRadius = Util.WorldToScreenDist( rootRadius + levelWidth * openLevels.Count, this.transform.position.z );
 		
 		// The first drag from a closed state opens the first items without animation and sets
 		// value to a tenth of the usual ratio. The lerp below then grows the drawer smoothly from
@@ -497,7 +497,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 			float dist = Vector2.Distance( finger.position, screenPos );
 			float a = 0.1f;
 			
-			value = a * dist / worldRadius;
+			value = a * dist / screenRadius;
 		}
 			
 		//distance is normalized value where 0 = drawer edge and 1 = outer edge of current level of drawer
@@ -505,7 +505,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 		float speed = 6;
 		
 		// Frame-rate based smoothing: about 6 * deltaTime of the gap is closed each frame.
-		value = Mathf.Lerp( value, Vector2.Distance( finger.position, screenPos ) / worldRadius, Time.deltaTime * speed );	//lerp towards the target so drawer isnt wobbly
+		value = Mathf.Lerp( value, Vector2.Distance( finger.position, screenPos ) / screenRadius, Time.deltaTime * speed );	//lerp towards the target so drawer isnt wobbly
 		
 		//clamp drawer level
 		
@@ -848,11 +848,11 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 	public virtual int OpenItems( DrawerItem[] items ) {
 		
 		//open all items along path
-		int width = 0;
+		int levelsOpened = 0;
 			
 		while( !RuntimeServices.EqualityOperator( items, null ) ) {
 			openLevels.Add( items );
-			width++;
+			levelsOpened++;
 			
 			bool selection = false; 
 			// Follow the existing selection down. Without one, pick a default: defaultSelections
@@ -893,7 +893,7 @@ public partial class DrawerRoot : Controller, IDrawerRoot {
 				items = null;
 		}
 		
-		return width;
+		return levelsOpened;
 	}
 	
 	

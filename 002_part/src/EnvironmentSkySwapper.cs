@@ -24,9 +24,9 @@ public class EnvironmentSkySwapper : MonoBehaviour
 
     public Material sourceSkyboxMat;
 
-    String targetSkyboxMat;
+    String targetSkyboxName;
 
-    String swapSkyboxMat;
+    String requestedSkyboxName;
 
     Animator animator = null;
 
@@ -53,8 +53,8 @@ public class EnvironmentSkySwapper : MonoBehaviour
 
 		// A new target is only picked up between transitions, so repeated SwapTo calls during a
 		// blend collapse into the latest one.
-		if(swapping==false && targetSkyboxMat != swapSkyboxMat){
-			targetSkyboxMat = swapSkyboxMat;
+		if(swapping==false && targetSkyboxName != requestedSkyboxName){
+			targetSkyboxName = requestedSkyboxName;
 			// When animated, the Animator's "switch" trigger is expected to drive
 			// StartOfSkyTransition and EndOfSkyTransition through animation events.
 			if(instant) SwapSky(); else animator.SetTrigger("switch");
@@ -68,7 +68,7 @@ public class EnvironmentSkySwapper : MonoBehaviour
         // Out-of-range indices and the current index are ignored, so SwapTo is safe to call every
         // frame.
         if(index >= 0 && index < skyboxes.Length && currentIndex!=index){
-            swapSkyboxMat = skyboxes[index];
+            requestedSkyboxName = skyboxes[index];
             currentIndex = index;
             this.instant = instant;
         }
@@ -94,7 +94,7 @@ public class EnvironmentSkySwapper : MonoBehaviour
 
         // A single "Side" texture, when present, is used for all four horizontal faces; otherwise
         // each face loads its own name suffix.
-        Texture2D sideUse = Resources.Load(targetSkyboxMat + "Side") as Texture2D;
+        Texture2D sideUse = Resources.Load(targetSkyboxName + "Side") as Texture2D;
 
         Texture2D leftUse;
         Texture2D rightUse;
@@ -110,14 +110,14 @@ public class EnvironmentSkySwapper : MonoBehaviour
         }
         else
         {
-            leftUse = Resources.Load(targetSkyboxMat + "Left") as Texture2D;
-            rightUse = Resources.Load(targetSkyboxMat + "Right") as Texture2D;
-            frontUse = Resources.Load(targetSkyboxMat + "Front") as Texture2D;
-            backUse = Resources.Load(targetSkyboxMat + "Back") as Texture2D;
+            leftUse = Resources.Load(targetSkyboxName + "Left") as Texture2D;
+            rightUse = Resources.Load(targetSkyboxName + "Right") as Texture2D;
+            frontUse = Resources.Load(targetSkyboxName + "Front") as Texture2D;
+            backUse = Resources.Load(targetSkyboxName + "Back") as Texture2D;
         }
 
-        Texture2D upUse = Resources.Load(targetSkyboxMat + "Up") as Texture2D;
-        Texture2D downUse = Resources.Load(targetSkyboxMat + "Down") as Texture2D;
+        Texture2D upUse = Resources.Load(targetSkyboxName + "Up") as Texture2D;
+        Texture2D downUse = Resources.Load(targetSkyboxName + "Down") as Texture2D;
 
         // The old faces must be copied into the transition material before sourceSkyboxMat is
         // overwritten below, or both halves of the blend would show the new sky.
