@@ -30,11 +30,11 @@ public class GUIButton : MonoBehaviour{
 	
 	public virtual  bool Hit ( Vector2 position  ){
 		// Used by both Hit and End; both only test whether the point lies on the texture.
-		return (texture.HitTest ( position)?  true  :  false );
+		return texture.HitTest(position);
 	}
 	
 	public virtual  bool End ( Vector2 position  ){
-		return (texture.HitTest ( position)?  true  :  false );
+		return texture.HitTest(position);
 	}
 	
 	public virtual  void Update (){

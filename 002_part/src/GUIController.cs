@@ -573,7 +573,7 @@ public class GUIController : Controller, IGUIController
     public virtual void SetReference(Texture2D image)
     {
         // The overlay is anchored at the drawer's centre, 0.5 by 0.5.
-        partDrawer.SetOverlay(image, new Vector3((float)0.5, (float)0.5, 0));
+        partDrawer.SetOverlay(image, new Vector3(0.5f, 0.5f, 0));
     }
 
     public virtual void OpenBuyPane(String kitId, CompilerGenerated.bl callback)

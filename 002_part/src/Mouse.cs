@@ -129,13 +129,12 @@ public class Gesture {
 	/// is the zero vector.
 	/// </summary>
 	public virtual Vector2 GetPosition(float time) {
-		Vector2 pos = new Vector2();
 		for (int index = 0; index < positions.Count; index++) {
 			if (times[index] >= time || index == positions.Count-1)
 				return positions[index];
 		}
 		
-		return pos;
+		return Vector2.zero;
 	}
 	
 	/// <summary>

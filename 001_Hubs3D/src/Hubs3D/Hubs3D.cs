@@ -89,8 +89,7 @@ namespace Hubs3D
             var pointerDownEntry = new EventTrigger.Entry();
             pointerDownEntry.eventID = EventTriggerType.PointerDown;
             pointerDownEntry.callback = new EventTrigger.TriggerEvent();
-            UnityEngine.Events.UnityAction<BaseEventData> action = new UnityEngine.Events.UnityAction<BaseEventData>(OnPointerDown);
-            pointerDownEntry.callback.AddListener(action);
+            pointerDownEntry.callback.AddListener(OnPointerDown);
             clickTrigger.triggers.Add(pointerDownEntry);
         }
 
