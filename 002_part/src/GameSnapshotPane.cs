@@ -57,26 +57,26 @@ public class GameSnapshotPane : SlidePane{
 				string code = CodeGenerator.GetCode(6);
 				codeText.text = code;
 				
-				string path = Path.Combine(Application.persistentDataPath, "Snapshots");
-				string filename = Path.Combine(path, code + ".png");
+				string snapshotPath = Path.Combine(Application.persistentDataPath, "Snapshots");
+				string snapshotFile = Path.Combine(snapshotPath, code + ".png");
 				byte[] data = texture.EncodeToPNG();
 				try {
-					File.WriteAllBytes(filename, data);
+					File.WriteAllBytes(snapshotFile, data);
 				} catch (Exception) {
-					Directory.CreateDirectory(path);
-					File.WriteAllBytes(filename, data);
+					Directory.CreateDirectory(snapshotPath);
+					File.WriteAllBytes(snapshotFile, data);
 				}
 				
 				// Store structure data
-				string path2 = Path.Combine(Application.persistentDataPath, "Structures");
-				string filename2 = Path.Combine(path2, code + ".txt");
+				string structurePath = Path.Combine(Application.persistentDataPath, "Structures");
+				string structureFile = Path.Combine(structurePath, code + ".txt");
 				string json = MiniJSON.Json.Serialize(StructureLoader.GetStructureData(StateControl.activeBotControl.modelID));
 				StreamWriter sw = null;
 				try {
-					sw = File.CreateText(filename2);
+					sw = File.CreateText(structureFile);
 				} catch(Exception) {
-					Directory.CreateDirectory(path2);
-					sw = File.CreateText(filename2);
+					Directory.CreateDirectory(structurePath);
+					sw = File.CreateText(structureFile);
 				}
 				sw.Write(json);
 				sw.Close();

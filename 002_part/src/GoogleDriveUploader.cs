@@ -36,10 +36,10 @@ public class GoogleDriveUploader : BaseUploader
 		if (!SetupRootFolder()) return;
 		// Each creation gets its own subfolder under the app root. Plates are uploaded only after
 		// that folder's ID is known.
-		string temp = CreateFolder(creationName, rootFolderID, GetDescription());
-		if (temp != null)
+		string folderId = CreateFolder(creationName, rootFolderID, GetDescription());
+		if (folderId != null)
 		{
-			fileParentID = temp;
+			fileParentID = folderId;
 			base.SendBuildPlates();
 		}
 	}
@@ -177,7 +177,7 @@ public class GoogleDriveUploader : BaseUploader
 		return retval;
 	}
 	
-	private bool callback(int attempt)
+	private bool ShowFolderAttempt(int attempt)
 	{
 		// Runs before every folder attempt. It shows progress and stops retrying once a terminal
 		// status such as 401 or 507 is seen.
@@ -195,7 +195,7 @@ public class GoogleDriveUploader : BaseUploader
 		contentType = "application/vnd.google-apps.folder";
 		this.folderName = folderName;
 		uploadFileDescription = "   \"description\" : \"" + description + "\",\r\n";
-		bool ok = UploadFile(http, null, folderName, callback);
+		bool ok = UploadFile(http, null, folderName, ShowFolderAttempt);
 		uploadFileDescription = String.Empty;
 		fileParentID = savedParentID;
 		contentType = savedType;

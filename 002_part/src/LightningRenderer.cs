@@ -66,16 +66,16 @@ public class LightningRenderer : MonoBehaviour
 			// Only the inner vertices jitter; the first and last stay on the end points.
 			for(int i = 1; i < lightningSteps; i++)
 			{
-				float flux = UnityBuiltins.parseFloat(i) / UnityBuiltins.parseFloat(lightningSteps);
-				Vector3 ranPoint = Vector3.Lerp(startPosition,endPosition,flux);
+				float fraction = UnityBuiltins.parseFloat(i) / UnityBuiltins.parseFloat(lightningSteps);
+				Vector3 point = Vector3.Lerp(startPosition,endPosition,fraction);
 				// With both ends equal no jitter is added, so a zero-length bolt stays a point.
 				if(startPosition != endPosition)
 				{
 					// Jitter is applied on x and y only, never on z.
-					ranPoint.x = ranPoint.x + UnityEngine.Random.Range(-maxOffset,maxOffset);
-					ranPoint.y = ranPoint.y + UnityEngine.Random.Range(-maxOffset,maxOffset);
+					point.x = point.x + UnityEngine.Random.Range(-maxOffset,maxOffset);
+					point.y = point.y + UnityEngine.Random.Range(-maxOffset,maxOffset);
 				}
-				line.SetPosition(i,ranPoint);
+				line.SetPosition(i,point);
 			}
 			line.SetPosition(lightningSteps,endPosition);
 			// Range steps by up to lightRangeFlux each frame and is held within lightRange plus or

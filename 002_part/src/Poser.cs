@@ -525,9 +525,8 @@ public class Poser : MonoBehaviour
 		}
 		Ray ray = StateControl.editorCamera.ScreenPointToRay (startingPosition);
 		RaycastHit hit = new RaycastHit ();
-		RaycastHit penHit = hit;
-		GetComponent<Collider>().Raycast (ray, out penHit, 1000.0f);
-		posePlane = new Plane (normal, penHit.point);
+		GetComponent<Collider>().Raycast (ray, out hit, 1000.0f);
+		posePlane = new Plane (normal, hit.point);
 		poseTarget = Util.GetPointInPlane (posePlane, startingPosition);
 		poseInitial = poseTarget;
 
