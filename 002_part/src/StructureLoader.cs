@@ -193,10 +193,10 @@ public class StructureLoader : MonoBehaviour {
 	{
 		// All of the parallel lists (structureData, metaData, otherData, names, history) share one
 		// index per save entry. Every insert or remove must touch all of them together.
-		structureData = new List<List<Dictionary<string, object>>>((List<List<Dictionary<string, object>>>)FileControl.GetStructureData(true));
-		metaData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetMetaData(false));
+		structureData = new List<List<Dictionary<string, object>>>(FileControl.GetStructureData(true));
+		metaData = new List<Dictionary<string, object>>(FileControl.GetMetaData(false));
 		names = new List<string>(FileControl.GetFileNameList(false));
-		otherData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetOtherData(false));
+		otherData = new List<Dictionary<string, object>>(FileControl.GetOtherData(false));
 		modelIDs = new List<int>();
 		blueprintIDs = new List<int>();
 		kitIDs = new List<int>();
@@ -544,8 +544,8 @@ public class StructureLoader : MonoBehaviour {
 				partList[connectedPartIndex].OrientPart(partList[partIndex], jointIndex, -1);
 
 				// Necessary hack: orienting parts inconsistently moves them the angle and position we want
-				Quaternion o = partList[connectedPartIndex].transform.localRotation;
-				Vector3 b = partList[connectedPartIndex].transform.localPosition;
+				Quaternion savedRotation = partList[connectedPartIndex].transform.localRotation;
+				Vector3 savedPosition = partList[connectedPartIndex].transform.localPosition;
 
 				Vector3 j = partList[partIndex].transform.TransformDirection(partList[partIndex].jointDirections[jointIndex]);
 				Vector3 ju = partList[partIndex].transform.TransformDirection(partList[partIndex].jointDirectionsUp[jointIndex]);
@@ -555,8 +555,8 @@ public class StructureLoader : MonoBehaviour {
 				partList[partIndex].AttachJoint(partList[connectedPartIndex],jointIndex,socketIndex);
 
 				// Continued necessary hack
-				partList[connectedPartIndex].transform.localRotation = o;
-				partList[connectedPartIndex].transform.localPosition = b;
+				partList[connectedPartIndex].transform.localRotation = savedRotation;
+				partList[connectedPartIndex].transform.localPosition = savedPosition;
 			}
 		}
 		
@@ -603,8 +603,8 @@ public class StructureLoader : MonoBehaviour {
 				partList[connectedPartIndex].OrientPart(partList[partIndex], -1, socketIndex);
 
 				// Necessary hack: orienting parts inconsistently moves them the angle and position we want
-				Quaternion o = partList[connectedPartIndex].transform.localRotation;
-				Vector3 b = partList[connectedPartIndex].transform.localPosition;
+				Quaternion savedRotation = partList[connectedPartIndex].transform.localRotation;
+				Vector3 savedPosition = partList[connectedPartIndex].transform.localPosition;
 
 				Vector3 s = -1*partList[partIndex].transform.TransformDirection(partList[partIndex].socketDirections[socketIndex]);
 				Vector3 su = partList[partIndex].transform.TransformDirection(partList[partIndex].socketDirectionsUp[socketIndex]);
@@ -614,8 +614,8 @@ public class StructureLoader : MonoBehaviour {
 				partList[connectedPartIndex].AttachJoint(partList[partIndex],jointIndex,socketIndex);
 
 				// Continued necessary hack
-				partList[connectedPartIndex].transform.localRotation = o;
-				partList[connectedPartIndex].transform.localPosition = b;
+				partList[connectedPartIndex].transform.localRotation = savedRotation;
+				partList[connectedPartIndex].transform.localPosition = savedPosition;
 			}
 		}
 	}
@@ -624,9 +624,9 @@ public class StructureLoader : MonoBehaviour {
 	{
 		int newModelID = NewModelID();
 		FileControl.NewCreation(newModelID, index);
-		structureData = new List<List<Dictionary<string, object>>>((List<List<Dictionary<string, object>>>)FileControl.GetStructureData(false));
-		metaData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetMetaData(false));
-		otherData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetOtherData(false));
+		structureData = new List<List<Dictionary<string, object>>>(FileControl.GetStructureData(false));
+		metaData = new List<Dictionary<string, object>>(FileControl.GetMetaData(false));
+		otherData = new List<Dictionary<string, object>>(FileControl.GetOtherData(false));
 		names = new List<string>(FileControl.GetFileNameList(false));
 		// An insert at index 0 into an empty list would also work; Add is used when no history
 		// exists yet.
@@ -651,7 +651,7 @@ public class StructureLoader : MonoBehaviour {
 		// The copy is placed directly after the source. NewCreation shifts the later entries, so
 		// index still refers to the source.
 		int newModelID = NewCreation(index+1);
-		structureData[index+1] = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)structureData[index]);
+		structureData[index+1] = new List<Dictionary<string, object>>(structureData[index]);
 		int makeFromBlueprintID = -1;
 		if(metaData[index].ContainsKey("madeFromBlueprintID"))
 		{
@@ -659,13 +659,13 @@ public class StructureLoader : MonoBehaviour {
 		}
 		// The list of snapshots is copied, but each snapshot is shared by reference with the
 		// source's history.
-		structureDataHistory[index+1] = new List<List<Dictionary<string, object>>>((List<List<Dictionary<string, object>>>)structureDataHistory[index]);
+		structureDataHistory[index+1] = new List<List<Dictionary<string, object>>>(structureDataHistory[index]);
 		historyPosition[index+1] = historyPosition[index];
 		FileControl.SaveStructure(index+1, structureData[index+1], newModelID, makeFromBlueprintID, otherData[index]);
 		
 		// The metadata is reloaded after saving, so the new entry carries newModelID.
-		metaData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetMetaData(true));
-		otherData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetOtherData(false));
+		metaData = new List<Dictionary<string, object>>(FileControl.GetMetaData(true));
+		otherData = new List<Dictionary<string, object>>(FileControl.GetOtherData(false));
 		return newModelID;
 	}
 	
@@ -682,9 +682,9 @@ public class StructureLoader : MonoBehaviour {
 		// at its old index.
 		int blueprintIndex = GetBlueprintIndex(modelID);
 		FileControl.SaveStructure(index, structureData[blueprintIndex], newModelID, modelID);
-		structureData = new List<List<Dictionary<string, object>>>((List<List<Dictionary<string, object>>>)FileControl.GetStructureData(false));
-		metaData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetMetaData(false));
-		otherData = new List<Dictionary<string, object>>((List<Dictionary<string, object>>)FileControl.GetOtherData(false));
+		structureData = new List<List<Dictionary<string, object>>>(FileControl.GetStructureData(false));
+		metaData = new List<Dictionary<string, object>>(FileControl.GetMetaData(false));
+		otherData = new List<Dictionary<string, object>>(FileControl.GetOtherData(false));
 		names = new List<string>(FileControl.GetFileNameList(false));
 		structureDataHistory.Insert(index, new List<List<Dictionary<string, object>>>());
 		structureDataHistory[index].Add(structureData[index]);
