@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 22: the components the scene places do what their code says while the player runs.</summary>
+/// <summary>The components the scene places do what their code says while the player runs.</summary>
 public class ComponentsTests {
 	[Fact]
 	public void SceneComponentsRun() {

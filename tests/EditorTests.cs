@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Xunit;
 
 /// <summary>
-/// Jobs 3 to 9, the editor: opening a creation and coming back, building from the part drawer,
+/// The editor: opening a creation and coming back, building from the part drawer,
 /// posing, the camera, paint and detail, the environment, undo and redo and blueprints; then the
 /// rules they rest on.
 /// </summary>
@@ -144,7 +144,7 @@ public class EditorTests {
 		return ((List<object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(json))["Parts"]).Cast<string>().ToArray();
 	}
 
-	// ---------------------------------------------------------------- jobs
+	// ---------------------------------------------------------------- what a user does
 
 	static readonly Session openAndBack = new Session(OpenCentred, "screen\n", Back, "screen\n");
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Job 2: the home screen's rows of creations and its buttons.</summary>
+/// <summary>The home screen's rows of creations and its buttons.</summary>
 public class HomeTests {
 	// New (52,52), delete (132,52), copy (212,52), music (892,712); a tile's corner button at
 	// (663,535) when the tile is centred.

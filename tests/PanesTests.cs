@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 10 (purchase), 11 (snapshot), 17 (help and about) and 18 (analytics).</summary>
+/// <summary>The purchase, snapshot, help and about, and analytics panes.</summary>
 public class PanesTests {
 	// A new creation, the part drawer's kit level, the scorpion kit: a kit for sale.
 	const string ToLockedKit = "tap 52 52\nwait 1\ntap 977 657\nwait 1\ntap 967 576\nwait 1\n";

@@ -12,7 +12,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// Jobs 12-16 and 19, the realizer: the print view, its settings and sign-in, the web download,
+/// The realizer: the print view, its settings and sign-in, the web download,
 /// uploads, the 3D Hubs order and the remote log; then the rules they rest on. Each test starts
 /// from a copy of one data folder that a first start (licence, birth date 1 February 2000) made.
 /// The bundled creation has four parts: body (grey), head (red), two arms (grey).
@@ -176,7 +176,7 @@ public class RealizerTests {
 		}
 	}
 
-	// ------------------------------------------------------------------ the rules the jobs rest on
+	// ------------------------------------------------------------------ the rules these rest on
 
 	[Fact]
 	public void SplitByColourMakesOnePlatePerColour() {
@@ -269,7 +269,7 @@ public class RealizerTests {
 }
 
 /// <summary>
-/// The player with its input given as the test goes, for jobs that wait on a service in real
+/// The player with its input given as the test goes, for tests that wait on a service in real
 /// time: frames run only on input, so while waiting the test keeps feeding short waits.
 /// </summary>
 sealed class LivePlayer : IDisposable {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 21: the save backup posts the state and each structure to a URL.</summary>
+/// <summary>The save backup posts the state and each structure to a URL.</summary>
 public class SaveBackupTests {
 	[Fact]
 	public void StateAndEachStructureArePosted() {

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using Xunit;
 
-/// <summary>Job 1 (start, licence, age gate) and job 20 (localization), run from the player.</summary>
+/// <summary>Start, licence and age gate, and localization, run from the player.</summary>
 public class StartTests {
 	// Licence accept at (660,210); age gate: day field, its first item, month field, February,
-	// year field, the year 2000 (26 rows down the list), confirm.
+	// year field, the year 2000 (this year less 2000 rows down the list), confirm.
 	const string Accept = "tap 660 210\n";
 	static string BirthDate(int yearRow) {
 		return "tap 337 485\ntap 62 748\ntap 512 485\ntap 62 724\ntap 687 485\ntap 62 " + (748 - 24 * yearRow) + "\ntap 512 180\n";
