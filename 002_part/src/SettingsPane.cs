@@ -387,7 +387,7 @@ public class SettingsPane : SlidePane, ISettingsPane
         Dictionary<string, object> ui = new Dictionary<string, object>();
         ui["musicOn"] = StateControl.musicPlayer.musicOn;
         settings["ui"] = ui;
-        string json = Json.Serialize(settings) as string;
+        string json = Json.Serialize(settings);
         string path = Path.Combine(Application.persistentDataPath, SettingsPane.SETTINGS_FILENAME);
         try
         {
@@ -1487,14 +1487,14 @@ public class SettingsPane : SlidePane, ISettingsPane
 				// have in the file. Parents are matched by reference: first the root object, then
 				// each maker's object. This is quadratic in the number of entries.
 				if ((Dictionary<string, object>)entries[makerIndex].parent == root) {
-					string makerName = (string)entries[makerIndex].key;
+					string makerName = entries[makerIndex].key;
 					makers.Add(makerName);
 					Dictionary<string, object> makerEntry = (Dictionary<string, object>)entries[makerIndex].value;
 					List<Dictionary<string, object>> printers = new List<Dictionary<string, object>>();
 					int printerIndex = 0;
 					while (printerIndex < entries.Count) {
 						if ((Dictionary<string, object>)entries[printerIndex].parent == makerEntry) {
-							string printerName = (string)entries[printerIndex].key;
+							string printerName = entries[printerIndex].key;
 							Dictionary<string, object> printerInfo = (Dictionary<string, object>)makerEntry[printerName];
 							// The printer's key is copied into its own dictionary as "name", which
 							// PrinterMakerChanged reads back. Each printer entry must also hold a

@@ -280,8 +280,7 @@ public class TouchControl : MonoBehaviour
 		// Remove controllers that need to be removed
 		foreach (Controller removeController in removeControllers)
 			{
-			Controller controller = (Controller) removeController;
-			controllers.Remove(controller);
+			controllers.Remove(removeController);
 			}
 		
 		// The list is replaced rather than cleared, so a Remove call made during this frame's
@@ -301,7 +300,7 @@ public class TouchControl : MonoBehaviour
 					{
 					// If the loop finishes without a match, finger holds the last element, but it
 					// is replaced below because doubleTap stays false.
-					finger = (Finger) fing;
+					finger = fing;
 					
 					if (finger.DoubleTap(touch.position))
 						{
@@ -490,9 +489,8 @@ public class TouchControl : MonoBehaviour
 	public virtual void EndAll ()
 		{
 		// Fingers left Waiting have already received End, so this sends it to them a second time.
-		foreach (Finger fing in fingers)
+		foreach (Finger finger in fingers)
 			{
-			Finger finger = fing;
 			
 			if (finger.phase == Phase.Ended)
 				continue;
