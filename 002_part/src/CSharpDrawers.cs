@@ -53,17 +53,17 @@ public class ButtonPane : SlidePane
 	public virtual bool Hit (Vector2 position) {
 		// A hit needs all four: object active, touchable, pane open, and texture hit. The texture
 		// test runs last, so it is never reached for an inactive or closed button.
-		bool flag = gameObject.activeInHierarchy ? true : false;
-		if (flag) {
-			flag = touchable ? true : false;
+		bool hit = gameObject.activeInHierarchy;
+		if (hit) {
+			hit = touchable;
 		}
-		if (flag) {
-			flag = open ? true : false;
+		if (hit) {
+			hit = open;
 		}
-		if (flag) {
-			flag = GetComponent<GUITexture>().HitTest(position) ? true : false;
+		if (hit) {
+			hit = GetComponent<GUITexture>().HitTest(position);
 		}
-		return flag;
+		return hit;
 	}
 
     public override bool Touch(Finger finger, int catchOrder)
@@ -108,8 +108,7 @@ public class ButtonPane : SlidePane
         {
             // The guard keeps a second tap from restarting the pulse mid-animation. State leaves
             // Tapped only in End or Cancel.
-            bool flag = this.state != ButtonPane.State.Tapped;
-            if (flag)
+            if (this.state != ButtonPane.State.Tapped)
             {
                 // Pulses from the open rect to the enlarged rect over pulseTime, with a sharp sine
                 // time warp.
@@ -136,8 +135,7 @@ public class ButtonPane : SlidePane
         {
             // Once a touched draggable button's finger can no longer count as a tap, it grows
             // linearly over half the pulse time and stays enlarged until End.
-            bool flag = this.draggable && this.state == ButtonPane.State.Touched && !finger.PotentialTap();
-            if (flag)
+            if (this.draggable && this.state == ButtonPane.State.Touched && !finger.PotentialTap())
             {
                 this.paneRect.Set(this.paneOpenRect, this.PulseRect(), this.pulseTime * 0.5f, Time.time);
                 this.paneRect.timeWarp = Interpol.IdentityTimewarp;
@@ -157,8 +155,7 @@ public class ButtonPane : SlidePane
         bool result;
         if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.finger, finger))
         {
-            bool flag = this.state == ButtonPane.State.Dragging;
-            if (flag)
+            if (this.state == ButtonPane.State.Dragging)
             {
                 // The shrink-back time is scaled by how far the grow got. For example, pulseTime
                 // 0.1 and Position 0.6 give 0.03 s, so a half-grown button does not take the full
@@ -186,9 +183,9 @@ public class ButtonPane : SlidePane
     private Rect PulseRect()
     {
         Rect paneOpenRect = this.paneOpenRect;
-        Vector2 vector = SlidePane.ScalePoint(paneOpenRect, this.pulseOrigin);
-        float num = 1f + this.pulseSize;
-        return new Rect((paneOpenRect.x - vector.x) * num + vector.x, (paneOpenRect.y - vector.y) * num + vector.y, paneOpenRect.width * num, paneOpenRect.height * num);
+        Vector2 origin = SlidePane.ScalePoint(paneOpenRect, this.pulseOrigin);
+        float scale = 1f + this.pulseSize;
+        return new Rect((paneOpenRect.x - origin.x) * scale + origin.x, (paneOpenRect.y - origin.y) * scale + origin.y, paneOpenRect.width * scale, paneOpenRect.height * scale);
     }
 	
 	public virtual void ToggleTexture(){
@@ -996,8 +993,7 @@ public class IconItem : DrawerItem {
 		if (result) {
             // The tap radius is a fraction of screen width; with 0.02 on a 1024-wide screen, the
             // finger may drift about 20 px and still select.
-            bool distCheck = Vector2.Distance(touchedPosition, finger.position) <= finger.tapRadius * Screen.width;
-			result = distCheck;
+			result = Vector2.Distance(touchedPosition, finger.position) <= finger.tapRadius * Screen.width;
 		}
 		// if we are within the radius when the finger goes away, we are selected.
 		return result;
