@@ -291,7 +291,7 @@ public class RealizerPane : Controller, IRealizerPane
                 // makeClones is true only in local mode, where clones are placed on the plates.
                 buildPlateClone = this.CopyPart(((Component)botPart).gameObject);
                 parts[i] = buildPlateClone.transform;
-                botPart.buildPlateClone = ((Component)((Component)buildPlateClone.transform)).gameObject;
+                botPart.buildPlateClone = buildPlateClone.transform.gameObject;
             }
             else
             {
@@ -299,7 +299,7 @@ public class RealizerPane : Controller, IRealizerPane
                 botPart.buildPlateClone = null;
             }
             Displacer displacer;
-            displacer = (Displacer)meshChild.GetComponent<Displacer>();
+            displacer = meshChild.GetComponent<Displacer>();
             float hours, mins;
             if (displacer)
             {
@@ -849,10 +849,10 @@ public class RealizerPane : Controller, IRealizerPane
             bool botFadersStable;
             botFadersStable = true;
             for (int i = 0; i < RuntimeServices.GetArrayLength(botParts); i++)
-                if (botParts[i] != null && ((PartControl)((Component)((Component)botParts[i]).GetComponent(typeof(PartControl))) != null))
+                if (botParts[i] != null && ((PartControl)((Component)botParts[i]).GetComponent(typeof(PartControl)) != null))
             {
                 PartControl botpartControl;
-                botpartControl = (PartControl)((Component)((Component)botParts[i]).GetComponent(typeof(PartControl)));
+                botpartControl = (PartControl)((Component)botParts[i]).GetComponent(typeof(PartControl));
                 if ((placements[i].omit && !botpartControl.IsTransparent()))
                     botpartControl.MakeTransparent(1);
                 if ((!(bool)(placements[i].omit) && botpartControl.IsTransparent()))
@@ -1150,11 +1150,11 @@ public class RealizerPane : Controller, IRealizerPane
                 if(!string.IsNullOrEmpty(bottomMsg))
                 {
                     GUIText textField;
-                    textField = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
+                    textField = Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
                     textField.text = bottomMsg;
                 }
                 GUIText percentField;
-                percentField = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "ProgPercent");
+                percentField = Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "ProgPercent");
                 if(http.requestBytesGoal > 0)
                 {
                     int percent;
@@ -1171,10 +1171,10 @@ public class RealizerPane : Controller, IRealizerPane
         if(((bool)(this.uploadPane.open) && (bool)(this.savingLocally)))
         {
             GUIText percentField;
-            percentField = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "ProgPercent");
+            percentField = Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "ProgPercent");
             percentField.enabled = (false);
             GUIText textField;
-            textField = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
+            textField = Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
             if(this.savingDone)
                 textField.text =(TKPLocalizationManager.Instance.GetTranslationForKey  ("REALIZER_UPLOAD_SAVED")+(" "+this.savingToPath));
             else if(!(bool)(this.savingDone))
@@ -1278,8 +1278,8 @@ public class RealizerPane : Controller, IRealizerPane
             this.uploadPane.open = true;
         GUIText urlText;
         GUIText uploadText;
-        urlText = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.downloadPane, "URLText");
-        uploadText = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
+        urlText = Sharp.Utils.GetComponentByName<GUIText>(this.downloadPane, "URLText");
+        uploadText = Sharp.Utils.GetComponentByName<GUIText>(this.uploadPane, "Text");
         string ip;
         ip = NetUtils.LocalIPAddress();
         // Without a local IP no output is started.
@@ -1327,7 +1327,7 @@ public class RealizerPane : Controller, IRealizerPane
     void EnterDownloadMode(List<ArchiveEntry[]> geoms, List<Byte[]> manifests)
     {
         WebServer server;
-        server = (WebServer)this.GetComponent<WebServer>();
+        server = this.GetComponent<WebServer>();
         if(server)
         {
             Mixpanel.LogUploadStarted(splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, NumPlaced);
@@ -1367,7 +1367,7 @@ public class RealizerPane : Controller, IRealizerPane
 			WebServer.FileTransmitter.SetSubstitution("@@@TITLE@@@", 				TKPLocalizationManager.Instance.GetTranslationForKey("REALIZER_WEB_HTML_TITLE"));
 
             GUIText urlText;
-            urlText = (GUIText)Sharp.Utils.GetComponentByName<GUIText>(downloadPane, "URLText");
+            urlText = Sharp.Utils.GetComponentByName<GUIText>(downloadPane, "URLText");
             String ip;
             ip = NetUtils.LocalIPAddress();
             // A server still running on an old port is stopped so StartServer can bind the new
@@ -1860,7 +1860,7 @@ public class RealizerPane : Controller, IRealizerPane
     void HandleGeomFileEntries()
     {
         WebServer server;
-        server = (WebServer)this.GetComponent<WebServer>();
+        server = this.GetComponent<WebServer>();
         if(!server)
             return;
 
@@ -2156,7 +2156,7 @@ public class RealizerPane : Controller, IRealizerPane
         bool isChanged;
         isChanged = false;
         // Remote mode stops at size index 1 on the way down.
-        if(elem == "Plus" && partSize < (int)RuntimeServices.GetArrayLength(RealizerPane.PART_SIZES)-1)
+        if(elem == "Plus" && partSize < RuntimeServices.GetArrayLength(RealizerPane.PART_SIZES)-1)
         {
             this.SetPartSize(partSize+1);
             GameObject.FindGameObjectWithTag("DimensionsTool").SendMessage("UpdateScale", RealizerPane.PART_SIZES[partSize]);
@@ -2301,7 +2301,7 @@ public class RealizerPane : Controller, IRealizerPane
                     plate = plateEnumerator.Current as PiecePlace[];
                     for (
                             int i = 0;
-                            i < (int)RuntimeServices.GetArrayLength(plate);
+                            i < RuntimeServices.GetArrayLength(plate);
                             i++
                 )
                         ((PiecePlace)plate[i]).plateIndex = ((PiecePlace)plate[i]).plateIndex + firstNewPlateIndex;
@@ -2313,7 +2313,7 @@ public class RealizerPane : Controller, IRealizerPane
                     failedPlate = plateEnumerator.Current as PiecePlace[];
                     for (
                             int i = 0;
-                            i < (int)RuntimeServices.GetArrayLength(failedPlate);
+                            i < RuntimeServices.GetArrayLength(failedPlate);
                             i++
                 )
                     {
@@ -2340,7 +2340,7 @@ public class RealizerPane : Controller, IRealizerPane
             // good plates.
             for (
                     int i = 0;
-                    i < (int)RuntimeServices.GetArrayLength(plate);
+                    i < RuntimeServices.GetArrayLength(plate);
                     i++
             )
             {
@@ -2413,7 +2413,7 @@ public class RealizerPane : Controller, IRealizerPane
 
             GameObject childGO;
             childGO = ((Component)child).gameObject;
-            protoMesh = ((MeshFilter)((MeshFilter)childGO.GetComponent(typeof(MeshFilter)))).sharedMesh;
+            protoMesh = ((MeshFilter)childGO.GetComponent(typeof(MeshFilter))).sharedMesh;
             break;
         }
         Vector2 platenessFactors;
@@ -2486,7 +2486,7 @@ public class RealizerPane : Controller, IRealizerPane
             this.ferrisWheel.SetCarPosition(cars[carIndex], (new Vector3(0, zeroZ[plateIndex++], 0)), this.plateAnimLen, startTime, Interpol.SineSlowStartEnd);
         // plateCountMismatch is a plate count minus a car count.
         int plateCountMismatch;				//negative means too many plates exist, positive means not enough
-        plateCountMismatch = plateCount - (int)RuntimeServices.GetArrayLength(cars);
+        plateCountMismatch = plateCount - RuntimeServices.GetArrayLength(cars);
         if (plateCountMismatch > 0)
         {
             float incDelay;
@@ -2751,7 +2751,7 @@ public class RealizerPane : Controller, IRealizerPane
 		Util.SetLayerRecursively(newPart, ((Component)this.ferrisWheel).gameObject.layer);
         BoxCollider box;
         box = newPart.AddComponent<BoxCollider>();
-        box.size = ((MeshFilter)((MeshFilter)newPart.GetComponent(typeof(MeshFilter)))).sharedMesh.bounds.size;
+        box.size = ((MeshFilter)newPart.GetComponent(typeof(MeshFilter))).sharedMesh.bounds.size;
         return newPart;
     }
 
@@ -2793,9 +2793,9 @@ public class RealizerPane : Controller, IRealizerPane
         GUIText sizeLabel;
         sizeLabel = null;
         if(isLocal)
-            sizeLabel = (GUIText)GameObject.Find("SizeText").GetComponent<GUIText>();
+            sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
         else
-            sizeLabel = (GUIText)GameObject.Find("SizeText").GetComponent<GUIText>();
+            sizeLabel = GameObject.Find("SizeText").GetComponent<GUIText>();
 
         if ((bool)(sizeLabel != null))
             sizeLabel.text = ((RealizerPane.PART_SIZES[newSize] * 100f)+"%");
@@ -2816,7 +2816,7 @@ public class RealizerPane : Controller, IRealizerPane
 
         this.splitByColor = splitByColor;
         AnimGUITexture components;
-        components = (AnimGUITexture)((GameObject)GameObject.Find("SplitByColor")).GetComponent(typeof(AnimGUITexture));
+        components = (AnimGUITexture)GameObject.Find("SplitByColor").GetComponent(typeof(AnimGUITexture));
         if((bool)(components))
             components.play = this.splitByColor;
     }
@@ -2911,7 +2911,7 @@ public class RealizerPane : Controller, IRealizerPane
                 if(meshChild!=null)
                 {
                     Mesh mesh;
-                    mesh = ((MeshFilter)((MeshFilter)meshChild.GetComponent(typeof(MeshFilter)))).sharedMesh;
+                    mesh = ((MeshFilter)meshChild.GetComponent(typeof(MeshFilter))).sharedMesh;
                     float[] meshAreaAndVolume;
                     meshAreaAndVolume = MeshUtils.MeshAreaAndVolume(mesh, RealizerPane.PRINT_SIZE_RATIO);
                     this.baseAreas[i] = meshAreaAndVolume[0] * 0.01f;
@@ -3273,7 +3273,7 @@ public class RealizerPane : Controller, IRealizerPane
 			int n;
 			ArchiveEntry[] buildPlateGeomEntries;
 			buildPlate = buildPlates[plateNum];
-			n = (int)RuntimeServices.GetArrayLength(buildPlate);
+			n = RuntimeServices.GetArrayLength(buildPlate);
 			buildPlateGeomEntries = new ArchiveEntry[n];
 			for (
 					int i = 0;
@@ -3427,7 +3427,7 @@ public class RealizerPane : Controller, IRealizerPane
     {
         int modelCount;
         Func<int,string> sep;
-        modelCount = (int)RuntimeServices.GetArrayLength(modelPieces);
+        modelCount = RuntimeServices.GetArrayLength(modelPieces);
         // No comma after the last entry.
         sep = delegate(int index) {
             return index < modelCount ? "," : String.Empty;
