@@ -221,10 +221,10 @@ public static partial class Scene {
 			mesh.AddComponent<MeshRenderer>().sharedMaterial = PlainMaterial("defaultMat");
 			// Print estimates at 100% (one unit is 50 mm): about 0.3 g per cm3 of the box (shell and infill), 10 g an hour,
 			// the time as hours.minutes.
-			Displacer estimate = mesh.AddComponent<Displacer>();
-			estimate.weight = Mathf.Round(w * h * d * 125 * 0.3f * 10) / 10;
-			int minutes = Mathf.CeilToInt(estimate.weight * 6);
-			estimate.time = minutes / 60 + minutes % 60 / 100f;
+			Displacer displacer = mesh.AddComponent<Displacer>();
+			displacer.weight = Mathf.Round(w * h * d * 125 * 0.3f * 10) / 10;
+			int minutes = Mathf.CeilToInt(displacer.weight * 6);
+			displacer.time = minutes / 60 + minutes % 60 / 100f;
 			PartControl pc = root.AddComponent<PartControl>();
 			pc.poser = root.AddComponent<Poser>();
 			pc.sockets = new Transform[sockets.Length];

@@ -61,12 +61,12 @@ namespace UnityEngine
             {
                 if (customProjection) return projection;
                 float f = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-                float n = nearClipPlane, fa = farClipPlane;
+                float n = nearClipPlane, far = farClipPlane;
                 Matrix4x4 m = new Matrix4x4();
                 m[0, 0] = f / aspect;
                 m[1, 1] = f;
-                m[2, 2] = -(fa + n) / (fa - n);
-                m[2, 3] = -2f * fa * n / (fa - n);
+                m[2, 2] = -(far + n) / (far - n);
+                m[2, 3] = -2f * far * n / (far - n);
                 m[3, 2] = -1f;
                 return m;
             }
