@@ -61,7 +61,7 @@ public class GridAnim : MonoBehaviour{
 		
 		// Corner is half a face back along right and up, then half a tile in, so tiles are
 		// centred: gridSize 4, tileSize 1 puts the first centre at -1.5 on both axes.
-		Vector3 TL = (toCenter - 
+		Vector3 rowStart = (toCenter - 
 						rightDirection * dimension * tileSize / 2 - 
 						upDirection * dimension * tileSize / 2 +
 						rightDirection * tileSize / 2 +
@@ -78,12 +78,12 @@ public class GridAnim : MonoBehaviour{
 				// Build.
 				tile.transform.localScale = Vector3.zero;
 				tile.transform.localRotation = Quaternion.FromToRotation(Vector3.forward, wallDirection);
-				tile.builtPosition = TL + rightDirection * j * tileSize;
+				tile.builtPosition = rowStart + rightDirection * j * tileSize;
 				tile.unBuiltPosition = tile.builtPosition + wallDirection * animOffset;
 				tile.transform.localPosition = tile.unBuiltPosition;
 				tiles.Add(tile);
 			}
-			TL += upDirection * tileSize;
+			rowStart += upDirection * tileSize;
 		}
 	}
 	

@@ -373,20 +373,20 @@ public class ImageLayer : DispMapLayer {
 		if (_blendImages) {
 
 			bool top = ( ty == 0 				);
-			bool bot = ( ty == (hTiles-1) 		);
-			bool lft = ( tx == 0 				);
-			bool rit = ( tx == (wTiles-1) 		);
+			bool bottom = ( ty == (hTiles-1) 		);
+			bool left = ( tx == 0 				);
+			bool right = ( tx == (wTiles-1) 		);
 
 			uint index = ty * wTiles + tx;
 
-			long lftIndex 	= (lft ) ? index 		: (index-1);
-			long topLeftIndex 	= (top ) ? lftIndex 	: (lftIndex-wTiles);
+			long leftIndex 	= (left ) ? index 		: (index-1);
+			long topLeftIndex 	= (top ) ? leftIndex 	: (leftIndex-wTiles);
 			uint topIndex 	= (top ) ? index 		: (index-wTiles);
-			long topRightIndex 	= (rit ) ? topIndex 	: (topIndex+1);
-			long ritIndex 	= (rit ) ? index 		: (index+1);
-			long bottomRightIndex 	= (bot ) ? ritIndex 	: (ritIndex+wTiles);
-			uint botIndex 	= (bot ) ? index 		: (index+wTiles);
-			long bottomLeftIndex 	= (lft ) ? botIndex 	: (botIndex-1);
+			long topRightIndex 	= (right ) ? topIndex 	: (topIndex+1);
+			long rightIndex 	= (right ) ? index 		: (index+1);
+			long bottomRightIndex 	= (bottom ) ? rightIndex 	: (rightIndex+wTiles);
+			uint bottomIndex 	= (bottom ) ? index 		: (index+wTiles);
+			long bottomLeftIndex 	= (left ) ? bottomIndex 	: (bottomIndex-1);
 
 			// weights
 			float wgt0 = _weights[index];
@@ -395,14 +395,14 @@ public class ImageLayer : DispMapLayer {
 			// centre of 1 and a left neighbour of 0 give values[1] = 0.5.
 			float[] values = new float[9] {
 				wgt0+0.00f,
-				(wgt0+_weights[     lftIndex])													*0.5f,
-				(wgt0+_weights[     lftIndex]+_weights[     topLeftIndex]+_weights[     topIndex])	*0.25f,
+				(wgt0+_weights[     leftIndex])													*0.5f,
+				(wgt0+_weights[     leftIndex]+_weights[     topLeftIndex]+_weights[     topIndex])	*0.25f,
 				(wgt0+_weights[                  topIndex])										*0.5f,
-				(wgt0+_weights[                  topIndex]+_weights[     topRightIndex]+_weights[     ritIndex])	*0.25f,
-				(wgt0+_weights[                              ritIndex])							*0.5f,
-				(wgt0+_weights[                              ritIndex]+_weights[     bottomRightIndex]+_weights[     botIndex])	*0.25f,
-				(wgt0+                                                _weights[     botIndex])	*0.5f,
-				(wgt0+_weights[     lftIndex]+_weights[                              botIndex]+_weights[     bottomLeftIndex])	*0.25f
+				(wgt0+_weights[                  topIndex]+_weights[     topRightIndex]+_weights[     rightIndex])	*0.25f,
+				(wgt0+_weights[                              rightIndex])							*0.5f,
+				(wgt0+_weights[                              rightIndex]+_weights[     bottomRightIndex]+_weights[     bottomIndex])	*0.25f,
+				(wgt0+                                                _weights[     bottomIndex])	*0.5f,
+				(wgt0+_weights[     leftIndex]+_weights[                              bottomIndex]+_weights[     bottomLeftIndex])	*0.25f
 			};
 
 			Tile blankTile = new Tile();
@@ -410,18 +410,18 @@ public class ImageLayer : DispMapLayer {
 			Tile[] tiles = new Tile[9] {
 				this._tiles[index],
 				
-				(!lft ) ? this._tiles[     lftIndex]	: blankTile,
-				!(lft ||
+				(!left ) ? this._tiles[     leftIndex]	: blankTile,
+				!(left ||
 				 top ) ? this._tiles[     topLeftIndex]	: blankTile,
 				(!top ) ? this._tiles[     topIndex]	: blankTile,
 				!(top ||
-				 rit ) ? this._tiles[     topRightIndex]	: blankTile,
-				(!rit ) ? this._tiles[     ritIndex]	: blankTile,
-				!(bot ||
-				 rit ) ? this._tiles[     bottomRightIndex]	: blankTile,
-				(!bot ) ? this._tiles[     botIndex]	: blankTile,
-				!(bot ||
-				 lft ) ? this._tiles[     bottomLeftIndex]	: blankTile
+				 right ) ? this._tiles[     topRightIndex]	: blankTile,
+				(!right ) ? this._tiles[     rightIndex]	: blankTile,
+				!(bottom ||
+				 right ) ? this._tiles[     bottomRightIndex]	: blankTile,
+				(!bottom ) ? this._tiles[     bottomIndex]	: blankTile,
+				!(bottom ||
+				 left ) ? this._tiles[     bottomLeftIndex]	: blankTile
 			};
 
 			// Blended tiles are drawn into pixes at the tile's position, in a row of wTiles *
@@ -430,11 +430,11 @@ public class ImageLayer : DispMapLayer {
 			
 		} else {
 
-			Tile et = this._tiles[(int)(ty*wTiles+tx)];
+			Tile tile = this._tiles[(int)(ty*wTiles+tx)];
 			// Empty tiles draw nothing, so the destination keeps whatever is already there.
-			if (et.itemID != 0) {
+			if (tile.itemID != 0) {
 				DispMap dm = this.inv.GetDispMap(
-					(int)et.kitID, (int)et.itemID, (int)DataUtils.LogCode((uint)tileDim)
+					(int)tile.kitID, (int)tile.itemID, (int)DataUtils.LogCode((uint)tileDim)
 				);
 
 				float[] pixels = dm.pixes;
@@ -444,8 +444,8 @@ public class ImageLayer : DispMapLayer {
 
 				// The tile coordinates wrap within the kit. With 4 tiles per side, x = 5 reads kit
 				// column 1.
-				int tileX = et.x % dmTiles;
-				int tileY = et.y % dmTiles;
+				int tileX = tile.x % dmTiles;
+				int tileY = tile.y % dmTiles;
 
 				int srcWidth = dmTiles*tileDim;
 				int pixesY = tileY*tileDim*srcWidth+tileX*tileDim;
