@@ -393,7 +393,6 @@ public class Poser : MonoBehaviour
 
 	public virtual int ParentChildren ()
 	{
-		int parentChildrenCount;
 		if (partControl.children.Count == 0) {
 			targetedEndEffector = true;
 			StartCheckTargetDist (poseTarget, true);
@@ -408,10 +407,9 @@ public class Poser : MonoBehaviour
 			poseTarget = hit.point;
 			localEndPoint = transform.InverseTransformPoint (poseTarget);
 
-			parentChildrenCount = 1;
-			return parentChildrenCount;
+			return 1;
 		}
-		int parentchildrencount = 0;
+		int count = 0;
 		// The children are reparented under this part so they move rigidly with it during IK.
 		// localScale is saved first, because parenting changes the scale, and unparenting resets
 		// it to one.
@@ -423,13 +421,13 @@ public class Poser : MonoBehaviour
 
 			
 			
-			parentchildrencount += part.poser.ParentChildren ();
+			count += part.poser.ParentChildren ();
 		}
 
 
 
 		// The count includes this part plus every part under it; a leaf part counts as 1.
-		return parentchildrencount + 1;
+		return count + 1;
 	}
 
 	public virtual void UnParentChildren (Transform parent, bool stopAtPosing)
