@@ -73,13 +73,13 @@ public class AutodeskUploader : BaseUploader
 		this.isSpark = isSpark;
 		if (isSpark) {
 			api_host = Autodesk.SPARK_API_HOST;
-			api_port = 80;
+			api_port = 443;
 			api_path = Autodesk.SPARK_API_PATH;
 			client_id = Autodesk.SPARK_CLIENT_ID;
 			client_secret = Autodesk.SPARK_CLIENT_SECRET;
 		} else {
 			api_host = Autodesk.A123D_API_HOST;
-			api_port = 80;
+			api_port = 443;
 			api_path = Autodesk.A123D_API_PATH;
 			client_id = Autodesk.A123D_AFC_CODE;
 			client_secret = Autodesk.A123D_CLIENT_SECRET;
@@ -265,7 +265,7 @@ public class AutodeskUploader : BaseUploader
 
 				SimpleThreadPool.Log("Creating asset, attempt " + i);
 				if (httpConn.connection == null)
-					httpConn.Connect(api_host, api_port, Autodesk.TIMEOUT);
+					httpConn.SSLConnect(api_host, api_port, Autodesk.TIMEOUT);
 
 				// URI escape in case we get name or desc with spaces or nonstandard characters
 				string desc = WWW.EscapeURL(GetDescription());
@@ -339,7 +339,7 @@ public class AutodeskUploader : BaseUploader
 
 				// Open if need be
 				if (httpConn.connection == null)
-					httpConn.Connect(uploadServer, api_port, Autodesk.TIMEOUT);
+					httpConn.SSLConnect(uploadServer, api_port, Autodesk.TIMEOUT);
 
 				// Do request
 				httpConn.SendMessage("POST " + api_path + "/files/upload HTTP/1.1\r\n"
@@ -399,7 +399,7 @@ public class AutodeskUploader : BaseUploader
 		try {
 			SimpleThreadPool.Log("Getting an upload server");
 			for (int i = 0; i < Autodesk.MAX_RETRIES && !IsCanceling(); i++) {
-				var dict = NetUtils.RESTRequest(http.Connect(api_host, api_port, Autodesk.TIMEOUT),
+				var dict = NetUtils.RESTRequest(http.SSLConnect(api_host, api_port, Autodesk.TIMEOUT),
 					"GET " + api_path + "/server/upload HTTP/1.1\r\n"
 					+ "User-Agent: " + APPAGENT + "\r\n"
 					+ "Host: " + api_host + "\r\n"
@@ -435,7 +435,7 @@ public class AutodeskUploader : BaseUploader
 		for (int i = 0; i < Autodesk.MAX_RETRIES && !IsCanceling(); i++) {
 			try {
 				if (attachHttp.connection == null)
-					attachHttp.Connect(api_host, api_port, Autodesk.TIMEOUT);
+					attachHttp.SSLConnect(api_host, api_port, Autodesk.TIMEOUT);
 				SimpleThreadPool.Log("Attaching file ID list " + fileID + " to asset " + assetID);
 				NetUtils.RESTRequest(attachHttp,
 					"POST " + api_path + "/assets/" + assetID + "/previews?file_ids=" + fileID + " HTTP/1.1\r\n"
@@ -489,7 +489,7 @@ public class AutodeskUploader : BaseUploader
 			// Attach thumbnail to our Asset
 			SimpleThreadPool.Log("Attaching image to asset " + assetID);
 			for (int i = 0; i < Autodesk.MAX_RETRIES && !IsCanceling(); i++) {
-				imageHttp.Connect(api_host, api_port, Autodesk.TIMEOUT);
+				imageHttp.SSLConnect(api_host, api_port, Autodesk.TIMEOUT);
 				string payload = WWW.EscapeURL("[{\"id\": " + imageID + ", \"caption\": \"" + imageName + "\", \"is_primary\": true, \"description\" : \"Thumbnail\"}]");
 				NetUtils.RESTRequest(imageHttp,
 					"POST " + api_path + "/assets/" + assetID + "/thumbnails?thumbnails=" + payload + " HTTP/1.1\r\n"
@@ -540,7 +540,7 @@ public class AutodeskUploader : BaseUploader
 		}
 		SimpleThreadPool.Log("Refreshing Autodesk Spark token...");
 		try {
-			var dict = NetUtils.RESTRequest(http.Connect(api_host, api_port, Autodesk.TIMEOUT),
+			var dict = NetUtils.RESTRequest(http.SSLConnect(api_host, api_port, Autodesk.TIMEOUT),
 				"POST " + api_path + "/oauth/refreshtoken HTTP/1.1\r\n"
 				+ "User-Agent: " + APPAGENT + "\r\n"
 				+ "Host: " + api_host + "\r\n"

@@ -191,10 +191,10 @@ public class DeltaSample {
 		}
 
 		/// <summary>
-		/// Retargets mid-flight while keeping the same length. Start moves back by the time left,
-		/// so the new curve is at the same fraction it reached before, which keeps the value from
-		/// jumping. For example, start=0, end=4, now=3 gives start=2, end=6, and the position stays
-		/// at 0.25.
+		/// Retargets mid-flight from the current value while keeping the same length. Start moves
+		/// back by the time left, so the new curve stands at the fraction the old one had left and
+		/// runs for as long as the old one had run. For example, start=0, end=4, now=3 (0.75) gives
+		/// start=2, end=6 (0.25).
 		/// </summary>
 		public virtual Curve Set (Vector3 to) {
 			float length=end-start;

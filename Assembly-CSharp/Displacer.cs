@@ -52,6 +52,7 @@ public class Displacer : MonoBehaviour
     private bool dispFromCache = false;
     private int  stateHash = -1;
     private String dispHash = String.Empty;
+    private String meshHash; // the state the shared mesh was built for: its key in meshCache
     private int lastEffSubdivLevel;
     
     private MeshFilter mf;
@@ -331,6 +332,7 @@ public class Displacer : MonoBehaviour
                 else
                     BreakSharing(oldHash);
                 mf.sharedMesh.vertices = DisplacedVertices();
+                meshHash = HashString();
                 // Normals are recalculated later, at most once per MAXDIRTYTIME, starting from the
                 // first change.
                 if (dirtyTime == 0.0f)
@@ -395,6 +397,7 @@ public class Displacer : MonoBehaviour
         AddRef();
         stateHash = HashCode();
         dispHash = dispMap.HashString();
+        meshHash = stateHash + "/" + dispHash;
         UpdateMeshSize();
         dirtyTime = 0.0f;
     }
@@ -416,6 +419,7 @@ public class Displacer : MonoBehaviour
         mesh.RecalculateNormals();
         dirtyTime = 0.0f;
         this.mf.sharedMesh = mesh;
+        meshHash = HashString();
     }
 
     private void UpdateMeshSize()
@@ -449,7 +453,7 @@ public class Displacer : MonoBehaviour
                 if (immediateDestroy)
                    UnityEngine.Object.Destroy(mf.sharedMesh);
                 else
-                    meshCache[HashString()] = mf.sharedMesh;
+                    meshCache[meshHash ?? HashString()] = mf.sharedMesh;
         }
         else
         {

@@ -140,8 +140,8 @@ public class Http
         try
         {
             SimpleThreadPool.Log("Connecting to " + host + ":" + port);
-            connection = new TcpClient();
-            connection.Connect(host, port);
+            connection = new TcpClient { ReceiveTimeout = timeout, SendTimeout = timeout };
+            connection.ConnectAsync(host, port).Wait(timeout);
             instream = outstream = connection.GetStream();
         }
         catch (Exception e)
@@ -159,8 +159,8 @@ public class Http
         try
         {
             SimpleThreadPool.Log("SSLConnecting to " + host + ":" + port);
-            connection = new TcpClient();
-            connection.Connect(host, port);
+            connection = new TcpClient { ReceiveTimeout = timeout, SendTimeout = timeout };
+            connection.ConnectAsync(host, port).Wait(timeout);
             SslStream sslStream = new SslStream(connection.GetStream(), true);
             sslStream.AuthenticateAsClient(host);
             instream = outstream = sslStream;

@@ -43,7 +43,7 @@ public class MusicPlayer : MonoBehaviour {
 				if (song != null) {
 					audioSource.PlayOneShot (song, musicVolume);
 				}
-				songPlaying = true;
+				songPlaying = song != null;
 				songTimer = 0.0f;
 			}
 		}

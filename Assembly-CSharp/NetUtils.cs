@@ -332,10 +332,10 @@ public static class NetUtils {
         string body = string.Empty;
 
         foreach (object key in param.Keys) {
-            // Keys and values are not URL-encoded. A non-string key or value adds an empty string
+            // Keys and values are URL-encoded. A non-string key or value adds an empty string
             // through the 'as' cast.
-            if (body != String.Empty) body += "&" + (key as string) + "=" + (param[key] as string);
-            else body += (key as string) + "=" + (param[key] as string);
+            if (body != String.Empty) body += "&" + WWW.EscapeURL(key as string) + "=" + WWW.EscapeURL(param[key] as string);
+            else body += WWW.EscapeURL(key as string) + "=" + WWW.EscapeURL(param[key] as string);
         }
         string head2 = AddHeader(head, "Content-Type: application/x-www-form-urlencoded");
         return RESTRequest(http, head2, body, maxLen);

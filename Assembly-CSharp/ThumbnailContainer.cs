@@ -155,6 +155,9 @@ public class ThumbnailContainer : MonoBehaviour
 
         dirtyFlags.Insert(index, false);
 
+        // Those after an inserted one move on one slot.
+        UpdatePositions();
+
         SetScrollLimits();
 
         return index;

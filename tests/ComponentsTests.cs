@@ -38,6 +38,14 @@ public class ComponentsTests {
 			MusicPlayer music = ((MusicPlayer)UnityEngine.Object.FindObjectOfType(typeof(MusicPlayer)));
 			Assert.True(music.musicOn);
 			Assert.Contains(music.song, music.songs);
+			// An empty slot picked as the next song is skipped for the next one.
+			AudioClip clip = music.song;
+			music.songs = new AudioClip[] { null };
+			music.MusicOn();
+			Program.Frames(2);
+			music.songs = new AudioClip[] { null, clip };
+			Program.Frames(2);
+			Assert.Same(clip, music.song);
 		} finally {
 			PlayerLoop.Reset();
 		}

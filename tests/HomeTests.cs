@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>The home screen's rows of creations and its buttons.</summary>
@@ -20,7 +21,12 @@ public class HomeTests {
 		string data = PlayerRun.NewDataFolder();
 		PlayerRun.Start(data, PlayerRun.FirstStart + "quit\n");
 		string[] bundled = Creations(data);
-		PlayerRun.Start(data, "tap 212 52\nwait 1\ntap 663 535\nwait 2\nquit\n");
+		PlayerRun copied = PlayerRun.Start(data, "tap 212 52\nwait 1\ntap 663 535\nwait 2\nscreen\nquit\n");
+		// The copy goes in after its source and the creation after it moves on one slot: three slots
+		// as in the three blueprints' row.
+		string[] slots = Regex.Matches(copied.Screen(), "^texture thumbnail (.*)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+		Assert.Equal(new[] { "(102,102 256x256) []", "(102,358 256x256) []", "(358,358 256x256) []" }, slots.Distinct().OrderBy(t => t));
+		Assert.All(slots.GroupBy(t => t), g => Assert.Equal(2, g.Count()));
 		string copy = Assert.Single(Creations(data).Except(bundled));
 		Assert.Equal(Structure(Path.Combine(data, bundled[0])), Structure(Path.Combine(data, copy)));
 		Assert.Contains(copy, File.ReadAllText(Path.Combine(data, "localstate")));

@@ -4,11 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 /// <summary>
@@ -24,7 +27,7 @@ public class RealizerTests {
 	const string Minus = "tap 52 52\n", Plus = "tap 212 52\n", AllParts = "tap 312 52\n", NoParts = "tap 392 52\n",
 		Split = "tap 492 52\n", Settings = "tap 732 52\n", Make = "tap 940 55\n";
 	// The print settings: the output list and its rows, the connect button, a tap outside closes the pane.
-	const string Output = "tap 600 590\n", MakerBot = "tap 600 500\n", Dropbox = "tap 600 460\n",
+	const string Output = "tap 600 590\n", MakerBot = "tap 600 500\n", Dropbox = "tap 600 460\n", Autodesk123D = "tap 600 380\n",
 		Connect = "tap 470 250\n", CloseSettings = "tap 1000 400\nwait 0.5\n";
 	// The order tab, and the first visit's help of the order mode closed.
 	const string OrderMode = "tap 562 724\nwait 0.5\ntap 512 250\n";
@@ -124,6 +127,23 @@ public class RealizerTests {
 	}
 
 	[Fact]
+	public void UploadToAutodeskSendsThePlateOverTls() {
+		var autodesk = TestServices.Host.Autodesk;
+		string data = PlayerRun.StartedDataFolder();
+		// Its API answers only over TLS.
+		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + Autodesk123D + Connect)) {
+			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"username\":\"player\"},\"autodeskspark\""));
+			player.Send(CloseSettings + Make);
+			player.Until("Upload done, status: ");
+			Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Autodesk 123D \\(1\\.\\d KB\\)\\.\"", player.Do("wait 0.2\n"));
+			player.Quit();
+		}
+		byte[] plate;
+		lock (autodesk) plate = autodesk.Files.Last(f => f.Name.EndsWith("_S-100.zip")).Data;
+		Assert.Equal(new[] { "arm_1_Grey.stl", "arm_2_Grey.stl", "body_Grey.stl", "head_Red.stl" }, Stls(plate).Keys.OrderBy(k => k));
+	}
+
+	[Fact]
 	public void HubsOrderPostsSignedModelsAndOpensTheCart() {
 		var hubs = TestServices.Host.Hubs3D;
 		lock (hubs) {
@@ -191,6 +211,19 @@ public class RealizerTests {
 			Assert.Equal(new[] { "arm_1.stl", "arm_2.stl", "body.stl" }, plates["Grey.zip"]);
 			Assert.Equal(new[] { "head.stl" }, plates["Red.zip"]);
 			player.Quit();
+		}
+	}
+
+	[Fact]
+	public void ARequestToAServerThatNeverAnswersTimesOut() {
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		try {
+			Task request = Task.Run(() => new Http().Request("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port, 500, "GET / HTTP/1.1\r\n\r\n", 1000));
+			Assert.True(((IAsyncResult)request).AsyncWaitHandle.WaitOne(10000));
+			Assert.True(request.IsFaulted);
+		} finally {
+			silent.Stop();
 		}
 	}
 

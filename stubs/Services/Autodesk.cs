@@ -54,6 +54,7 @@ namespace Services
 		public override Response Handle(Request r)
 		{
 			if (!r.Path.StartsWith("/api/v1/")) return null;
+			if (!r.Tls) return Response.Json(403, new JsonObject { ["message"] = "HTTPS required" });
 			string path = r.Path.Substring(7).TrimEnd('/');
 			Dictionary<string, string> q = r.Query;
 			if (r.Method == "GET" && path == "/login/authenticatetoken")

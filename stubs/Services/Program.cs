@@ -39,7 +39,7 @@ namespace Services
 				foreach (Service s in host.All)
 				{
 					string where = s == host.SaveBackup ? host.SaveBackupUrl
-						: string.Join(", ", s.Hosts.Select(h => "https://" + h)) + " -> https://127.0.0.1:" + host.Tls.Port + (s == host.Autodesk ? ", http://127.0.0.1:" + host.Plain.Port : "");
+						: string.Join(", ", s.Hosts.Select(h => "https://" + h)) + " -> https://127.0.0.1:" + host.Tls.Port;
 					Console.WriteLine(s.Name.PadRight(22) + where);
 				}
 				Console.WriteLine("Sign-in pages:         " + string.Join(" ", host.All.SelectMany(s => s.SignInUrls)));

@@ -1,4 +1,4 @@
-// Starts the service stand-ins on loopback: one TLS listener for every https host (a request goes by its Host header, and by its path when the host is not one of theirs) and one plain listener (Autodesk's port-80 API, the save-backup URL).
+// Starts the service stand-ins on loopback: one TLS listener for every https host (a request goes by its Host header, and by its path when the host is not one of theirs) and one plain listener (the save-backup URL).
 using System;
 using System.Collections.Generic;
 using System.IO;
