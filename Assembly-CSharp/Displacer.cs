@@ -332,7 +332,7 @@ public class Displacer : MonoBehaviour
                 else
                     BreakSharing(oldHash);
                 mf.sharedMesh.vertices = DisplacedVertices();
-                meshHash = HashString();
+                meshHash = stateHash + "/" + dispHash;
                 // Normals are recalculated later, at most once per MAXDIRTYTIME, starting from the
                 // first change.
                 if (dirtyTime == 0.0f)

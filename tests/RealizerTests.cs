@@ -113,13 +113,8 @@ public class RealizerTests {
 		var dropbox = TestServices.Host.Dropbox;
 		lock (dropbox) dropbox.Files.Clear();
 		string data = PlayerRun.StartedDataFolder();
-		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + Dropbox + Connect)) {
-			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"dropbox\":{\"username\":\"Sam Parker\""));
-			player.Send(CloseSettings + Make);
-			player.Until("Upload done, status: 200");
-			Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Dropbox \\(1\\.\\d KB\\)\\.\"", player.Do("wait 0.2\n"));
-			player.Quit();
-		}
+		Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Dropbox \\(1\\.\\d KB\\)\\.\"",
+			SignInAndMake(data, Dropbox, "\"dropbox\":{\"username\":\"Sam Parker\"", "Upload done, status: 200"));
 		KeyValuePair<string, byte[]> plate;
 		lock (dropbox) plate = Assert.Single(dropbox.Files);
 		Assert.Matches("^/(" + WebServer.APPNAME + "_\\d{4}_\\d{4})/\\1_S-100\\.zip$", plate.Key);
@@ -131,13 +126,8 @@ public class RealizerTests {
 		var autodesk = TestServices.Host.Autodesk;
 		string data = PlayerRun.StartedDataFolder();
 		// Its API answers only over TLS.
-		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + Autodesk123D + Connect)) {
-			player.Until(() => Read(Path.Combine(data, "settings")).Contains("\"username\":\"player\"},\"autodeskspark\""));
-			player.Send(CloseSettings + Make);
-			player.Until("Upload done, status: ");
-			Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Autodesk 123D \\(1\\.\\d KB\\)\\.\"", player.Do("wait 0.2\n"));
-			player.Quit();
-		}
+		Assert.Matches("\"" + WebServer.APPNAME + "_\\d{4}_\\d{4} was uploaded to Autodesk 123D \\(1\\.\\d KB\\)\\.\"",
+			SignInAndMake(data, Autodesk123D, "\"username\":\"player\"},\"autodeskspark\"", "Upload done, status: "));
 		byte[] plate;
 		lock (autodesk) plate = autodesk.Files.Last(f => f.Name.EndsWith("_S-100.zip")).Data;
 		Assert.Equal(new[] { "arm_1_Grey.stl", "arm_2_Grey.stl", "body_Grey.stl", "head_Red.stl" }, Stls(plate).Keys.OrderBy(k => k));
@@ -261,6 +251,21 @@ public class RealizerTests {
 	}
 
 	// ------------------------------------------------------------------ reading what the game made
+
+	/// <summary>
+	/// Picks the output row and connects; once the settings hold the sign-in, makes, and returns the
+	/// screen after the upload is done.
+	/// </summary>
+	static string SignInAndMake(string data, string row, string signedIn, string done) {
+		using (LivePlayer player = new LivePlayer(data, OpenPrintView + Settings + Output + row + Connect)) {
+			player.Until(() => Read(Path.Combine(data, "settings")).Contains(signedIn));
+			player.Send(CloseSettings + Make);
+			player.Until(done);
+			string screen = player.Do("wait 0.2\n");
+			player.Quit();
+			return screen;
+		}
+	}
 
 	/// <summary>The text of the shown GUIText of that name (one on the screen, not slid below it).</summary>
 	static string Text(string screen, string name) {
